@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using GMap.NET;
+using GMap.NET.MapProviders;
+using GMap.NET.WindowsForms;
+using GMap.NET.WindowsForms.Markers;
+
+
+namespace Mimefen
+{
+	public partial class GMapMimefen : UserControl
+	{
+		public int modoEdicion;
+		
+		public bool pincharPuntoInicial;
+		
+		public int nPuntoActivo;
+		
+		public double unPixelGeograficas;
+		
+		public bool cancelarBotonIzquierdo;
+		
+		public bool moverVertice;
+		
+		public bool moverRuta;
+		
+		public bool unirRuta;
+		
+		public bool botonIzquierdoPulsandolo;
+		
+		public unsafe CWnd* Papa;
+		
+		public unsafe CLibreriaMimefen* lib;
+		
+		public unsafe CDefectoMimefen* dft;
+		
+		public unsafe ATL.CStringT* stringEstado;
+		
+		public unsafe _RUTA* rutaActiva;
+		
+		public GMapOverlay markOverlay;
+		
+		public GMapOverlay routeOverlay;
+		
+		public GMapRoute crearRuta;
+		
+		public GMapRoute crearRutaGoma;
+		
+		public double rx;
+		
+		public double ry;
+		
+		public double rz;
+		
+		public int localX;
+		
+		public int localY;
+		
+		public GMapControl gMapControl1;
+		
+		private IContainer components;
+		
+		public unsafe GMapMimefen()
+		{
+			bool flag = false;
+			try
+			{
+				lib = null;
+				dft = null;
+				Papa = null;
+				rx = 0.0;
+				ry = 0.0;
+				rz = 0.0;
+				modoEdicion = 0;
+				pincharPuntoInicial = true;
+				nPuntoActivo = 0;
+				unPixelGeograficas = 0.0;
+				localY = 0;
+				localX = 0;
+				cancelarBotonIzquierdo = false;
+				moverVertice = false;
+				unirRuta = false;
+				markOverlay = null;
+				routeOverlay = null;
+				crearRuta = null;
+				crearRutaGoma = null;
+				rutaActiva = null;
+				botonIzquierdoPulsandolo = false;
+				InitializeComponent();
+				gMapControl1.Manager.Mode = AccessMode.ServerAndCache;
+				flag = true;
+			}
+			finally
+			{
+				if (!flag)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+		
+		private void DisposeComponents()
+		{
+			IContainer container = components;
+			if (container != null)
+			{
+				container.Dispose();
+			}
+		}
+		
+		public unsafe void CalculaUnPixelGeograficas()
+		{
+			GPoint gPoint = gMapControl1.FromLatLngToLocal(gMapControl1.CurrentViewArea.LocationTopLeft);
+			GPoint gPoint2 = gMapControl1.FromLatLngToLocal(gMapControl1.CurrentViewArea.LocationRightBottom);
+			if (gPoint2.Y - gPoint.Y == 0.0 | gPoint2.X - gPoint.X == 0.0)
+			{
+				unPixelGeograficas = 0.0;
+			}
+			else
+			{
+				if (*(byte*)((nint)dft + 20608) == 0)
+				{
+					double lng = gMapControl1.CurrentViewArea.LocationTopLeft.Lng;
+					PointLatLng rectLatLng = gMapControl1.CurrentViewArea.LocationRightBottom;
+					unPixelGeograficas = (lng - rectLatLng.Lng) / (gPoint2.X - gPoint.X);
+				}
+				else
+				{
+					double lat = gMapControl1.CurrentViewArea.LocationTopLeft.Lat;
+					PointLatLng rectLatLng2 = gMapControl1.CurrentViewArea.LocationRightBottom;
+					unPixelGeograficas = (lat - rectLatLng2.Lat) / (gPoint2.Y - gPoint.Y);
+				}
+			}
+		}
+		
+		public unsafe GMapProvider DameProveedor(int proveedor)
+		{
+			switch (proveedor)
+			{
+			case 0:
+				return ArcGIS_StreetMap_World_2D_MapProvider.Instance;
+			case 1:
+				return ArcGIS_World_Topo_MapProvider.Instance;
+			case 2:
+				return BingHybridMapProvider.Instance;
+			case 3:
+				return BingMapProvider.Instance;
+			case 4:
+				return BingSatelliteMapProvider.Instance;
+			case 5:
+				return GoogleChinaMapProvider.Instance;
+			case 6:
+				return GoogleChinaTerrainMapProvider.Instance;
+			case 7:
+				return GoogleMapProvider.Instance;
+			case 8:
+				return GoogleTerrainMapProvider.Instance;
+			case 9:
+				return OpenCycleMapProvider.Instance;
+			case 10:
+				return OpenStreetMapProvider.Instance;
+			case 11:
+				return OviHybridMapProvider.Instance;
+			case 12:
+				return OviMapProvider.Instance;
+			case 13:
+				return OviSatelliteMapProvider.Instance;
+			case 14:
+				return OviTerrainMapProvider.Instance;
+			case 15:
+				return YahooMapProvider.Instance;
+			case 16:
+				return YandexMapProvider.Instance;
+			default:
+				return BingHybridMapProvider.Instance;
+			}
+		}
+		
+		public unsafe void InvertirRuta()
+		{
+			nPuntoActivo = crearRuta.Points.Count - nPuntoActivo - 1;
+			crearRuta.Points.Reverse();
+			gMapControl1.UpdateRouteLocalPosition(crearRutaGoma);
+		}
+		
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool hayWayPointsSeleccionados()
+		{
+			int num = 0;
+			while (num < markOverlay.Markers.Count)
+			{
+				if (markOverlay.Markers[num].GetType() == typeof(GMapMarkerGoogleRed))
+				{
+					return true;
+				}
+				num++;
+			}
+			return false;
+		}
+		
+		public unsafe void BorrarWaypointsSelected()
+		{
+			int num = 0;
+			while (num < markOverlay.Markers.Count)
+			{
+				if (markOverlay.Markers[num].GetType() != typeof(GMapMarkerGoogleRed))
+				{
+					num++;
+				}
+				else
+				{
+					markOverlay.Markers.Remove(markOverlay.Markers[num]);
+				}
+			}
+		}
+		
+		public unsafe void CrearWayPoint()
+		{
+			PointLatLng pointLatLng = new PointLatLng(ry, rx);
+			GMapMarkerGoogleGreen gMapMarkerGoogleGreen = new GMapMarkerGoogleGreen(pointLatLng);
+			gMapMarkerGoogleGreen.ToolTipText = "New WayPoint";
+			markOverlay.Markers.Add(gMapMarkerGoogleGreen);
+		}
+		
+		public unsafe void DibujarSoloMapa()
+		{
+			modoEdicion = 0;
+			gMapControl1.Overlays.Clear();
+			modoEdicion = 0;
+			gMapControl1.Overlays.Clear();
+			routeOverlay = new GMapOverlay(gMapControl1, "Rutas");
+			markOverlay = new GMapOverlay(gMapControl1, "WayPoints");
+			gMapControl1.Refresh();
+		}
+		
+		private void InitializeComponent()
+		{
+			gMapControl1 = new GMapControl();
+			SuspendLayout();
+			gMapControl1.Bearing = 0f;
+			gMapControl1.CanDragMap = true;
+			gMapControl1.Dock = DockStyle.Fill;
+			gMapControl1.GrayScaleMode = false;
+			gMapControl1.LevelsKeepInMemmory = 5;
+			gMapControl1.Location = new Point(0, 0);
+			gMapControl1.MarkersEnabled = true;
+			gMapControl1.MaxZoom = 22;
+			gMapControl1.MinZoom = 1;
+			gMapControl1.MouseWheelZoomType = MouseWheelZoomType.MousePositionAndCenter;
+			gMapControl1.Name = "gMapControl1";
+			gMapControl1.NegativeMode = false;
+			gMapControl1.PolygonsEnabled = true;
+			gMapControl1.RetryLoadTile = 0;
+			gMapControl1.RoutesEnabled = true;
+			gMapControl1.ShowTileGridLines = false;
+			gMapControl1.Size = new Size(677, 226);
+			gMapControl1.TabIndex = 0;
+			gMapControl1.Zoom = 12.0;
+			gMapControl1.OnMarkerClick += new MarkerClick(gMapControl1_OnMarkerClick);
+			gMapControl1.MouseClick += new MouseEventHandler(gMapControl1_MouseClick);
+			gMapControl1.MouseEnter += new EventHandler(gMapControl1_MouseEnter);
+			gMapControl1.MouseMove += new MouseEventHandler(gMapControl1_MouseMove);
+			gMapControl1.MouseDown += new MouseEventHandler(gMapControl1_MouseDown);
+			gMapControl1.OnMapZoomChanged += new MapZoomChanged(gMapControl1_OnMapZoomChanged);
+			gMapControl1.OnMapTypeChanged += new MapTypeChanged(gMapControl1_OnMapTypeChanged);
+			SizeF autoScaleDimensions = new SizeF(6f, 13f);
+			AutoScaleDimensions = autoScaleDimensions;
+			AutoScaleMode = AutoScaleMode.Font;
+			Controls.Add(gMapControl1);
+			Name = "GMapMimefen";
+			Size = new Size(677, 226);
+			ResumeLayout(false);
+		}
+		
+		private unsafe void gMapControl1_OnMarkerClick(GMapMarker item, MouseEventArgs e)
+		{
+			if (modoEdicion == 2)
+			{
+				seleccionarWayPoint(item);
+				cancelarBotonIzquierdo = true;
+			}
+			if (modoEdicion == 0)
+			{
+				cancelarBotonIzquierdo = true;
+				PointLatLng posicion = item.Position;
+				int punto = Module1.dfn(lib, posicion.Lng, posicion.Lat, false);
+				Module1.SendMessageW(*(HWND__**)((nint)Papa + 32), 1026u, 1u, punto);
+				if (e.Button == MouseButtons.Right)
+				{
+					Module1.SendMessageW(*(HWND__**)((nint)Papa + 32), 1026u, 4u, 0);
+				}
+			}
+		}
+		
+		private void gMapControl1_OnMapZoomChanged()
+		{
+			CalculaUnPixelGeograficas();
+		}
+		
+		private void gMapControl1_OnMapTypeChanged(GMapProvider type)
+		{
+			CalculaUnPixelGeograficas();
+		}
+		
+		private void gMapControl1_MouseEnter(object sender, EventArgs e)
+		{
+		}
+		
+		private void gMapControl1_MouseDown(object sender, MouseEventArgs e)
+		{
+			if (e.Button == MouseButtons.Left && modoEdicion == 1 && !pincharPuntoInicial && !moverRuta && !unirRuta && !moverVertice)
+			{
+				botonIzquierdoPulsandolo = true;
+			}
+		}
+		
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			bool flag = disposing;
+			if (flag)
+			{
+				try
+				{
+					DisposeComponents();
+				}
+				finally
+				{
+					base.Dispose(true);
+				}
+			}
+			else
+			{
+				base.Dispose(false);
+			}
+		}
+	}
+}

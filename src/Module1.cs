@@ -1,0 +1,1014 @@
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+	internal static unsafe _RUTA* den(CLibreriaMimefen* library, _RUTA* first)
+	{
+		if (first == null)
+		{
+			return null;
+		}
+		_RUTA* last = first;
+		_RUTA* next = (_RUTA*)*(int*)((byte*)first + 13472);
+		while (next != null)
+		{
+			last = next;
+			next = (_RUTA*)*(int*)((byte*)last + 13472);
+		}
+		return last;
+	}
+
+	internal static unsafe _WAYPOINT* den(CLibreriaMimefen* library, _WAYPOINT* first)
+	{
+		if (first == null)
+		{
+			return null;
+		}
+		_WAYPOINT* last = first;
+		_WAYPOINT* next = (_WAYPOINT*)*(int*)((byte*)first + 6880);
+		while (next != null)
+		{
+			last = next;
+			next = (_WAYPOINT*)*(int*)((byte*)last + 6880);
+		}
+		return last;
+	}
+
+	internal static unsafe _TRACKPOINT* den(CLibreriaMimefen* library, _TRACKPOINT* first)
+	{
+		if (first == null)
+		{
+			return null;
+		}
+		_TRACKPOINT* last = first;
+		_TRACKPOINT* next = (_TRACKPOINT*)*(int*)((byte*)first + 216);
+		while (next != null)
+		{
+			last = next;
+			next = (_TRACKPOINT*)*(int*)((byte*)last + 216);
+		}
+		return last;
+	}
+
+	internal static unsafe _RUTA* deo(CLibreriaMimefen* library, _RUTA** head, _RUTA* route)
+	{
+		if (*(int*)head != 0 && route != null)
+		{
+			_RUTA* previous = (_RUTA*)*(int*)((byte*)route + 13476);
+			_RUTA* next = (_RUTA*)*(int*)((byte*)route + 13472);
+			if (previous == null)
+			{
+				*(int*)head = (int)next;
+				if (next != null)
+				{
+					*(int*)((byte*)next + 13476) = 0;
+				}
+			}
+			else
+			{
+				*(int*)((byte*)previous + 13472) = (int)next;
+				if (next != null)
+				{
+					*(int*)((byte*)next + 13476) = (int)previous;
+				}
+			}
+			del(library, (_TRACKPOINT**)((byte*)route + 13464));
+			del(library, (_WAYPOINT**)((byte*)route + 13468));
+			free(route);
+			return next;
+		}
+		return null;
+	}
+
+	internal static unsafe _WAYPOINT* deo(CLibreriaMimefen* library, _WAYPOINT** head, _WAYPOINT* waypoint)
+	{
+		if (*(int*)head != 0 && waypoint != null)
+		{
+			_WAYPOINT* previous = (_WAYPOINT*)*(int*)((byte*)waypoint + 6884);
+			_WAYPOINT* next = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+			if (previous == null)
+			{
+				*(int*)head = (int)next;
+				if (next != null)
+				{
+					*(int*)((byte*)next + 6884) = 0;
+				}
+			}
+			else
+			{
+				*(int*)((byte*)previous + 6880) = (int)next;
+				if (next != null)
+				{
+					*(int*)((byte*)next + 6884) = (int)previous;
+				}
+			}
+			free(waypoint);
+			return next;
+		}
+		return null;
+	}
+
+	internal static unsafe _TRACKPOINT* deo(CLibreriaMimefen* library, _TRACKPOINT** head, _TRACKPOINT* point)
+	{
+		if (*(int*)head != 0 && point != null)
+		{
+			_TRACKPOINT* previous = (_TRACKPOINT*)*(int*)((byte*)point + 220);
+			_TRACKPOINT* next = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+			if (previous == null)
+			{
+				*(int*)head = (int)next;
+				if (next != null)
+				{
+					*(int*)((byte*)next + 220) = 0;
+				}
+			}
+			else
+			{
+				*(int*)((byte*)previous + 216) = (int)next;
+				if (next != null)
+				{
+					*(int*)((byte*)next + 220) = (int)previous;
+				}
+			}
+			free(point);
+			return next;
+		}
+		return null;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool des(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	{
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
+		_TRACKPOINT* closest = null;
+		double minimum = 1E+09;
+		CGeometria* geometry = (CGeometria*)((byte*)library + 1248);
+		double* position = (double*)((byte*)Wtr + 6160);
+		while (point != null)
+		{
+			double distance = dss(geometry, position, (double*)((byte*)point + 8));
+			if (distance < minimum)
+			{
+				minimum = distance;
+				closest = point;
+			}
+			point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+		}
+		if (closest == null)
+		{
+			return false;
+		}
+		short* source = (short*)((byte*)closest + 56);
+		short* target = (short*)((byte*)Wtr + 6720);
+		short character;
+		do
+		{
+			character = *source++;
+			*target++ = character;
+		}
+		while (character != 0);
+		source = (short*)((byte*)closest + 116);
+		target = (short*)((byte*)Wtr + 6780);
+		do
+		{
+			character = *source++;
+			*target++ = character;
+		}
+		while (character != 0);
+		return true;
+	}
+
+	internal static unsafe int deu(CLibreriaMimefen* library, _RUTA* _Ltr)
+	{
+		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
+		int index = 0;
+		while (route != null)
+		{
+			if (route == _Ltr)
+			{
+				return index;
+			}
+			route = (_RUTA*)*(int*)((byte*)route + 13472);
+			index++;
+		}
+		return -1;
+	}
+
+	internal static unsafe _RUTA* dev(CLibreriaMimefen* library, int _indice)
+	{
+		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
+		int index = 0;
+		if (route != null)
+		{
+			while (index != _indice)
+			{
+				route = (_RUTA*)*(int*)((byte*)route + 13472);
+				index++;
+				if (route == null)
+				{
+					break;
+				}
+			}
+		}
+		return route;
+	}
+
+	internal static unsafe _TRACKPOINT* dew(CLibreriaMimefen* library, _RUTA* route, int indice)
+	{
+		if (route == null)
+		{
+			return null;
+		}
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)route + 13464);
+		int index = 0;
+		if (point != null)
+		{
+			while (index != indice)
+			{
+				index++;
+				point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+				if (point == null)
+				{
+					break;
+				}
+			}
+		}
+		return point;
+	}
+
+	internal static unsafe int dex(CLibreriaMimefen* library, _RUTA* Ltr, _TRACKPOINT* _Mtr)
+	{
+		if (_Mtr == null)
+		{
+			return -1;
+		}
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Ltr + 13464);
+		int index = 0;
+		while (point != null)
+		{
+			if (point == _Mtr)
+			{
+				return index;
+			}
+			index++;
+			point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+		}
+		return -1;
+	}
+
+	internal static unsafe _WAYPOINT* dey(CLibreriaMimefen* library, _RUTA* route, int indice)
+	{
+		if (route == null)
+		{
+			return null;
+		}
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)route + 13468);
+		int index = 0;
+		if (waypoint != null)
+		{
+			while (index != indice)
+			{
+				index++;
+				waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+				if (waypoint == null)
+				{
+					break;
+				}
+			}
+		}
+		return waypoint;
+	}
+
+	internal static unsafe int dez(CLibreriaMimefen* library, _RUTA* Ltr, _WAYPOINT* _Mtr)
+	{
+		if (_Mtr == null)
+		{
+			return -1;
+		}
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Ltr + 13468);
+		int index = 0;
+		while (waypoint != null)
+		{
+			if (waypoint == _Mtr)
+			{
+				return index;
+			}
+			index++;
+			waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+		}
+		return -1;
+	}
+
+	internal static unsafe int dfa(CLibreriaMimefen* library, _RUTA* Rtr)
+	{
+		int maximum = -10000000;
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
+		while (waypoint != null)
+		{
+			int value = *(int*)waypoint;
+			if (maximum < value)
+			{
+				maximum = value;
+			}
+			waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+		}
+		if (maximum == -10000000)
+		{
+			return 0;
+		}
+		return maximum;
+	}
+
+	internal static unsafe int dfb(CLibreriaMimefen* library)
+	{
+		int maximum = -10000000;
+		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
+		while (route != null)
+		{
+			int value = *(int*)route;
+			if (maximum < value)
+			{
+				maximum = value;
+			}
+			route = (_RUTA*)*(int*)((byte*)route + 13472);
+		}
+		if (maximum == -10000000)
+		{
+			return 0;
+		}
+		return maximum;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool dfe(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr, [MarshalAs(UnmanagedType.U1)] bool siguiente)
+	{
+		if (Rtr != null && Wtr == null)
+		{
+			int active = *(int*)((byte*)Rtr + 13420);
+			byte* entry = (byte*)Rtr + active * 512;
+			if (*(ushort*)(entry + 3180) == 0)
+			{
+				return false;
+			}
+			if (siguiente)
+			{
+				int next = active + 1;
+				if (next != 20 && *(ushort*)(entry + 3692) != 0)
+				{
+					*(int*)((byte*)Rtr + 13420) = next;
+				}
+				else
+				{
+					if (*(ushort*)((byte*)Rtr + 3180) == 0)
+					{
+						return false;
+					}
+					*(int*)((byte*)Rtr + 13420) = 0;
+				}
+				return true;
+			}
+			if (active == 0)
+			{
+				int last = 19;
+				byte* lastEntry = (byte*)Rtr + 12908;
+				while (*(ushort*)lastEntry == 0)
+				{
+					last--;
+					lastEntry -= 512;
+					if (last == 0)
+					{
+						break;
+					}
+				}
+				if (last == 0)
+				{
+					return false;
+				}
+				*(int*)((byte*)Rtr + 13420) = last;
+			}
+			else
+			{
+				*(int*)((byte*)Rtr + 13420) = active - 1;
+			}
+			return true;
+		}
+		if (Rtr == null && Wtr != null)
+		{
+			int active = *(int*)((byte*)Wtr + 6152);
+			byte* entry = (byte*)Wtr + active * 512;
+			if (*(ushort*)(entry + 1032) == 0)
+			{
+				return false;
+			}
+			if (siguiente)
+			{
+				int next = active + 1;
+				if (next != 10 && *(ushort*)(entry + 1544) != 0)
+				{
+					*(int*)((byte*)Wtr + 6152) = next;
+				}
+				else
+				{
+					if (*(ushort*)((byte*)Wtr + 1032) == 0)
+					{
+						return false;
+					}
+					*(int*)((byte*)Wtr + 6152) = 0;
+				}
+				return true;
+			}
+			if (active == 0)
+			{
+				int last = 9;
+				byte* lastEntry = (byte*)Wtr + 5640;
+				while (*(ushort*)lastEntry == 0)
+				{
+					last--;
+					lastEntry -= 512;
+					if (last == 0)
+					{
+						break;
+					}
+				}
+				if (last == 0)
+				{
+					return false;
+				}
+				*(int*)((byte*)Wtr + 6152) = last;
+			}
+			else
+			{
+				*(int*)((byte*)Wtr + 6152) = active - 1;
+			}
+			return true;
+		}
+		return false;
+	}
+
+	internal static unsafe int dff(CLibreriaMimefen* library, _RUTA* Rtr)
+	{
+		int count = 0;
+		while (count < 20 && *(ushort*)((byte*)Rtr + 3180 + count * 512) != 0)
+		{
+			count++;
+		}
+		int total = count;
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
+		while (waypoint != null)
+		{
+			count = 0;
+			while (count < 10 && *(ushort*)((byte*)waypoint + 1032 + count * 512) != 0)
+			{
+				count++;
+			}
+			total = count + total;
+			waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+		}
+		return total;
+	}
+
+	internal static unsafe int dfg(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	{
+		int count = 0;
+		if (Wtr == null)
+		{
+			while (count < 20 && *(ushort*)((byte*)Rtr + 3180 + count * 512) != 0)
+			{
+				count++;
+			}
+			return count;
+		}
+		while (count < 10 && *(ushort*)((byte*)Wtr + 1032 + count * 512) != 0)
+		{
+			count++;
+		}
+		return count;
+	}
+
+	internal static unsafe int dfh(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* _Wtr, int fotoActiva)
+	{
+		if (_Wtr == null)
+		{
+			return fotoActiva + 1;
+		}
+		int count = dfg(library, Rtr, null);
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
+		if (waypoint != null)
+		{
+			while (waypoint != _Wtr)
+			{
+				count = dfg(library, Rtr, waypoint) + count;
+				waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+				if (waypoint == null)
+				{
+					break;
+				}
+			}
+		}
+		return fotoActiva + count + 1;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool dfi(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	{
+		if (Rtr != null)
+		{
+			int active = *(int*)((byte*)Rtr + 13420);
+			if (active == 19)
+			{
+				*(short*)((byte*)Rtr + 12908) = 0;
+				*(int*)((byte*)Rtr + 13420) = *(int*)((byte*)Rtr + 13420) - 1;
+				return true;
+			}
+			byte* entry = (byte*)Rtr + active * 512;
+			if (*(ushort*)(entry + 3692) == 0)
+			{
+				*(short*)(entry + 3180) = 0;
+				active = *(int*)((byte*)Rtr + 13420);
+				if (active != 0)
+				{
+					*(int*)((byte*)Rtr + 13420) = active - 1;
+				}
+				return true;
+			}
+			for (int index = active; index < 19; index++)
+			{
+				short* source = (short*)((byte*)Rtr + 3180 + (index + 1) * 512);
+				short* target = (short*)((byte*)Rtr + 3180 + index * 512);
+				short character;
+				do
+				{
+					character = *source++;
+					*target++ = character;
+				}
+				while (character != 0);
+			}
+			*(short*)((byte*)Rtr + 12908) = 0;
+			return true;
+		}
+		if (Wtr == null)
+		{
+			return false;
+		}
+		int selected = *(int*)((byte*)Wtr + 6152);
+		if (selected == 9)
+		{
+			*(short*)((byte*)Wtr + 5640) = 0;
+			*(int*)((byte*)Wtr + 6152) = *(int*)((byte*)Wtr + 6152) - 1;
+			return true;
+		}
+		byte* photo = (byte*)Wtr + selected * 512;
+		if (*(ushort*)(photo + 1544) == 0)
+		{
+			*(short*)(photo + 1032) = 0;
+			int current = *(int*)((byte*)Wtr + 6152);
+			if (current != 0)
+			{
+				*(int*)((byte*)Wtr + 6152) = current - 1;
+			}
+			return true;
+		}
+		for (int index = selected; index < 9; index++)
+		{
+			short* source = (short*)((byte*)Wtr + 1032 + (index + 1) * 512);
+			short* target = (short*)((byte*)Wtr + 1032 + index * 512);
+			short character;
+			do
+			{
+				character = *source++;
+				*target++ = character;
+			}
+			while (character != 0);
+		}
+		*(short*)((byte*)Wtr + 5640) = 0;
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool dfj(CLibreriaMimefen* library, _RUTA* Rtr, double* min, double* max)
+	{
+		if (Rtr == null)
+		{
+			return false;
+		}
+		max[2] = -1E+11;
+		max[1] = -1E+11;
+		max[0] = -1E+11;
+		min[2] = 1E+11;
+		min[1] = 1E+11;
+		min[0] = 1E+11;
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
+		while (point != null)
+		{
+			double x = *(double*)((byte*)point + 8);
+			double y = *(double*)((byte*)point + 16);
+			double z = *(double*)((byte*)point + 48);
+			if (x < min[0])
+			{
+				min[0] = x;
+			}
+			if (y < min[1])
+			{
+				min[1] = y;
+			}
+			if (z < min[2])
+			{
+				min[2] = z;
+			}
+			if (x > max[0])
+			{
+				max[0] = x;
+			}
+			if (y > max[1])
+			{
+				max[1] = y;
+			}
+			if (z > max[2])
+			{
+				max[2] = z;
+			}
+			point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+		}
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
+		while (waypoint != null)
+		{
+			double x = *(double*)((byte*)waypoint + 6160);
+			double y = *(double*)((byte*)waypoint + 6168);
+			double z = *(double*)((byte*)waypoint + 6200);
+			if (x < min[0])
+			{
+				min[0] = x;
+			}
+			if (y < min[1])
+			{
+				min[1] = y;
+			}
+			if (z < min[2])
+			{
+				min[2] = z;
+			}
+			if (x > max[0])
+			{
+				max[0] = x;
+			}
+			if (y > max[1])
+			{
+				max[1] = y;
+			}
+			if (z > max[2])
+			{
+				max[2] = z;
+			}
+			waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+		}
+		return min[0] != 1E+11;
+	}
+
+	internal static unsafe _TRACKPOINT* dfk(CLibreriaMimefen* library, _RUTA* Rtr, double dist)
+	{
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
+		double previousDistance = 0.0;
+		double distance = 0.0;
+		CGeometria* geometry = (CGeometria*)((byte*)library + 1248);
+		while (point != null)
+		{
+			if (distance > dist || (distance + 0.001 > dist && distance - 0.001 < dist))
+			{
+				_TRACKPOINT* previous = (_TRACKPOINT*)*(int*)((byte*)point + 220);
+				if (previous != null && dist - previousDistance < distance - dist)
+				{
+					point = previous;
+				}
+				return point;
+			}
+			_TRACKPOINT* next = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+			if (next != null)
+			{
+				previousDistance = distance;
+				distance = dss(geometry, (double*)((byte*)point + 8), (double*)((byte*)next + 8)) + distance;
+			}
+			point = next;
+		}
+		return den(library, (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464));
+	}
+
+	internal static unsafe double dfm(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr, double* cota, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	{
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
+		double minimum = 1E+11;
+		double nearestDistance = 0.0;
+		double distance = 0.0;
+		*cota = 0.0;
+		CGeometria* geometry = (CGeometria*)((byte*)library + 1248);
+		double* position = (double*)((byte*)Wtr + 6160);
+		while (point != null)
+		{
+			double separation = dss(geometry, (double*)((byte*)point + 8), position);
+			if (separation < minimum)
+			{
+				minimum = separation;
+				nearestDistance = distance;
+				double elevation;
+				if (XYZ)
+				{
+					elevation = *(double*)((byte*)point + 24);
+				}
+				else
+				{
+					elevation = *(double*)((byte*)point + 48);
+				}
+				*cota = elevation;
+			}
+			_TRACKPOINT* next = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+			if (next != null)
+			{
+				distance = dss(geometry, (double*)((byte*)point + 8), (double*)((byte*)next + 8)) + distance;
+			}
+			point = next;
+		}
+		return nearestDistance;
+	}
+
+	internal static unsafe int dfo(CLibreriaMimefen* library)
+	{
+		int maximum = -100000000;
+		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
+		while (route != null)
+		{
+			int value = *(int*)((byte*)route + 13428);
+			if (maximum < value)
+			{
+				maximum = value;
+			}
+			route = (_RUTA*)*(int*)((byte*)route + 13472);
+		}
+		if (maximum == -100000000)
+		{
+			return 0;
+		}
+		return maximum;
+	}
+
+	internal static unsafe int dfp(CLibreriaMimefen* library, _TRACKPOINT* first)
+	{
+		int maximum = -100000000;
+		if (first == null)
+		{
+			return 0;
+		}
+		_TRACKPOINT* point = first;
+		do
+		{
+			int value = *(int*)((byte*)point + 180);
+			if (maximum < value)
+			{
+				maximum = value;
+			}
+			point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+		}
+		while (point != null);
+		if (maximum == -100000000)
+		{
+			maximum = 0;
+		}
+		return maximum;
+	}
+
+	internal static unsafe int dfq(CLibreriaMimefen* library, _WAYPOINT* first)
+	{
+		int maximum = -100000000;
+		if (first == null)
+		{
+			return 0;
+		}
+		_WAYPOINT* waypoint = first;
+		do
+		{
+			int value = *(int*)((byte*)waypoint + 6844);
+			if (maximum < value)
+			{
+				maximum = value;
+			}
+			waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+		}
+		while (waypoint != null);
+		if (maximum == -100000000)
+		{
+			maximum = 0;
+		}
+		return maximum;
+	}
+
+	internal static unsafe _RUTA* dfr(CLibreriaMimefen* library, _WAYPOINT* target)
+	{
+		if (target == null)
+		{
+			return null;
+		}
+		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
+		while (route != null)
+		{
+			_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)route + 13468);
+			while (waypoint != null)
+			{
+				if (waypoint == target)
+				{
+					return route;
+				}
+				waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+			}
+			route = (_RUTA*)*(int*)((byte*)route + 13472);
+		}
+		return null;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool dfv(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* _Wtr)
+	{
+		if (Rtr == null || _Wtr == null)
+		{
+			return false;
+		}
+		_WAYPOINT* added = null;
+		int identifier = dfq(library, (_WAYPOINT*)*(int*)((byte*)Rtr + 13468));
+		_WAYPOINT* candidate = _Wtr;
+		do
+		{
+			bool duplicate = false;
+			_WAYPOINT* existing = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
+			while (existing != null)
+			{
+				double candidateX = *(double*)((byte*)candidate + 6160);
+				double candidateY = *(double*)((byte*)candidate + 6168);
+				double existingX = *(double*)((byte*)existing + 6160);
+				double existingY = *(double*)((byte*)existing + 6168);
+				if (candidateX < existingX + 0.001 && candidateX > existingX - 0.001 && candidateY < existingY + 0.001 && candidateY > existingY - 0.001)
+				{
+					duplicate = true;
+					break;
+				}
+				existing = (_WAYPOINT*)*(int*)((byte*)existing + 6880);
+			}
+			if (!duplicate)
+			{
+				added = dep(library, (_WAYPOINT**)((byte*)Rtr + 13468), added, false, false, candidate);
+				*(int*)added = identifier;
+				identifier++;
+			}
+			candidate = (_WAYPOINT*)*(int*)((byte*)candidate + 6880);
+		}
+		while (candidate != null);
+		return true;
+	}
+
+	internal static unsafe double dfw(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	{
+		double minimum = 1E+12;
+		_TRACKPOINT* closest = null;
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
+		CGeometria* geometry = (CGeometria*)((byte*)library + 1248);
+		double* position = (double*)((byte*)Wtr + 6160);
+		while (point != null)
+		{
+			double distance = dss(geometry, (double*)((byte*)point + 8), position);
+			if (distance < minimum)
+			{
+				minimum = distance;
+				closest = point;
+			}
+			point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+		}
+		if (closest == null)
+		{
+			return 0.0;
+		}
+		return *(double*)((byte*)closest + 48);
+	}
+
+	internal static unsafe _RUTA* dga(CLibreriaMimefen* library, _RUTA* inicio, double* punto, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	{
+		double minimum = 1E+08;
+		_RUTA* nearest = null;
+		_RUTA* route = inicio;
+		CGeometria* geometry = (CGeometria*)((byte*)library + 1248);
+		while (route != null)
+		{
+			if (*((byte*)route + 13432) != 0)
+			{
+				_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)route + 13464);
+				while (point != null)
+				{
+					double* coordinates;
+					if (XYZ)
+					{
+						coordinates = (double*)((byte*)point + 8);
+					}
+					else
+					{
+						coordinates = (double*)((byte*)point + 32);
+					}
+					double distance = dss(geometry, coordinates, punto);
+					if (distance < minimum)
+					{
+						nearest = route;
+						minimum = distance;
+					}
+					point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+				}
+			}
+			route = (_RUTA*)*(int*)((byte*)route + 13472);
+		}
+		return nearest;
+	}
+
+	internal static unsafe ATL.fz* dge(ATL.fz* converter, sbyte* psz, uint nCodePage)
+	{
+		*(int*)converter = (int)((byte*)converter + 4);
+		dgk(converter, psz, nCodePage);
+		return converter;
+	}
+
+	internal static unsafe void dgf(ATL.fz* converter)
+	{
+		char* buffer = (char*)*(int*)converter;
+		if ((byte*)buffer != (byte*)converter + 4)
+		{
+			free(buffer);
+		}
+	}
+
+	internal static unsafe char* dgg(ATL.fz* converter)
+	{
+		return (char*)*(int*)converter;
+	}
+
+	internal static unsafe ATL.ga* dgh(ATL.ga* converter, char* psz, uint nCodePage)
+	{
+		*(int*)converter = (int)((byte*)converter + 4);
+		dgl(converter, psz, nCodePage);
+		return converter;
+	}
+
+	internal static unsafe void dgi(ATL.ga* converter)
+	{
+		sbyte* buffer = (sbyte*)*(int*)converter;
+		if ((byte*)buffer != (byte*)converter + 4)
+		{
+			free(buffer);
+		}
+	}
+
+	internal static unsafe sbyte* dgj(ATL.ga* converter)
+	{
+		return (sbyte*)*(int*)converter;
+	}
+
+	internal static unsafe void dgk(ATL.fz* converter, sbyte* psz, uint nCodePage)
+	{
+		if (psz == null)
+		{
+			*(int*)converter = 0;
+			return;
+		}
+		int length = lstrlenA(psz) + 1;
+		dgm((char**)converter, length, (char*)((byte*)converter + 4), 128);
+		if (MultiByteToWideChar(nCodePage, 0u, psz, length, (char*)*(int*)converter, length) == 0)
+		{
+			if (GetLastError() == 122u)
+			{
+				int required = MultiByteToWideChar(nCodePage, 0u, psz, length, null, 0);
+				dgm((char**)converter, required, (char*)((byte*)converter + 4), 128);
+				if (MultiByteToWideChar(nCodePage, 0u, psz, length, (char*)*(int*)converter, required) != 0)
+				{
+					return;
+				}
+			}
+			ddq();
+		}
+	}
+
+	internal static unsafe void dgl(ATL.ga* converter, char* psz, uint nConvertCodePage)
+	{
+		if (psz == null)
+		{
+			*(int*)converter = 0;
+			return;
+		}
+		int length = lstrlenW(psz) + 1;
+		int size = length << 2;
+		dgn((sbyte**)converter, size, (sbyte*)((byte*)converter + 4), 128);
+		if (WideCharToMultiByte(nConvertCodePage, 0u, psz, length, (sbyte*)*(int*)converter, size, null, null) == 0)
+		{
+			if (GetLastError() == 122u)
+			{
+				size = WideCharToMultiByte(nConvertCodePage, 0u, psz, length, null, 0, null, null);
+				dgn((sbyte**)converter, size, (sbyte*)((byte*)converter + 4), 128);
+				if (WideCharToMultiByte(nConvertCodePage, 0u, psz, length, (sbyte*)*(int*)converter, size, null, null) != 0)
+				{
+					return;
+				}
+			}
+			ddq();
+		}
+	}
+}

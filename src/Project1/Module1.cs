@@ -1,0 +1,580 @@
+using Infragistics.Win.UltraWinGrid;
+using Microsoft.VisualC.MFC;
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Windows.Forms;
+using Mimefen;
+
+internal partial class Module1
+{
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
+  public static extern unsafe char* edq(ATL.bm* p0);
+
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
+  public static extern unsafe CWnd* eea(CWnd* p0, int p1);
+
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
+  public static extern unsafe void eeb(CWnd* p0, char* p1);
+
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
+  public static extern unsafe int ehm(CWnd* p0);
+
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
+  public static extern unsafe IUnknown* ejv(CWnd* p0);
+
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
+  public static extern void AfxThrowNotSupportedException();
+
+  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe void ekp(ATL.bm* p0);
+
+  [SuppressUnmanagedCodeSecurity]
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
+  public static extern unsafe int EnableMenuItem(HMENU__* p0, uint p1, uint p2);
+
+  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
+  [SuppressUnmanagedCodeSecurity]
+  public static extern unsafe uint CheckMenuItem(HMENU__* p0, uint p1, uint p2);
+
+  internal static unsafe void dpa(CMimefenDlg* dlg, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
+  {
+    Module1.ehm((CWnd*) dlg);
+    if ((int) nIndex == 3)
+    {
+      int check1 = *((byte*) dlg + 22200) != 0 ? 8 : 0;
+      Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32811U, (uint) check1);
+      int check2 = *((byte*) dlg + 22200) != 0 ? 0 : 8;
+      uint nIDCheck = 32812;
+      uint flags = (uint) check2;
+      Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDCheck, flags);
+    }
+    else
+    {
+      if ((int) nIndex == 4)
+      {
+        int check1 = *((byte*) dlg + 7716) != 0 ? 8 : 0;
+        uint flags1 = (uint) check1;
+        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32833U, flags1);
+        int check2 = *((byte*) dlg + 7717) != 0 ? 8 : 0;
+        uint nIDCheck = 32834;
+        uint flags2 = (uint) check2;
+        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDCheck, flags2);
+        int check3 = *((byte*) dlg + 7718) != 0 ? 8 : 0;
+        uint flags3 = (uint) check3;
+        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32836U, flags3);
+        int enable1 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32834U, (uint) enable1);
+        int enable2 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        uint nIDEnable1 = 32836;
+        uint enableFlags2 = (uint) enable2;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable1, enableFlags2);
+        int enable3 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        uint nIDEnable2 = 32835;
+        uint enableFlags3 = (uint) enable3;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable2, enableFlags3);
+        int enable4 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        uint nIDEnable3 = 32838;
+        uint enableFlags4 = (uint) enable4;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable3, enableFlags4);
+        int enable5 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        uint nIDEnable4 = 32839;
+        uint enableFlags5 = (uint) enable5;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable4, enableFlags5);
+        int enable6 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        uint nIDEnable5 = 32840;
+        uint enableFlags6 = (uint) enable6;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable5, enableFlags6);
+        int enable7 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32856U, (uint) enable7);
+      }
+      else
+      {
+        if ((int) nIndex != 5)
+          return;
+        int check1 = *((byte*) dlg + 28625) != 0 ? 8 : 0;
+        uint flags1 = (uint) check1;
+        Module1.dmj(pPopupMenu, 32819U, flags1);
+        int check2 = *((byte*) dlg + 28632) != 0 ? 8 : 0;
+        uint nIDCheck = 32827;
+        uint flags2 = (uint) check2;
+        Module1.dmj(pPopupMenu, nIDCheck, flags2);
+      }
+    }
+  }
+
+  internal static unsafe void dpc(CMimefenDlg* dlg) => Module1.dpb(dlg, true);
+
+  internal static unsafe void dpd(CMimefenDlg* dlg) => Module1.dpb(dlg, false);
+
+  internal static unsafe void dpf(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool borrar)
+  {
+    if (borrar)
+    {
+      Module1.ekp((ATL.bm*) ((byte*) dlg + 28596));
+    }
+    else
+    {
+      CMimefenDlg* texto = (CMimefenDlg*) ((byte*) dlg + 28596);
+      Module1.LeeString((ATL.bj*) texto, uint.MaxValue);
+      CWnd* control = Module1.eea((CWnd*) dlg, 18300);
+      Module1.eeb(control, Module1.edq((ATL.bm*) texto));
+    }
+  }
+
+  internal static unsafe void dpp(CMimefenDlg* dlg, uint nID, int lParam)
+  {
+    if ((int) nID == 61536)
+      *((sbyte*) dlg + 28641) = (sbyte) 1;
+    Module1.ehm((CWnd*) dlg);
+  }
+
+  internal static unsafe int dpw(CMimefenDlg* dlg, _DEFECTODATOSTOPOGRAFICOS* ddt)
+  {
+    double width = *((double*) ddt + 3) - *((double*) ddt + 1);
+    if (width <= 0.0)
+      return 0;
+    double height = *((double*) ddt + 4) - *((double*) ddt + 2);
+    if (height <= 0.0)
+      return 0;
+    double factor = *((byte*) ddt + 53) != 0 ? (double) *((int*) ddt + 14) : 1.0;
+    switch (*(int*) ddt)
+    {
+      case 1:
+        double step1 = factor * 0.0008333333333333333;
+        return (int) (width / step1 * height / step1);
+      case 2:
+        double step2 = factor * 0.0002777777777777778;
+        return (int) (width / step2 * height / step2);
+      default:
+        return 0;
+    }
+  }
+
+  internal static unsafe void dqa(CMimefenDlg* dlg)
+  {
+    Module1.dpf(dlg, true);
+    int visible = *((byte*) dlg + 7716) == 0 ? 1 : 0;
+    *((sbyte*) dlg + 7716) = (sbyte) visible;
+    Module1.dqf(dlg, true, *(int*) ((byte*) dlg + 28064));
+    if (*((byte*) dlg + 7716) == 0)
+      Module1.dvc((CMDTVar*) ((byte*) dlg + 27304));
+    CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
+    Control map = null;
+    if (mapSite != null)
+      map = Module1.dcm(mapSite);
+    ((GMapMimefen) map).DibujarGMapRutas(false);
+  }
+
+  internal static unsafe void dqb(CMimefenDlg* dlg)
+  {
+    Module1.dpf(dlg, true);
+    int visible = *((byte*) dlg + 7717) == 0 ? 1 : 0;
+    *((sbyte*) dlg + 7717) = (sbyte) visible;
+    CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
+    Control map = null;
+    if (mapSite != null)
+      map = Module1.dcm(mapSite);
+    ((GMapMimefen) map).DibujarGMapRutas(false);
+  }
+
+  internal static unsafe void dqc(CMimefenDlg* dlg)
+  {
+    Module1.dpf(dlg, true);
+    int visible = *((byte*) dlg + 7718) == 0 ? 1 : 0;
+    *((sbyte*) dlg + 7718) = (sbyte) visible;
+    CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
+    Control map = null;
+    if (mapSite != null)
+      map = Module1.dcm(mapSite);
+    ((GMapMimefen) map).DibujarGMapRutas(false);
+  }
+
+  internal static unsafe int dqu(CMimefenDlg* dlg, uint wParam, int lParam)
+  {
+    switch (wParam)
+    {
+      case 0:
+      {
+        CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
+        Control map = null;
+        if (mapSite != null)
+          map = Module1.dcm(mapSite);
+        if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0)
+        {
+          ib* tableSite = (ib*) ((byte*) dlg + 116);
+          Module1.drd(tableSite).ActualizarGMapMimefen = false;
+          Module1.drd(tableSite).ultraGrid1.Selected.Rows.Clear();
+          CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
+          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, *(int*) ((byte*) dlg + 28064)));
+          row = row.ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows.GetRowWithListIndex(Module1.dez(libreria, *(int*) ((byte*) dlg + 28064), lParam));
+          row.Activated = true;
+          row.Selected = true;
+        }
+        break;
+      }
+      case 1:
+      {
+        CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
+        Control map = null;
+        if (mapSite != null)
+          map = Module1.dcm(mapSite);
+        if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0)
+        {
+          ib* tableSite = (ib*) ((byte*) dlg + 116);
+          Module1.drd(tableSite).ActualizarGMapMimefen = false;
+          Module1.drd(tableSite).ultraGrid1.Selected.Rows.Clear();
+          CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
+          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, *(int*) ((byte*) dlg + 28064)));
+          row = row.ChildBands["Trackpoints"].Rows[0].ChildBands["tps"].Rows.GetRowWithListIndex(Module1.dex(libreria, *(int*) ((byte*) dlg + 28064), lParam));
+          row.Activated = true;
+          row.Selected = true;
+        }
+        break;
+      }
+      case 2:
+      {
+        *((sbyte*) dlg + 28625) = (sbyte) 0;
+        *(int*) ((byte*) dlg + 28628) = 0;
+        CWinFormsControlSite* toolBarSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1460);
+        Control toolBar = null;
+        if (toolBarSite != null)
+          toolBar = Module1.dcm(toolBarSite);
+        ((ToolBarMimefen) toolBar).buttonProfile.Checked = false;
+        break;
+      }
+    }
+    return 0;
+  }
+
+  internal static unsafe int dqw(CMimefenDlg* dlg, uint wParam, int lParam)
+  {
+    CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
+    Control map = null;
+    if (mapSite != null)
+      map = Module1.dcm(mapSite);
+    if (((GMapMimefen) map).modoEdicion != 0 && wParam != 11U)
+      return 0;
+    switch (wParam - 1U)
+    {
+      case 0:
+        Module1.dne(dlg);
+        break;
+      case 1:
+        Module1.dpg(dlg);
+        break;
+      case 2:
+        Module1.dqx(dlg);
+        break;
+      case 3:
+        Module1.dof(dlg);
+        break;
+      case 4:
+        Module1.dnx(dlg);
+        break;
+      case 5:
+        Module1.dnz(dlg);
+        break;
+      case 6:
+        Module1.dny(dlg);
+        break;
+      case 7:
+        Module1.dps(dlg);
+        break;
+      case 8:
+        Module1.dnw(dlg);
+        break;
+      case 9:
+        Module1.dph(dlg);
+        break;
+      case 10:
+        Module1.dpo(dlg);
+        break;
+    }
+    return 0;
+  }
+
+  internal static unsafe void dqz(CMimefenDlg* dlg) => Module1.dqy(dlg, 0U);
+
+  internal static unsafe void dra(CMimefenDlg* dlg) => Module1.dqy(dlg, 1U);
+
+  internal static unsafe void drb(CMimefenDlg* dlg) => Module1.dqy(dlg, 2U);
+
+  internal static unsafe TableMimefen drd(ib* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (TableMimefen) control;
+  }
+
+  internal static unsafe GMapMimefen drg(ie* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (GMapMimefen) control;
+  }
+
+  internal static unsafe ToolBarMimefen dri(ig* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (ToolBarMimefen) control;
+  }
+
+  internal static unsafe void drj(
+    CDataExchange* pDX,
+    int nIDC,
+    ib* control)
+  {
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.drr(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+  }
+
+  internal static unsafe void drk(
+    CDataExchange* pDX,
+    int nIDC,
+    ic* control)
+  {
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.drs(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+  }
+
+  internal static unsafe void drl(
+    CDataExchange* pDX,
+    int nIDC,
+    ie* control)
+  {
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.drt(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+  }
+
+  internal static unsafe void drm(
+    CDataExchange* pDX,
+    int nIDC,
+    ig* control)
+  {
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.dru(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+      Module1.AfxThrowNotSupportedException();
+  }
+
+  internal static unsafe HWND__* drv(ib* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (HWND__*) control.Handle.ToPointer();
+  }
+
+  internal static unsafe HWND__* drw(ic* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (HWND__*) control.Handle.ToPointer();
+  }
+
+  internal static unsafe HWND__* drx(ie* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (HWND__*) control.Handle.ToPointer();
+  }
+
+  internal static unsafe HWND__* dry(ig* site)
+  {
+    CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
+    Control control = null;
+    if (formsControlSitePtr != null)
+      control = Module1.dcm(formsControlSitePtr);
+    return (HWND__*) control.Handle.ToPointer();
+  }
+
+  internal static unsafe double dsp(CGeometria* geometria, double* vertex, double* first, double* second)
+  {
+    double opposite = Module1.dss(geometria, first, second);
+    double toSecond = Module1.dss(geometria, vertex, second);
+    double toFirst = Module1.dss(geometria, vertex, first);
+    double angle;
+    if (opposite < 0.001 || toSecond < 0.001 || toFirst < 0.001)
+    {
+      angle = 0.0;
+    }
+    else
+    {
+      double cosine = (toSecond * toSecond + toFirst * toFirst - opposite * opposite) / (2.0 * toSecond * toFirst);
+      angle = Math.Acos(cosine) * 200.0 / (Math.Acos(0.0) * 2.0);
+    }
+    return angle;
+  }
+
+  internal static unsafe double dsq(CGeometria* geometria, double* from, double* to)
+  {
+    double bearing;
+    if (*((double*) to + 1) != *((double*) from + 1))
+    {
+      double ratio = (*to - *from) / (*((double*) to + 1) - *((double*) from + 1));
+      double angle = Math.Atan(ratio) * 200.0;
+      double halfPi = Math.Acos(0.0);
+      bearing = angle / (halfPi * 2.0);
+      double corrected;
+      if (*from > *to)
+      {
+        corrected = *((double*) from + 1) > *((double*) to + 1) ? bearing + 200.0 : bearing + 400.0;
+      }
+      else
+      {
+        corrected = *((double*) from + 1) > *((double*) to + 1) ? bearing + 200.0 : bearing;
+      }
+      bearing = corrected;
+    }
+    else
+    {
+      bearing = *from > *to ? 300.0 : 100.0;
+    }
+    if (bearing >= 399.99999999)
+      bearing = 0.0;
+    return bearing;
+  }
+
+  internal static unsafe void dsr(
+    CGeometria* geometria,
+    double* result,
+    double* origin,
+    double D,
+    double Ang)
+  {
+    double offsetX = Math.Abs(D) * Math.Sin(Ang * (Math.Acos(0.0) * 2.0) / 200.0);
+    *result = *origin + offsetX;
+    double offsetY = Math.Abs(D) * Math.Cos(Ang * (Math.Acos(0.0) * 2.0) / 200.0);
+    *(result + 1) = *(origin + 1) + offsetY;
+  }
+
+  internal static unsafe double dss(CGeometria* geometria, double* from, double* to)
+  {
+    double squared = (*to - *from) * (*to - *from) + (*(to + 1) - *(from + 1)) * (*(to + 1) - *(from + 1));
+    return Math.Sqrt(squared);
+  }
+
+  internal static unsafe double dst(CGeometria* geometria, double* from, double* to)
+  {
+    double squared = (*to - *from) * (*to - *from) + (*(to + 1) - *(from + 1)) * (*(to + 1) - *(from + 1)) + (*(to + 2) - *(from + 2)) * (*(to + 2) - *(from + 2));
+    return Math.Sqrt(squared);
+  }
+
+  internal static unsafe double dsu(
+    CGeometria* geometria,
+    double* lineStart,
+    double* lineEnd,
+    double x,
+    double y)
+  {
+    double dx;
+    double dy = *(lineEnd + 1) - *(lineStart + 1);
+    dx = *lineStart - *lineEnd;
+    double constant = -(*lineStart * dy + *(lineStart + 1) * dx);
+    double normSquared = dy * dy + dx * dx;
+    double numerator = dy * x + dx * y + constant;
+    double norm = Math.Sqrt(dy * dy + dx * dx);
+    return !(normSquared == 0.0) ? numerator / norm : 0.0;
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool dsw(
+    CGeometria* geometria,
+    double* center,
+    double radius,
+    double* point,
+    double precision)
+  {
+    double distance = Module1.dss(geometria, center, point);
+    int onCircle;
+    if (distance + precision > Math.Abs(radius) && distance - precision < Math.Abs(radius))
+      onCircle = 1;
+    else
+      onCircle = 0;
+    return onCircle != 0;
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool dsx(
+    CGeometria* geometria,
+    double* start,
+    double* end,
+    double* point,
+    double precision)
+  {
+    if ((int) Module1.dsy(geometria, start, end, point, precision) == 0)
+      return false;
+    double toStart = Module1.dss(geometria, point, start);
+    double toEnd = Module1.dss(geometria, point, end);
+    double length = Module1.dss(geometria, start, end);
+    return toStart + toEnd + precision > length && toStart + toEnd - precision < length;
+  }
+
+  internal static unsafe sbyte dsy(
+    CGeometria* geometria,
+    double* start,
+    double* end,
+    double* point,
+    double precision)
+  {
+    double coefA = *(end + 1) - *(start + 1);
+    double coefB = -(*end - *start);
+    double coefC = *start * (*(end + 1) - *(start + 1)) - *(start + 1) * (*end - *start);
+    return Math.Abs(coefA * *point + coefB * *(point + 1) - coefC) < precision ? (sbyte) 1 : (sbyte) 0;
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool dsz(
+    CGeometria* geometria,
+    double* start1,
+    double* end1,
+    double* start2,
+    double* end2,
+    double* intersection)
+  {
+    *intersection = 0.0;
+    *(intersection + 1) = 0.0;
+    *(intersection + 2) = 0.0;
+    double coefA1 = *(end1 + 1) - *(start1 + 1);
+    double coefA2 = *(end2 + 1) - *(start2 + 1);
+    double coefB1 = -(*end1 - *start1);
+    double coefB2 = -(*end2 - *start2);
+    double coefC1 = *start1 * (*(end1 + 1) - *(start1 + 1)) - *(start1 + 1) * (*end1 - *start1);
+    double coefC2 = *start2 * (*(end2 + 1) - *(start2 + 1)) - *(start2 + 1) * (*end2 - *start2);
+    double determinant = coefA1 * coefB2 - coefB1 * coefA2;
+    if (determinant + 0.001 > 0.0 && determinant - 0.001 < 0.0)
+      return false;
+    *intersection = (coefC1 * coefB2 - coefB1 * coefC2) / determinant;
+    *(intersection + 1) = (coefA1 * coefC2 - coefC1 * coefA2) / determinant;
+    *(intersection + 2) = 0.0;
+    return true;
+  }
+}

@@ -1,0 +1,847 @@
+using System;
+
+internal partial class Module1 {
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _LINEAS** line) {
+        _LINEAS* actual = (_LINEAS*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _LINEAS* siguiente = (_LINEAS*)*(int*)((IntPtr)actual + 24);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _TRIANGULOS** line) {
+        _TRIANGULOS* actual = (_TRIANGULOS*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _TRIANGULOS* siguiente = (_TRIANGULOS*)*(int*)((IntPtr)actual + 28);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _HAZ** line) {
+        _HAZ* actual = (_HAZ*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _HAZ* siguiente = (_HAZ*)*(int*)((IntPtr)actual + 16);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _HAZPUNTOS** line) {
+        _HAZPUNTOS* actual = (_HAZPUNTOS*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _HAZPUNTOS* siguiente = (_HAZPUNTOS*)*(int*)((IntPtr)actual + 4);
+            dvd(mdt, (_HAZ**)actual);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _LINEASROTURA** line) {
+        _LINEASROTURA* actual = (_LINEASROTURA*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _LINEASROTURA* siguiente = (_LINEASROTURA*)*(int*)((IntPtr)actual + 264);
+            dvd(mdt, (_LINEAS**)((IntPtr)actual + 260));
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _CONTORNOS** line) {
+        _CONTORNOS* actual = (_CONTORNOS*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _CONTORNOS* siguiente = (_CONTORNOS*)*(int*)((IntPtr)actual + 264);
+            dvd(mdt, (_PUNTOS**)((IntPtr)actual + 260), true);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _CURVASNIVEL** line) {
+        _CURVASNIVEL* actual = (_CURVASNIVEL*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _CURVASNIVEL* siguiente = (_CURVASNIVEL*)*(int*)((IntPtr)actual + 16);
+            dvd(mdt, (_PUNTOS**)((IntPtr)actual + 12), true);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvd(CMDTVar* mdt, _TRIANGULOSROTURA** line) {
+        _TRIANGULOSROTURA* actual = (_TRIANGULOSROTURA*)*(int*)line;
+        bool result;
+        while (actual != null) {
+            _TRIANGULOSROTURA* siguiente = (_TRIANGULOSROTURA*)*(int*)((IntPtr)actual + 16);
+            free((void*)actual);
+            actual = siguiente;
+        }
+        *(int*)line = 0;
+        result = true;
+        return result;
+    }
+    internal static unsafe int dve(CMDTVar* mdt, _PUNTOS* head) {
+        int count = 0;
+        for (; head != null; head = (_PUNTOS*)*(int*)((IntPtr)head + 32), count++) ;
+        int result = count;
+        return result;
+    }
+    internal static unsafe int dve(CMDTVar* mdt, _LINEAS* head) {
+        int count = 0;
+        for (; head != null; head = (_LINEAS*)*(int*)((IntPtr)head + 24), count++) ;
+        int result = count;
+        return result;
+    }
+    internal static unsafe int dve(CMDTVar* mdt, _TRIANGULOS* head) {
+        int count = 0;
+        for (; head != null; head = (_TRIANGULOS*)*(int*)((IntPtr)head + 28), count++) ;
+        int result = count;
+        return result;
+    }
+    internal static unsafe int dve(CMDTVar* mdt, _LINEASROTURA* head) {
+        int count = 0;
+        for (; head != null; head = (_LINEASROTURA*)*(int*)((IntPtr)head + 264), count++) ;
+        int result = count;
+        return result;
+    }
+    internal static unsafe int dve(CMDTVar* mdt, _CONTORNOS* head) {
+        int count = 0;
+        for (; head != null; head = (_CONTORNOS*)*(int*)((IntPtr)head + 264), count++) ;
+        int result = count;
+        return result;
+    }
+    internal static unsafe int dve(CMDTVar* mdt, _CURVASNIVEL* head) {
+        int count = 0;
+        for (; head != null; head = (_CURVASNIVEL*)*(int*)((IntPtr)head + 16), count++) ;
+        int result = count;
+        return result;
+    }
+    internal static unsafe _HAZ* dvg(CMDTVar* mdt, _HAZ* grid) {
+        _HAZ* hazActual;
+        _HAZ* hazSiguiente;
+        _HAZ* haz2;
+
+        _HAZ* l_pAnterior;
+        _HAZ* l_pSiguiente;
+
+        _HAZ* result;
+
+        if (grid == null) {
+            result = null;
+        } else {
+            hazActual = grid;
+            hazActual = (_HAZ*)*(int*)((IntPtr)hazActual + 16); // siguiente
+            while (hazActual != null) {
+                hazSiguiente = (_HAZ*)*(int*)((IntPtr)hazActual + 16); // siguiente
+
+                for (haz2 = grid; (IntPtr)haz2 != (IntPtr)hazSiguiente; haz2 = (_HAZ*)*(int*)((IntPtr)haz2 + 16) /* siguiente */) {
+                    if (*(double*)((IntPtr)hazActual + 8) < *(double*)((IntPtr)haz2 + 8)) {
+                        break;
+                    }
+                }
+
+                if ((IntPtr)haz2 != (IntPtr)hazSiguiente) {
+                    // extraer
+                    l_pAnterior = (_HAZ*)*(int*)((IntPtr)hazActual + 20);
+                    l_pSiguiente = (_HAZ*)*(int*)((IntPtr)hazActual + 16);
+                    *(int*)((IntPtr)l_pAnterior + 16) = (int)l_pSiguiente; // anterior->siguiente
+                    if (l_pSiguiente != null) {
+                        *(int*)((IntPtr)l_pSiguiente + 20) = (int)l_pAnterior; // siguiente->anterior
+                    }
+                    // insertar
+                    l_pAnterior = (_HAZ*)*(int*)((IntPtr)haz2 + 20);
+                    *(int*)((IntPtr)hazActual + 16) = (int)haz2; // siguiente
+                    *(int*)((IntPtr)hazActual + 20) = (int)l_pAnterior; // anterior
+                    *(int*)((IntPtr)haz2 + 20) = (int)hazActual; // anterior
+                    if ((IntPtr)haz2 == (IntPtr)grid) {
+                        grid = hazActual;
+                    } else {
+                        *(int*)((IntPtr)l_pAnterior + 16) = (int)hazActual; // anterior->siguiente
+                    }
+                }
+
+                hazActual = hazSiguiente;
+            }
+
+            result = grid;
+        }
+
+        return result;
+    }
+    internal static unsafe _PUNTOS* dvj(CMDTVar* mdt, _PUNTOS* head) {
+        _PUNTOS* lineaActual, result;
+
+        if (head == null) {
+            result = null;
+        } else {
+            lineaActual = head;
+            while (*(int*)((IntPtr)lineaActual + 32) != 0) {
+                lineaActual = (_PUNTOS*)*(int*)((IntPtr)lineaActual + 32); // siguiente
+            }
+
+            result = lineaActual;
+        }
+        return result;
+    }
+    internal static unsafe _LINEAS* dvj(CMDTVar* mdt, _LINEAS* head) {
+        _LINEAS* lineaActual, result;
+
+        if (head == null) {
+            result = null;
+        } else {
+            lineaActual = head;
+            while (*(int*)((IntPtr)lineaActual + 24) != 0) {
+                lineaActual = (_LINEAS*)*(int*)((IntPtr)lineaActual + 24); // siguiente
+            }
+
+            result = lineaActual;
+        }
+        return result;
+    }
+    internal static unsafe _TRIANGULOS* dvj(CMDTVar* mdt, _TRIANGULOS* head) {
+        _TRIANGULOS* lineaActual, result;
+
+        if (head == null) {
+            result = null;
+        } else {
+            lineaActual = head;
+            while (*(int*)((IntPtr)lineaActual + 28) != 0) {
+                lineaActual = (_TRIANGULOS*)*(int*)((IntPtr)lineaActual + 28); // siguiente
+            }
+
+            result = lineaActual;
+        }
+        return result;
+    }
+    internal static unsafe _CURVASNIVEL* dvj(CMDTVar* mdt, _CURVASNIVEL* head) {
+        _CURVASNIVEL* indiceActual, result;
+
+        if (head == null) {
+            result = null;
+        } else {
+            indiceActual = head;
+            while (*(int*)((IntPtr)indiceActual + 16) != 0) {
+                indiceActual = (_CURVASNIVEL*)*(int*)((IntPtr)indiceActual + 16);
+            }
+
+            result = indiceActual;
+        }
+        return result;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dvk(CMDTVar* mdt, _PUNTOS** head) {
+        _PUNTOS* l_pPunto = dvj(mdt, (_PUNTOS*)*(int*)head);
+        *(int*)head = (int)l_pPunto;
+        while (l_pPunto != null) {
+            _PUNTOS* l_pPuntoDelete;
+
+            l_pPuntoDelete = l_pPunto;
+            l_pPunto = (_PUNTOS*)*(int*)((IntPtr)l_pPunto + 36); // anterior
+            *(int*)((IntPtr)l_pPuntoDelete + 36) = *(int*)((IntPtr)l_pPuntoDelete + 32); // anterior = siguiente
+            *(int*)((IntPtr)l_pPuntoDelete + 32) = (int)l_pPunto; // siguiente = anterior
+        }
+
+        return true;
+    }
+    internal static unsafe _PUNTOS* dvl(CMDTVar* mdt, _PUNTOS** head, _PUNTOS* punto) {
+        _PUNTOS* anterior, siguiente, result;
+
+        if (*(int*)head == 0 || punto == null) {
+            result = null;
+        } else {
+            anterior = (_PUNTOS*)*(int*)((IntPtr)punto + 36); // anterior
+            siguiente = (_PUNTOS*)*(int*)((IntPtr)punto + 32); // siguiente
+            if (anterior == null) {
+                *(int*)head = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 36) = 0;
+                }
+            } else {
+                // anterior->siguiente
+                *(int*)((IntPtr)anterior + 32) = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 36) = (int)anterior;
+                }
+            }
+            free((void*)punto);
+            result = siguiente;
+        }
+        return result;
+    }
+    internal static unsafe _LINEAS* dvl(CMDTVar* mdt, _LINEAS** head, _LINEAS* line) {
+        _LINEAS* anterior, siguiente, result;
+
+        if (*(int*)head == 0 || line == null) {
+            result = null;
+        } else {
+            anterior = (_LINEAS*)*(int*)((IntPtr)line + 28); // anterior
+            siguiente = (_LINEAS*)*(int*)((IntPtr)line + 24); // siguiente
+            if (anterior == null) {
+                *(int*)head = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 28) = 0;
+                }
+            } else {
+                // anterior->siguiente
+                *(int*)((IntPtr)anterior + 24) = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 28) = (int)anterior;
+                }
+            }
+            free((void*)line);
+            result = siguiente;
+        }
+        return result;
+    }
+    internal static unsafe _TRIANGULOS* dvl(CMDTVar* mdt, _TRIANGULOS** head, _TRIANGULOS* triangulo) {
+        _TRIANGULOS* anterior, siguiente, result;
+
+        if (*(int*)head == 0 || triangulo == null) {
+            result = null;
+        } else {
+            anterior = (_TRIANGULOS*)*(int*)((IntPtr)triangulo + 32); // anterior
+            siguiente = (_TRIANGULOS*)*(int*)((IntPtr)triangulo + 28); // siguiente
+            if (anterior == null) {
+                *(int*)head = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 32) = 0;
+                }
+            } else {
+                // anterior->siguiente
+                *(int*)((IntPtr)anterior + 28) = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 32) = (int)anterior;
+                }
+            }
+            free((void*)triangulo);
+            result = siguiente;
+        }
+        return result;
+    }
+    internal static unsafe _CONTORNOS* dvl(CMDTVar* mdt, _CONTORNOS** head, _CONTORNOS* contorno) {
+        _CONTORNOS* anterior, siguiente, result;
+
+        if (*(int*)head == 0 || contorno == null) {
+            result = null;
+        } else {
+            anterior = (_CONTORNOS*)*(int*)((IntPtr)contorno + 268); // anterior
+            siguiente = (_CONTORNOS*)*(int*)((IntPtr)contorno + 264); // siguiente
+            if (anterior == null) {
+                *(int*)head = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 268) = 0;
+                }
+            } else {
+                // anterior->siguiente
+                *(int*)((IntPtr)anterior + 264) = (int)siguiente;
+                if (siguiente != null) {
+                    // siguiente->anterior
+                    *(int*)((IntPtr)siguiente + 268) = (int)anterior;
+                }
+            }
+            free((void*)contorno);
+            result = siguiente;
+        }
+        return result;
+    }
+    internal static unsafe CFechaHora* dvu(CFechaHora* fecha) {
+        return fecha;
+    }
+
+    internal static unsafe void dvv(CFechaHora* fecha) {
+    }
+    internal static unsafe int dwc(libreria* lib, Planta** planta) {
+        Planta* l_pPlantaActual = (Planta*)*(int*)planta;
+        while (l_pPlantaActual != null) {
+            Planta* l_pPlantaSiguiente;
+
+            l_pPlantaSiguiente = (Planta*)*(int*)((IntPtr)l_pPlantaActual + 104); // siguiente
+
+            free((void*)l_pPlantaActual);
+            l_pPlantaActual = l_pPlantaSiguiente;
+        }
+
+        *(int*)planta = 0;
+        return 5100;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dwk(CLeerLineaFichero* reader, sbyte* line) {
+        sbyte c = 0;
+        sbyte* p = line;
+        bool result;
+        while (c != 10 && c != -1) {
+            c = (sbyte)fgetc(*(int*)((IntPtr)reader + 4));
+            if (feof(*(int*)((IntPtr)reader + 4)) != 0) {   // EOF 
+                break;
+            }
+            switch (c) {
+                case 10:
+                case 12:
+                case 13:
+                case 0:
+                    break;
+                default:
+                    *p++ = c;
+                    break;
+            }
+            if (ferror(*(int*)((IntPtr)reader + 4)) != 0) {
+                result = false;
+                return result;
+            }
+        }
+        *p = 0;
+        result = true;
+        return result;
+    }
+    internal static unsafe void dwl(void* p) {
+        if (p != null) {
+            emm(p);
+        }
+    }
+    internal static unsafe _CADENA* dwr(_CADENA* cadena) {
+        *(int*)cadena = 0;
+        *(int*)((IntPtr)cadena + 4) = 0;
+        *(int*)((IntPtr)cadena + 8) = 0;
+        *(int*)((IntPtr)cadena + 12) = 0;
+        return cadena;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool dwv(CFicheroIdioma* idioma) {
+        // Remove everything
+        _CADENA* p = (_CADENA*)*(int*)((IntPtr)idioma + 8);
+        bool result;
+        while (p != null) {
+            _CADENA* q = (_CADENA*)*(int*)((IntPtr)p + 8);
+            delete((void*)p);
+            p = q;
+        }
+
+        *(int*)((IntPtr)idioma + 8) = 0;
+        result = true;
+        return result;
+    }
+    internal static unsafe _CADENA* dwx(CFicheroIdioma* idioma, _CADENA* inicio) {
+        _CADENA* cadenaActual, result;
+
+        if (inicio == null) {
+            result = null;
+        } else {
+            cadenaActual = inicio;
+            while (*(int*)((IntPtr)cadenaActual + 8) != 0) {
+                cadenaActual = (_CADENA*)*(int*)((IntPtr)cadenaActual + 8); // siguiente
+            }
+
+            result = cadenaActual;
+        }
+        return result;
+    }
+    internal static unsafe char* dwy(CFicheroIdioma* idioma, char* p, char* st) {
+        char* destino = st;
+        while (*p != '\r' && *p != '\n'
+            && ((int)p - *(int*)((IntPtr)idioma + 4) >> 1) < *(int*)((IntPtr)idioma + 12)
+            && ((int)destino - (int)st >> 1) < 499) {
+            *destino = *p;
+            p++;
+            destino++;
+        }
+        *destino = '\0';
+        if (*p == '\n' && ((int)p - *(int*)((IntPtr)idioma + 4) >> 1) < *(int*)((IntPtr)idioma + 12)) {
+            p++;
+        }
+        if (*p == '\r' && ((int)p - *(int*)((IntPtr)idioma + 4) >> 1) < *(int*)((IntPtr)idioma + 12)) {
+            p++;
+        }
+        if (*p == '\n' && ((int)p - *(int*)((IntPtr)idioma + 4) >> 1) < *(int*)((IntPtr)idioma + 12)) {
+            p++;
+        }
+        char* result;
+        if (*st != '\0' && ((int)destino - (int)st >> 1) < 499) {
+            result = p;
+        } else {
+            result = null;
+        }
+        return result;
+    }
+    internal static unsafe void dxe(AcRxObject* obj) {
+    }
+    internal static unsafe void dxg(AcRxEventReactor* reactor) {
+    }
+    internal static unsafe void dxh(AcEditorReactor* reactor) {
+    }
+    internal static unsafe _DEFECTOCREARKMLPUNTOS* dxq(_DEFECTOCREARKMLPUNTOS* destino, _DEFECTOCREARKMLPUNTOS* origen) {
+        *(int*)((IntPtr)destino + 1544) = *(int*)((IntPtr)origen + 1544);
+        *(int*)((IntPtr)destino + 1548) = *(int*)((IntPtr)origen + 1548);
+        *(int*)((IntPtr)destino + 1536) = *(int*)((IntPtr)origen + 1536);
+        *(int*)((IntPtr)destino + 1540) = *(int*)((IntPtr)origen + 1540);
+        *(int*)((IntPtr)destino + 1552) = *(int*)((IntPtr)origen + 1552);
+        *(int*)((IntPtr)destino + 1556) = *(int*)((IntPtr)origen + 1556);
+        *(byte*)((IntPtr)destino + 1592) = *(byte*)((IntPtr)origen + 1592);
+        short* cadenaOrigen = (short*)origen;
+        short* cadenaDestino = (short*)destino;
+        short caracter;
+        do {
+            caracter = *cadenaOrigen++;
+            *cadenaDestino++ = caracter;
+        } while (caracter != 0);
+        *(double*)((IntPtr)destino + 1600) = *(double*)((IntPtr)origen + 1600);
+        *(double*)((IntPtr)destino + 1608) = *(double*)((IntPtr)origen + 1608);
+        *(double*)((IntPtr)destino + 1616) = *(double*)((IntPtr)origen + 1616);
+        *(double*)((IntPtr)destino + 1624) = *(double*)((IntPtr)origen + 1624);
+        *(byte*)((IntPtr)destino + 1632) = *(byte*)((IntPtr)origen + 1632);
+        cadenaOrigen = (short*)((IntPtr)origen + 512);
+        cadenaDestino = (short*)((IntPtr)destino + 512);
+        do {
+            caracter = *cadenaOrigen++;
+            *cadenaDestino++ = caracter;
+        } while (caracter != 0);
+        cadenaOrigen = (short*)((IntPtr)origen + 1024);
+        cadenaDestino = (short*)((IntPtr)destino + 1024);
+        do {
+            caracter = *cadenaOrigen++;
+            *cadenaDestino++ = caracter;
+        } while (caracter != 0);
+        *(double*)((IntPtr)destino + 1560) = *(double*)((IntPtr)origen + 1560);
+        *(double*)((IntPtr)destino + 1568) = *(double*)((IntPtr)origen + 1568);
+        *(double*)((IntPtr)destino + 1576) = *(double*)((IntPtr)origen + 1576);
+        *(double*)((IntPtr)destino + 1584) = *(double*)((IntPtr)origen + 1584);
+        return destino;
+    }
+    internal static unsafe _DEFECTOCREARKMLTRIANGULACION* dxr(_DEFECTOCREARKMLTRIANGULACION* destino, _DEFECTOCREARKMLTRIANGULACION* origen) {
+        *(int*)((IntPtr)destino + 512) = *(int*)((IntPtr)origen + 512);
+        *(int*)((IntPtr)destino + 516) = *(int*)((IntPtr)origen + 516);
+        *(int*)((IntPtr)destino + 520) = *(int*)((IntPtr)origen + 520);
+        *(int*)((IntPtr)destino + 524) = *(int*)((IntPtr)origen + 524);
+        *(int*)((IntPtr)destino + 528) = *(int*)((IntPtr)origen + 528);
+        *(byte*)((IntPtr)destino + 532) = *(byte*)((IntPtr)origen + 532);
+        short* cadenaOrigen = (short*)origen;
+        short* cadenaDestino = (short*)destino;
+        short caracter;
+        do {
+            caracter = *cadenaOrigen++;
+            *cadenaDestino++ = caracter;
+        } while (caracter != 0);
+        *(double*)((IntPtr)destino + 536) = *(double*)((IntPtr)origen + 536);
+        *(double*)((IntPtr)destino + 544) = *(double*)((IntPtr)origen + 544);
+        *(double*)((IntPtr)destino + 552) = *(double*)((IntPtr)origen + 552);
+        *(double*)((IntPtr)destino + 560) = *(double*)((IntPtr)origen + 560);
+        *(byte*)((IntPtr)destino + 568) = *(byte*)((IntPtr)origen + 568);
+        return destino;
+    }
+    internal static unsafe _DEFECTOCREARKMLCURVADO* dxs(_DEFECTOCREARKMLCURVADO* destino, _DEFECTOCREARKMLCURVADO* origen) {
+        *(int*)((IntPtr)destino + 512) = *(int*)((IntPtr)origen + 512);
+        *(int*)((IntPtr)destino + 516) = *(int*)((IntPtr)origen + 516);
+        *(int*)((IntPtr)destino + 520) = *(int*)((IntPtr)origen + 520);
+        *(int*)((IntPtr)destino + 524) = *(int*)((IntPtr)origen + 524);
+        *(int*)((IntPtr)destino + 528) = *(int*)((IntPtr)origen + 528);
+        *(int*)((IntPtr)destino + 532) = *(int*)((IntPtr)origen + 532);
+        *(byte*)((IntPtr)destino + 536) = *(byte*)((IntPtr)origen + 536);
+        *(byte*)((IntPtr)destino + 537) = *(byte*)((IntPtr)origen + 537);
+        short* cadenaOrigen = (short*)origen;
+        short* cadenaDestino = (short*)destino;
+        short caracter;
+        do {
+            caracter = *cadenaOrigen++;
+            *cadenaDestino++ = caracter;
+        } while (caracter != 0);
+        *(double*)((IntPtr)destino + 544) = *(double*)((IntPtr)origen + 544);
+        *(double*)((IntPtr)destino + 552) = *(double*)((IntPtr)origen + 552);
+        *(double*)((IntPtr)destino + 560) = *(double*)((IntPtr)origen + 560);
+        *(int*)((IntPtr)destino + 568) = *(int*)((IntPtr)origen + 568);
+        *(double*)((IntPtr)destino + 576) = *(double*)((IntPtr)origen + 576);
+        *(byte*)((IntPtr)destino + 584) = *(byte*)((IntPtr)origen + 584);
+        return destino;
+    }
+    internal static unsafe void dyh(jo* array) {
+        dyv((js*)array);
+    }
+    internal static unsafe void dyi(jp* array) {
+        dyy((jt*)array);
+    }
+    internal static unsafe void dyl(jq* array) {
+        if (*(int*)array != 0) {
+            egp(*(int*)array);
+        }
+    }
+    internal static unsafe jq* dym(jq* array, int newSize) {
+        if (newSize > *(int*)((IntPtr)array + 4)) {
+            int growBy;
+            if ((uint)(*(int*)((IntPtr)array + 4) * 16) < 65536u) {
+                growBy = *(int*)((IntPtr)array + 4);
+            } else {
+                growBy = 4096;
+            }
+            if (growBy <= *(int*)((IntPtr)array + 12)) {
+                growBy = *(int*)((IntPtr)array + 12);
+            }
+            int newCapacity = *(int*)((IntPtr)array + 4) + growBy;
+            if (newSize > newCapacity) {
+                newCapacity = newSize;
+            }
+            dyn(array, newCapacity);
+        }
+        *(int*)((IntPtr)array + 8) = newSize >= 0 ? newSize : 0;
+        return array;
+    }
+    internal static unsafe void dyp(dj* array) {
+        if (*(int*)array != 0) {
+            egp(*(int*)array);
+        }
+    }
+    internal static unsafe dj* dyq(dj* array, int newSize) {
+        if (newSize > *(int*)((IntPtr)array + 4)) {
+            int growBy;
+            if ((uint)(*(int*)((IntPtr)array + 4) * 24) < 65536u) {
+                growBy = *(int*)((IntPtr)array + 4);
+            } else {
+                growBy = 2730;
+            }
+            if (growBy <= *(int*)((IntPtr)array + 12)) {
+                growBy = *(int*)((IntPtr)array + 12);
+            }
+            int newCapacity = *(int*)((IntPtr)array + 4) + growBy;
+            if (newSize > newCapacity) {
+                newCapacity = newSize;
+            }
+            dzd(array, newCapacity);
+        }
+        *(int*)((IntPtr)array + 8) = newSize >= 0 ? newSize : 0;
+        return array;
+    }
+    internal static unsafe jr* dyr(jr* array, int initPhysicalLength, int initGrowLength) {
+        *(int*)array = 0;
+        *(int*)((IntPtr)array + 4) = initPhysicalLength;
+        *(int*)((IntPtr)array + 8) = 0;
+        *(int*)((IntPtr)array + 12) = initGrowLength;
+        if (*(int*)((IntPtr)array + 4) > 0) {
+            uint count = (uint)(*(int*)((IntPtr)array + 4));
+            uint bytes;
+            if (count <= 536870911u) {
+                bytes = count * 8u;
+            } else {
+                bytes = uint.MaxValue;
+            }
+            double* data = (double*)ets(bytes);
+            *(int*)array = (int)data;
+            if (*(int*)array == 0) {
+                *(int*)((IntPtr)array + 4) = 0;
+            }
+        }
+        return array;
+    }
+    internal static unsafe void dys(jr* array) {
+        if (*(int*)array != 0) {
+            egp(*(int*)array);
+        }
+    }
+    internal static unsafe jr* dyt(jr* array, int newSize) {
+        if (newSize > *(int*)((IntPtr)array + 4)) {
+            int growBy;
+            if ((uint)(*(int*)((IntPtr)array + 4) * 8) < 65536u) {
+                growBy = *(int*)((IntPtr)array + 4);
+            } else {
+                growBy = 8192;
+            }
+            if (growBy <= *(int*)((IntPtr)array + 12)) {
+                growBy = *(int*)((IntPtr)array + 12);
+            }
+            int newCapacity = *(int*)((IntPtr)array + 4) + growBy;
+            if (newSize > newCapacity) {
+                newCapacity = newSize;
+            }
+            dyu(array, newCapacity);
+        }
+        *(int*)((IntPtr)array + 8) = newSize >= 0 ? newSize : 0;
+        return array;
+    }
+    internal static unsafe CRuntimeClass* dzo() {
+        return efz();
+    }
+    internal static unsafe void dzt(CLibMensajes* dialog, CDataExchange* pDX) {
+        cnw((CWnd*)dialog, pDX);
+        DDX_Text(pDX, 51300, (ATL.bj*)((IntPtr)dialog + 116));
+        DDV_MaxChars(pDX, (ATL.bj*)((IntPtr)dialog + 116), 500);
+        DDX_Text(pDX, 51301, (ATL.bj*)((IntPtr)dialog + 120));
+        DDV_MaxChars(pDX, (ATL.bj*)((IntPtr)dialog + 120), 100);
+    }
+    internal static unsafe AFX_MSGMAP* dzu(CLibMensajes* dialog) {
+        return dzv();
+    }
+    internal static unsafe int dzy(CLibMensajes* dialog) {
+        egd((CDialog*)dialog);
+        LibTraducirVentana((CDialog*)dialog);
+        return 1;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool eas(CMalla* malla, double xMin, double yMin, double xMax, double yMax) {
+        _MGRID* l_pGrid;
+        int l_nNumGrids = *(int*)((IntPtr)malla + 8);
+        if (l_nNumGrids > 0) {
+            if (l_nNumGrids > 3) {
+                return false;
+            }
+            l_pGrid = (_MGRID*)*(int*)((IntPtr)malla + 12);
+            while (l_pGrid != null) {
+                if (xMin + 0.0001 > *(double*)((IntPtr)l_pGrid + 8)                             // pGrid->x
+                    && xMin - 0.0001 < *(double*)((IntPtr)l_pGrid + 8) && yMin + 0.0001 > *(double*)((IntPtr)l_pGrid + 16)    // pGrid->y
+                    && yMin - 0.0001 < *(double*)((IntPtr)l_pGrid + 16)) {
+                    return true;
+                }
+                l_pGrid = (_MGRID*)*(int*)((IntPtr)l_pGrid + 1084);
+            }
+        }
+
+        return false;
+    }
+    internal static unsafe _MGRID* eat(CMalla* malla, _MGRID* pGrid) {
+        _MGRID* l_pGrid = pGrid;
+        while (l_pGrid != null && *(int*)((IntPtr)l_pGrid + 1084) != 0) {
+            l_pGrid = (_MGRID*)*(int*)((IntPtr)l_pGrid + 1084); // pGrid->siguiente
+        }
+        return l_pGrid;
+    }
+    internal static unsafe int eau(CMalla* malla) {
+        int l_Count = 0;
+        _MGRID* l_pGrid = (_MGRID*)*(int*)((IntPtr)malla + 12);
+        while (l_pGrid != null) {
+            l_pGrid = (_MGRID*)*(int*)((IntPtr)l_pGrid + 1084);
+            l_Count++;
+        }
+        return l_Count;
+    }
+    internal static unsafe int eav(CMalla* malla) {
+        int l_Count = 0;
+        _MGRID* l_pGrid = (_MGRID*)*(int*)((IntPtr)malla + 12);
+        while (l_pGrid != null) {
+            l_Count += *(int*)((IntPtr)l_pGrid + 1068) * *(int*)((IntPtr)l_pGrid + 1072);
+            l_pGrid = (_MGRID*)*(int*)((IntPtr)l_pGrid + 1084);
+        }
+        return l_Count;
+    }
+    internal static unsafe double ebc(CPMath* math, double* p1, double* p2) {
+        double dAzimuth, dDeltaX, dDeltaY, dAbsX, dAbsY, dTg;
+        dDeltaX = *p2 - *p1;
+        dAbsX = Math.Abs(dDeltaX);
+        dDeltaY = *(double*)((IntPtr)p2 + 8) - *(double*)((IntPtr)p1 + 8);
+        dAbsY = Math.Abs(dDeltaY);
+        if (dAbsX + dAbsY == 0) {
+            dTg = 0;
+        } else {
+            dTg = dDeltaY / (dAbsX + dAbsY);
+        }
+
+        dAzimuth = dTg;
+
+        if (dDeltaX < 0) {
+            dAzimuth = 2 - dAzimuth;
+        } else if (dDeltaY < 0) {
+            dAzimuth = 4 + dAzimuth;
+        }
+        return dAzimuth * 90;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool ebd(CPMath* math, d.iq* pgon, int numverts, double vX, double vY) {
+        d.iq* p;
+        d.iq* q;
+        double v;
+        int n;
+        bool oddNodes;
+        int x;
+        int ov;
+        v = vY;
+        q = (d.iq*)((IntPtr)pgon + (numverts - 1) * 16); // last vertex; each vertex holds x and y as doubles
+        int l_identificadorOn;
+        if (*(double*)((IntPtr)q + 8) >= v) {
+            l_identificadorOn = 1;
+        } else {
+            l_identificadorOn = 0;
+        }
+        p = pgon;
+        for (n = numverts + 1, oddNodes = false; --n != 0;) {
+            if (*(double*)((IntPtr)p + 8) >= v) {
+                x = 1;
+            } else {
+                x = 0;
+            }
+            ov = x;
+            if (l_identificadorOn != ov) {
+                if ((*(double*)((IntPtr)p + 8) - v) * (*(double*)q - *(double*)p) >= (*(double*)p - vX) * (*(double*)((IntPtr)q + 8) - *(double*)((IntPtr)p + 8))) {
+                    x = 1;
+                } else {
+                    x = 0;
+                }
+                if (x == ov) {
+                    if (!oddNodes) {
+                        x = 1;
+                    } else {
+                        x = 0;
+                    }
+                    oddNodes = x != 0;
+                }
+            }
+            l_identificadorOn = ov;
+            q = p;
+            p = (d.iq*)((IntPtr)p + 16);
+        }
+        return oddNodes;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool ebh(CPuntoProp* puntoProp) {
+        _PUNTOPROP* siguente;
+        _PUNTOPROP* l_pPuntoProp = (_PUNTOPROP*)*(int*)((IntPtr)puntoProp + 4); // m_pPuntos
+        bool result;
+        while (l_pPuntoProp != null) {
+            siguente = (_PUNTOPROP*)*(int*)((IntPtr)l_pPuntoProp + 296); // siguiente
+            ecn((CPunto*)((IntPtr)l_pPuntoProp + 24));
+            delete((void*)l_pPuntoProp);
+
+            l_pPuntoProp = siguente;
+        }
+
+        *(int*)((IntPtr)puntoProp + 4) = 0;
+        result = true;
+        return result;
+    }
+    internal static unsafe _PUNTOPROP* ebi(CPuntoProp* puntoProp, _PUNTOPROP* p) {
+        _PUNTOPROP* l_pPunto = p;
+        while (l_pPunto != null && *(int*)((IntPtr)l_pPunto + 296) != 0) {
+            l_pPunto = (_PUNTOPROP*)*(int*)((IntPtr)l_pPunto + 296); // l_pPunto->siguiente
+        }
+        return l_pPunto;
+    }
+}
