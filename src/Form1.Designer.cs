@@ -18,6 +18,12 @@ namespace Mimefen {
         public System.Windows.Forms.ToolStripButton buttonExit;
         private System.ComponentModel.Container components = null;
 
+        public unsafe ToolBarEditTrails() {
+            Abuelo = null;
+            Papa = null;
+            this.InitializeComponent();
+        }
+
         private void DisposeComponents()  {
             var container1 = components;
             if (container1 != null) {

@@ -50,6 +50,116 @@ internal partial class Module1
 		return last;
 	}
 
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool del(CLibreriaMimefen* library, _TRACKPOINT** head)
+	{
+		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)head;
+		while (point != null)
+		{
+			_TRACKPOINT* next = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+			free(point);
+			point = next;
+		}
+		*(int*)head = 0;
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool del(CLibreriaMimefen* library, _WAYPOINT** head)
+	{
+		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)head;
+		while (waypoint != null)
+		{
+			_WAYPOINT* next = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
+			free(waypoint);
+			waypoint = next;
+		}
+		*(int*)head = 0;
+		return true;
+	}
+
+	internal static unsafe _WAYPOINT* dep(CLibreriaMimefen* library, _WAYPOINT** head, _WAYPOINT* referencia, [MarshalAs(UnmanagedType.U1)] bool insertar, [MarshalAs(UnmanagedType.U1)] bool seleccionado, _WAYPOINT* origen)
+	{
+		_WAYPOINT* nuevo = (_WAYPOINT*)@new(6888u);
+		if (nuevo == null)
+		{
+			return null;
+		}
+		if (origen != null)
+		{
+			for (int index = 0; index < 6880; index++)
+			{
+				*((byte*)nuevo + index) = *((byte*)origen + index);
+			}
+		}
+		*(int*)((byte*)nuevo + 6156) = seleccionado ? 1 : 0;
+		if (*(int*)head == 0)
+		{
+			*(int*)head = (int)nuevo;
+			return nuevo;
+		}
+		if (referencia == null)
+		{
+			referencia = den(library, (_WAYPOINT*)*(int*)head);
+		}
+		_WAYPOINT* next = (_WAYPOINT*)*(int*)((byte*)referencia + 6880);
+		if (insertar)
+		{
+			_WAYPOINT* previous = (_WAYPOINT*)*(int*)((byte*)referencia + 6884);
+			if (previous == null)
+			{
+				*(int*)head = (int)nuevo;
+			}
+			else
+			{
+				*(int*)((byte*)previous + 6880) = (int)nuevo;
+			}
+			*(int*)((byte*)nuevo + 6884) = (int)previous;
+			*(int*)((byte*)nuevo + 6880) = (int)referencia;
+			*(int*)((byte*)referencia + 6884) = (int)nuevo;
+			return nuevo;
+		}
+		*(int*)((byte*)referencia + 6880) = (int)nuevo;
+		*(int*)((byte*)nuevo + 6884) = (int)referencia;
+		*(int*)((byte*)nuevo + 6880) = (int)next;
+		if (next != null)
+		{
+			*(int*)((byte*)next + 6884) = (int)nuevo;
+		}
+		return nuevo;
+	}
+
+	internal static unsafe int dfn(CLibreriaMimefen* library, double lng, double lat, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	{
+		double minimum = 1E+08;
+		_TRACKPOINT* nearest = null;
+		double* punto = stackalloc double[2];
+		punto[0] = lng;
+		punto[1] = lat;
+		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
+		CGeometria* geometry = (CGeometria*)((byte*)library + 1248);
+		while (route != null)
+		{
+			if (*((byte*)route + 13432) != 0)
+			{
+				_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)route + 13464);
+				while (point != null)
+				{
+					double* coordinates = XYZ ? (double*)((byte*)point + 8) : (double*)((byte*)point + 32);
+					double distance = dss(geometry, coordinates, punto);
+					if (distance < minimum)
+					{
+						nearest = point;
+						minimum = distance;
+					}
+					point = (_TRACKPOINT*)*(int*)((byte*)point + 216);
+				}
+			}
+			route = (_RUTA*)*(int*)((byte*)route + 13472);
+		}
+		return (int)nearest;
+	}
+
 	internal static unsafe _RUTA* deo(CLibreriaMimefen* library, _RUTA** head, _RUTA* route)
 	{
 		if (*(int*)head != 0 && route != null)

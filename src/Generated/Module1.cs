@@ -6,21 +6,6 @@ using Microsoft.VisualC;
 
 internal partial class Module1
 {
-	[DllImport("*", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public unsafe extern static void delete(void* p0);
-	
-	[DllImport("*", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public unsafe extern static void free(void* p0);
-	
-	[DllImport("*", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public unsafe extern static CRuntimeClass* evl();
-	
 	internal static unsafe short BorrarPerfill(CPerfill* perfill, _PERFILL** inicio)
 	{
 		_PERFILL* perFill = *inicio;
@@ -282,6 +267,19 @@ internal partial class Module1
 		*(double*)((nint)destino + 224 + 0 * 8) = *(double*)((nint)origen + 224 + 0 * 8);
 		*(double*)((nint)destino + 224 + 1 * 8) = *(double*)((nint)origen + 224 + 1 * 8);
 		return destino;
+	}
+	
+	internal static unsafe void Clear_Punto(CPunto* punto)
+	{
+		for (int i = 0; i < 272; i++)
+		{
+			*(byte*)((nint)punto + i) = 0;
+		}
+	}
+	
+	internal static unsafe void ecn(CPunto* punto)
+	{
+		Clear_Punto(punto);
 	}
 	
 	internal static unsafe short BorrarLineas(CLineas* lineas, _LINEASS** inicio)

@@ -338,5 +338,25 @@ namespace Mimefen
 				base.Dispose(false);
 			}
 		}
+		
+		public unsafe void DibujarGMapRutas([MarshalAs(UnmanagedType.U1)] bool ajustar)
+		{
+			throw new NotImplementedException("issue 6");
+		}
+		
+		public unsafe void seleccionarWayPoint(GMapMarker item)
+		{
+			throw new NotImplementedException("issue 11");
+		}
+		
+		private unsafe void gMapControl1_MouseClick(object sender, MouseEventArgs e)
+		{
+			throw new NotImplementedException("issue 11");
+		}
+		
+		private unsafe void gMapControl1_MouseMove(object sender, MouseEventArgs e)
+		{
+			throw new NotImplementedException("issue 11");
+		}
 	}
 }

@@ -10,6 +10,7 @@ using Infragistics.Win.UltraWinGrid.ExcelExport;
 using Infragistics.Win.UltraWinGrid.DocumentExport;
 using Infragistics.Documents.Report;
 using Infragistics.Shared;
+using Appearance = Infragistics.Win.Appearance;
 
 namespace Mimefen
 {
@@ -1138,6 +1139,30 @@ namespace Mimefen
                 }
             }
             else base.Dispose(false);
+        }
+            public void ultraDataSource1_CellDataRequested(object sender, CellDataRequestedEventArgs e)
+        {
+            throw new NotImplementedException("issue 6");
+        }
+
+        public void ultraDataSource1_CellDataUpdated(object sender, CellDataUpdatedEventArgs e)
+        {
+            throw new NotImplementedException("issue 6");
+        }
+
+        public void ultraGrid1_InitializeLayout(object sender, InitializeLayoutEventArgs e)
+        {
+            throw new NotImplementedException("issue 6");
+        }
+
+        public void ultraGrid1_ClickCell(object sender, ClickCellEventArgs e)
+        {
+            throw new NotImplementedException("issue 6");
+        }
+
+        public void ultraGrid1_DragDrop(object sender, DragEventArgs e)
+        {
+            throw new NotImplementedException("issue 9");
         }
     }
 }

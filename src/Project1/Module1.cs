@@ -1,5 +1,4 @@
 using Infragistics.Win.UltraWinGrid;
-using Microsoft.VisualC.MFC;
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -9,51 +8,6 @@ using Mimefen;
 
 internal partial class Module1
 {
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [SuppressUnmanagedCodeSecurity]
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
-  public static extern unsafe char* edq(ATL.bm* p0);
-
-  [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
-  public static extern unsafe CWnd* eea(CWnd* p0, int p1);
-
-  [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
-  public static extern unsafe void eeb(CWnd* p0, char* p1);
-
-  [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
-  public static extern unsafe int ehm(CWnd* p0);
-
-  [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
-  public static extern unsafe IUnknown* ejv(CWnd* p0);
-
-  [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
-  public static extern void AfxThrowNotSupportedException();
-
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "", SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void ekp(ATL.bm* p0);
-
-  [SuppressUnmanagedCodeSecurity]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
-  public static extern unsafe int EnableMenuItem(HMENU__* p0, uint p1, uint p2);
-
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [DllImport("", CallingConvention = CallingConvention.StdCall, EntryPoint = "", SetLastError = true)]
-  [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe uint CheckMenuItem(HMENU__* p0, uint p1, uint p2);
-
   internal static unsafe void dpa(CMimefenDlg* dlg, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
   {
     Module1.ehm((CWnd*) dlg);
@@ -223,8 +177,8 @@ internal partial class Module1
           Module1.drd(tableSite).ActualizarGMapMimefen = false;
           Module1.drd(tableSite).ultraGrid1.Selected.Rows.Clear();
           CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
-          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, *(int*) ((byte*) dlg + 28064)));
-          row = row.ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows.GetRowWithListIndex(Module1.dez(libreria, *(int*) ((byte*) dlg + 28064), lParam));
+          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064)));
+          row = row.ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows.GetRowWithListIndex(Module1.dez(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064), (_WAYPOINT*) lParam));
           row.Activated = true;
           row.Selected = true;
         }
@@ -242,8 +196,8 @@ internal partial class Module1
           Module1.drd(tableSite).ActualizarGMapMimefen = false;
           Module1.drd(tableSite).ultraGrid1.Selected.Rows.Clear();
           CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
-          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, *(int*) ((byte*) dlg + 28064)));
-          row = row.ChildBands["Trackpoints"].Rows[0].ChildBands["tps"].Rows.GetRowWithListIndex(Module1.dex(libreria, *(int*) ((byte*) dlg + 28064), lParam));
+          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064)));
+          row = row.ChildBands["Trackpoints"].Rows[0].ChildBands["tps"].Rows.GetRowWithListIndex(Module1.dex(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam));
           row.Activated = true;
           row.Selected = true;
         }
@@ -577,4 +531,36 @@ internal partial class Module1
     *(intersection + 2) = 0.0;
     return true;
   }
+
+
+  internal static unsafe void dne(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
+
+  internal static unsafe void dpg(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
+
+  internal static unsafe void dqx(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
+
+  internal static unsafe void dof(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
+
+  internal static unsafe void dnx(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
+
+  internal static unsafe void dnz(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
+
+  internal static unsafe void dny(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
+
+  internal static unsafe void dps(CMimefenDlg* dlg) => throw new NotImplementedException("issue 9");
+
+  internal static unsafe void dnw(CMimefenDlg* dlg) => throw new NotImplementedException("issue 9");
+
+  internal static unsafe void dph(CMimefenDlg* dlg) => throw new NotImplementedException("issue 10");
+
+  internal static unsafe void dpo(CMimefenDlg* dlg) => throw new NotImplementedException("issue 11");
+
+  internal static unsafe void dpb(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool valor) => throw new NotImplementedException("issue 6");
+
+  internal static unsafe void dqy(CMimefenDlg* dlg, uint tipo) => throw new NotImplementedException("issue 8");
+
+  internal static unsafe void dqf(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool ajustar, int ruta) => throw new NotImplementedException("issue 6");
+
+  [STAThread]
+  internal static void Main() => throw new NotImplementedException("issue 6");
 }

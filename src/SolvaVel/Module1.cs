@@ -702,6 +702,9 @@ internal partial class Module1 {
     internal static unsafe AFX_MSGMAP* dzu(CLibMensajes* dialog) {
         return dzv();
     }
+    internal static unsafe void LibTraducirVentana(CDialog* dialog) {
+        throw new NotImplementedException("issue 5");
+    }
     internal static unsafe int dzy(CLibMensajes* dialog) {
         egd((CDialog*)dialog);
         LibTraducirVentana((CDialog*)dialog);

@@ -2,13 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security;
 
-namespace ediTrail
-{
-    internal static partial class Module1
+    internal partial class Module1
     {
-        [SuppressUnmanagedCodeSecurity, DllImport("kernel32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-        public static extern unsafe void free(void* p0);
-
 
         internal static unsafe short dti(CGeometria* a, double* b, double c, double e, double* l, double* n)
         {
@@ -694,6 +689,59 @@ namespace ediTrail
             return l;
         }
 
+        internal static unsafe bool dui(CMDT* a, _TRIANGULOS** lista, void* progreso)
+        {
+            _TRIANGULOS* actual;
+            _TRIANGULOS* siguiente;
+            _TRIANGULOS* posicion;
+            _TRIANGULOS* anterior;
+            if (*lista == null)
+            {
+                return false;
+            }
+            actual = (*lista)->next;
+            while (actual != null)
+            {
+                siguiente = actual->next;
+                posicion = *lista;
+                while (posicion != actual && ClaveTriangulo(posicion) <= ClaveTriangulo(actual))
+                {
+                    posicion = posicion->next;
+                }
+                if (posicion != actual)
+                {
+                    anterior = (_TRIANGULOS*)*(int*)((IntPtr)actual + 32);
+                    anterior->next = siguiente;
+                    if (siguiente != null)
+                    {
+                        *(int*)((IntPtr)siguiente + 32) = (int)anterior;
+                    }
+                    anterior = (_TRIANGULOS*)*(int*)((IntPtr)posicion + 32);
+                    actual->next = posicion;
+                    *(int*)((IntPtr)actual + 32) = (int)anterior;
+                    *(int*)((IntPtr)posicion + 32) = (int)actual;
+                    if (anterior == null)
+                    {
+                        *lista = actual;
+                    }
+                    else
+                    {
+                        anterior->next = actual;
+                    }
+                }
+                actual = siguiente;
+            }
+            return true;
+        }
+
+        // the order of dui: the two first vertices without their order, then the third
+        private static unsafe decimal ClaveTriangulo(_TRIANGULOS* t)
+        {
+            uint b = (uint)t->vertice1;
+            uint c = (uint)t->vertice2;
+            return (decimal)Math.Min(b, c) * 18446744073709551616m + (decimal)Math.Max(b, c) * 4294967296m + (uint)t->vertice3;
+        }
+
         internal static unsafe bool duu(CMDT* a)
         {
             _TRIANGULOS* b;
@@ -965,4 +1013,3 @@ namespace ediTrail
             return p;
         }
     }
-}

@@ -16,6 +16,13 @@ namespace Mimefen
         public System.Windows.Forms.ToolStripButton buttonProfile;
         public System.Windows.Forms.ToolStripButton buttonMapEdition;
         private System.ComponentModel.Container components = null;
+
+        public unsafe ToolBarMimefen()
+        {
+            Papa = null;
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Limpiar los recursos que se estén utilizando.
         /// </summary>
