@@ -1121,4 +1121,23 @@ internal partial class Module1
 			ddq();
 		}
 	}
+
+	internal static unsafe string LeerTexto(void* bloque, int offset)
+	{
+		return new string((char*)((byte*)bloque + offset));
+	}
+
+	internal static unsafe void EscribirTexto(void* bloque, int offset, string texto, int maximo)
+	{
+		char* destino = (char*)((byte*)bloque + offset);
+		int index = 0;
+		if (texto != null)
+		{
+			for (; index < texto.Length && index < maximo - 1; index++)
+			{
+				destino[index] = texto[index];
+			}
+		}
+		destino[index] = '\0';
+	}
 }

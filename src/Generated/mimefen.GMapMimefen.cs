@@ -339,9 +339,58 @@ namespace Mimefen
 			}
 		}
 		
+		// Dibuja las rutas de la librería (las seleccionadas en rojo), sus waypoints como marcas verdes (rojas
+		// si están seleccionados) y sus track points seleccionados; las opciones del diálogo +7716 (rutas),
+		// +7717 (waypoints) y +7718 (todos los track points) deciden qué se ve. ajustar: el mapa se ajusta a las rutas.
 		public unsafe void DibujarGMapRutas([MarshalAs(UnmanagedType.U1)] bool ajustar)
 		{
-			throw new NotImplementedException("issue 6");
+			gMapControl1.Overlays.Clear();
+			routeOverlay = new GMapOverlay(gMapControl1, "Rutas");
+			markOverlay = new GMapOverlay(gMapControl1, "WayPoints");
+			double minLat = 90.0, maxLat = -90.0, minLng = 180.0, maxLng = -180.0;
+			for (_RUTA* ruta = lib->Primera; ruta != null; ruta = ruta->Siguiente)
+			{
+				List<PointLatLng> puntos = new List<PointLatLng>();
+				for (_TRACKPOINT* tp = ruta->TrackPoints; tp != null; tp = tp->Siguiente)
+				{
+					PointLatLng punto = new PointLatLng(*(double*)((nint)tp + 40), *(double*)((nint)tp + 32));
+					puntos.Add(punto);
+					minLat = Math.Min(minLat, punto.Lat);
+					maxLat = Math.Max(maxLat, punto.Lat);
+					minLng = Math.Min(minLng, punto.Lng);
+					maxLng = Math.Max(maxLng, punto.Lng);
+					if (*(byte*)((nint)Papa + 7716) != 0 && (tp->TP_Seleccionado != 0 || *(byte*)((nint)Papa + 7718) != 0))
+					{
+						GMapMarker marca = tp->TP_Seleccionado != 0 ? (GMapMarker)new GMapMarkerGoogleRed(punto) : new GMapMarkerGoogleGreen(punto);
+						marca.ToolTipText = "Track point " + *(int*)((nint)tp + 180);
+						markOverlay.Markers.Add(marca);
+					}
+				}
+				if (*(byte*)((nint)Papa + 7716) != 0)
+				{
+					GMapRoute linea = new GMapRoute(puntos, Module1.LeerTexto(ruta, 4));
+					linea.Stroke = new Pen(ruta->RUTA_Seleccionada != 0 ? Color.Red : Color.Blue, ruta->RUTA_Seleccionada != 0 ? 4f : 3f);
+					routeOverlay.Routes.Add(linea);
+				}
+				for (_WAYPOINT* wp = ruta->WayPoints; wp != null; wp = wp->Siguiente)
+				{
+					PointLatLng punto = new PointLatLng(*(double*)((nint)wp + 6192), *(double*)((nint)wp + 6184));
+					if (*(byte*)((nint)Papa + 7717) != 0)
+					{
+						GMapMarker marca = wp->WP_Seleccionado != 0 ? (GMapMarker)new GMapMarkerGoogleRed(punto) : new GMapMarkerGoogleGreen(punto);
+						marca.ToolTipText = Module1.LeerTexto(wp, 4);
+						markOverlay.Markers.Add(marca);
+					}
+				}
+			}
+			gMapControl1.Overlays.Add(routeOverlay);
+			gMapControl1.Overlays.Add(markOverlay);
+			if (ajustar && minLat <= maxLat)
+			{
+				gMapControl1.SetZoomToFitRect(new RectLatLng(maxLat, minLng, maxLng - minLng, maxLat - minLat));
+			}
+			CalculaUnPixelGeograficas();
+			gMapControl1.Refresh();
 		}
 		
 		public unsafe void seleccionarWayPoint(GMapMarker item)
@@ -351,12 +400,14 @@ namespace Mimefen
 		
 		private unsafe void gMapControl1_MouseClick(object sender, MouseEventArgs e)
 		{
-			throw new NotImplementedException("issue 11");
+			if (modoEdicion != 0)
+				throw new NotImplementedException("issue 11");
 		}
 		
 		private unsafe void gMapControl1_MouseMove(object sender, MouseEventArgs e)
 		{
-			throw new NotImplementedException("issue 11");
+			if (modoEdicion != 0)
+				throw new NotImplementedException("issue 11");
 		}
 	}
 }

@@ -1140,24 +1140,200 @@ namespace Mimefen
             }
             else base.Dispose(false);
         }
-            public void ultraDataSource1_CellDataRequested(object sender, CellDataRequestedEventArgs e)
+            private System.Collections.Generic.Dictionary<string, Bitmap> miniaturas = new System.Collections.Generic.Dictionary<string, Bitmap>();
+
+        private Bitmap Miniatura(string fichero)
         {
-            throw new NotImplementedException("issue 6");
+            Bitmap miniatura;
+            if (fichero.Length == 0 || !System.IO.File.Exists(fichero))
+                return null;
+            if (!this.miniaturas.TryGetValue(fichero, out miniatura))
+            {
+                using (Image imagen = Image.FromFile(fichero))
+                    miniatura = new Bitmap(imagen, 64, Math.Max(1, 64 * imagen.Height / Math.Max(1, imagen.Width)));
+                this.miniaturas[fichero] = miniatura;
+            }
+            return miniatura;
+        }
+
+        private static object Fecha(string fecha, string hora)
+        {
+            DateTime valor;
+            if (fecha.Length == 0 && hora.Length == 0)
+                return null;
+            if (DateTime.TryParse(fecha.Length == 0 ? "2000-01-01 " + hora : fecha + " " + hora, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out valor))
+                return valor;
+            return null;
+        }
+
+        public void ultraDataSource1_CellDataRequested(object sender, CellDataRequestedEventArgs e)
+        {
+            _RUTA* ruta = this.DameRutaSegunFila(e.Row);
+            byte* r = (byte*)ruta;
+            if (e.Row.Band.Key == "Rutas")
+            {
+                switch (e.Column.Key)
+                {
+                    case "Number": e.Data = (decimal)*(int*)r; break;
+                    case "User": e.Data = Module1.LeerTexto(r, 1516); break;
+                    case "Name": e.Data = Module1.LeerTexto(r, 4); break;
+                    case "Description": e.Data = Module1.LeerTexto(r, 516); break;
+                    case "Technical difficulty": e.Data = *(int*)(r + 3172); break;
+                    case "Activity type": e.Data = *(int*)(r + 3176); break;
+                    case "Location": e.Data = Module1.LeerTexto(r, 2028); break;
+                    case "Date recorded": e.Data = Fecha(Module1.LeerTexto(r, 3052), ""); break;
+                    case "Date uploaded": e.Data = Fecha(Module1.LeerTexto(r, 3112), ""); break;
+                    case "URL": e.Data = Module1.LeerTexto(r, 2540); break;
+                    case "Photos count": e.Data = (decimal)Module1.dff(this.lib, ruta); break;
+                    case "Photos": e.Data = Miniatura(Module1.LeerTexto(r, 3180 + *(int*)(r + 13420) * 512)); break;
+                    case "Trackpoints number": e.Data = (decimal)(Module1.dex(this.lib, ruta, Module1.den(this.lib, ruta->TrackPoints)) + 1); break;
+                    case "Waypoints number": e.Data = (decimal)(Module1.dez(this.lib, ruta, Module1.den(this.lib, ruta->WayPoints)) + 1); break;
+                    case "UTM Zone": e.Data = *(short*)(r + 13424); break;
+                    default: e.Data = DatoCalculado(ruta, e.Column.Key); break;
+                }
+            }
+            else if (e.Row.Band.Key == "TrackPoints")
+                e.Data = "Track points";
+            else if (e.Row.Band.Key == "Waypoints")
+                e.Data = "Waypoints";
+            else if (e.Row.Band.Key == "tps")
+            {
+                byte* tp = (byte*)Module1.dew(this.lib, ruta, e.Row.Index);
+                switch (e.Column.Key)
+                {
+                    case "Number": e.Data = (decimal)*(int*)(tp + 180); break;
+                    case "Latitude": e.Data = *(double*)(tp + 40); break;
+                    case "Longitude": e.Data = *(double*)(tp + 32); break;
+                    case "Elevation GPS": e.Data = *(double*)(tp + 48); break;
+                    case "UTM Y": e.Data = *(double*)(tp + 16); break;
+                    case "UTM X": e.Data = *(double*)(tp + 8); break;
+                    case "UTM Z ": e.Data = *(double*)(tp + 24); break;
+                    case "Date": e.Data = Fecha(Module1.LeerTexto(tp, 56), ""); break;
+                    case "Time": e.Data = Fecha(Module1.LeerTexto(tp, 56), Module1.LeerTexto(tp, 116)); break;
+                }
+            }
+            else if (e.Row.Band.Key == "wps")
+            {
+                byte* wp = (byte*)Module1.dey(this.lib, ruta, e.Row.Index);
+                switch (e.Column.Key)
+                {
+                    case "Number": e.Data = (decimal)*(int*)wp; break;
+                    case "Pictograph": e.Data = *(int*)(wp + 1028); break;
+                    case "Name": e.Data = Module1.LeerTexto(wp, 4); break;
+                    case "Description": e.Data = Module1.LeerTexto(wp, 516); break;
+                    case "Photos count": e.Data = (decimal)Module1.dfg(this.lib, ruta, (_WAYPOINT*)wp); break;
+                    case "Photos": e.Data = Miniatura(Module1.LeerTexto(wp, 1032 + *(int*)(wp + 6152) * 512)); break;
+                    case "Latitude": e.Data = *(double*)(wp + 6192); break;
+                    case "Longitude": e.Data = *(double*)(wp + 6184); break;
+                    case "Elevation GPS": e.Data = *(double*)(wp + 6200); break;
+                    case "UTM Y": e.Data = *(double*)(wp + 6168); break;
+                    case "UTM X": e.Data = *(double*)(wp + 6160); break;
+                    case "UTM Z": e.Data = *(double*)(wp + 6176); break;
+                    case "URL": e.Data = Module1.LeerTexto(wp, 6208); break;
+                    case "Date": e.Data = Fecha(Module1.LeerTexto(wp, 6720), ""); break;
+                    case "Time": e.Data = Fecha(Module1.LeerTexto(wp, 6720), Module1.LeerTexto(wp, 6780)); break;
+                }
+            }
+        }
+
+        // Loop, distance, elevation max/min/gains and time, from the track points
+        private object DatoCalculado(_RUTA* ruta, string columna)
+        {
+            double* minimo = stackalloc double[3];
+            double* maximo = stackalloc double[3];
+            _TRACKPOINT* primero = ruta->TrackPoints;
+            _TRACKPOINT* ultimo = Module1.den(this.lib, primero);
+            double distancia = 0.0, subida = 0.0, bajada = 0.0;
+            for (_TRACKPOINT* tp = primero; tp != null && tp->Siguiente != null; tp = tp->Siguiente)
+            {
+                distancia += Module1.dss(null, (double*)((byte*)tp + 8), (double*)((byte*)tp->Siguiente + 8));
+                double desnivel = *(double*)((byte*)tp->Siguiente + 48) - *(double*)((byte*)tp + 48);
+                if (desnivel > 0.0)
+                    subida += desnivel;
+                else
+                    bajada -= desnivel;
+            }
+            switch (columna)
+            {
+                case "Loop": return primero != null && primero != ultimo && Module1.dss(null, (double*)((byte*)primero + 8), (double*)((byte*)ultimo + 8)) < 100.0;
+                case "Distance": return distancia;
+                case "Elevation max.": return primero == null || !Module1.dfj(this.lib, ruta, minimo, maximo) ? (object)null : maximo[2];
+                case "Elevation min.": return primero == null || !Module1.dfj(this.lib, ruta, minimo, maximo) ? (object)null : minimo[2];
+                case "Elevation gain uphill": return subida;
+                case "Elevation gain downhill": return bajada;
+                case "Time":
+                    if (primero == null)
+                        return "";
+                    object inicio = Fecha(Module1.LeerTexto(primero, 56), Module1.LeerTexto(primero, 116));
+                    object fin = Fecha(Module1.LeerTexto(ultimo, 56), Module1.LeerTexto(ultimo, 116));
+                    return inicio == null || fin == null ? "" : ((DateTime)fin - (DateTime)inicio).ToString();
+            }
+            return null;
         }
 
         public void ultraDataSource1_CellDataUpdated(object sender, CellDataUpdatedEventArgs e)
         {
-            throw new NotImplementedException("issue 6");
+            _RUTA* ruta = this.DameRutaSegunFila(e.Row);
+            byte* bloque = (byte*)ruta;
+            object valor = e.NewValue;
+            string texto = valor == null || valor is DBNull ? "" : valor is DateTime ? ((DateTime)valor).ToString("yyyy-MM-dd") : Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture);
+            if (e.Row.Band.Key == "tps")
+                bloque = (byte*)Module1.dew(this.lib, ruta, e.Row.Index);
+            if (e.Row.Band.Key == "wps")
+                bloque = (byte*)Module1.dey(this.lib, ruta, e.Row.Index);
+            switch (e.Row.Band.Key + "/" + e.Column.Key)
+            {
+                case "Rutas/Number": case "wps/Number": *(int*)bloque = Convert.ToInt32(valor); break;
+                case "tps/Number": *(int*)(bloque + 180) = Convert.ToInt32(valor); break;
+                case "Rutas/User": Module1.EscribirTexto(bloque, 1516, texto, 256); break;
+                case "Rutas/Name": case "wps/Name": Module1.EscribirTexto(bloque, 4, texto, 256); break;
+                case "Rutas/Description": Module1.EscribirTexto(bloque, 516, texto, 500); break;
+                case "wps/Description": Module1.EscribirTexto(bloque, 516, texto, 256); break;
+                case "Rutas/Technical difficulty": *(int*)(bloque + 3172) = Convert.ToInt32(valor); break;
+                case "Rutas/Activity type": *(int*)(bloque + 3176) = Convert.ToInt32(valor); break;
+                case "wps/Pictograph": *(int*)(bloque + 1028) = Convert.ToInt32(valor); break;
+                case "Rutas/Location": Module1.EscribirTexto(bloque, 2028, texto, 256); break;
+                case "Rutas/Date recorded": Module1.EscribirTexto(bloque, 3052, texto, 30); break;
+                case "Rutas/Date uploaded": Module1.EscribirTexto(bloque, 3112, texto, 30); break;
+                case "Rutas/URL": Module1.EscribirTexto(bloque, 2540, texto, 256); break;
+                case "wps/URL": Module1.EscribirTexto(bloque, 6208, texto, 256); break;
+                case "tps/Elevation GPS": *(double*)(bloque + 48) = Convert.ToDouble(valor); break;
+                case "wps/Elevation GPS": *(double*)(bloque + 6200) = Convert.ToDouble(valor); break;
+                case "wps/Date": Module1.EscribirTexto(bloque, 6720, texto, 30); break;
+                case "wps/Time": Module1.EscribirTexto(bloque, 6780, valor is DateTime ? ((DateTime)valor).ToString("HH:mm:ss") : texto, 30); break;
+                default: return;
+            }
+            if (this.modificado != null)
+                *this.modificado = true;
         }
 
         public void ultraGrid1_InitializeLayout(object sender, InitializeLayoutEventArgs e)
         {
-            throw new NotImplementedException("issue 6");
+            e.Layout.Bands["Rutas"].Override.DefaultRowHeight = this.dft->AncNom;
+            e.Layout.Bands["wps"].Override.DefaultRowHeight = this.dft->AncDes;
+            ValueList dificultad = e.Layout.ValueLists.Add("Technical difficulty");
+            string[] textos = { "Easy", "Moderate", "Difficult", "Very difficult", "Experts only" };
+            for (int i = 0; i < textos.Length; i++)
+                dificultad.ValueListItems.Add(i, textos[i]);
+            ValueList actividad = e.Layout.ValueLists.Add("Activity type");
+            textos = new[] { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
+            for (int i = 0; i < textos.Length; i++)
+                actividad.ValueListItems.Add(i, textos[i]);
+            ValueList pictograma = e.Layout.ValueLists.Add("Pictograph");
+            textos = new[] { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
+            for (int i = 0; i < textos.Length; i++)
+                pictograma.ValueListItems.Add(i, textos[i]);
+            e.Layout.Bands["Rutas"].Columns["Technical difficulty"].ValueList = dificultad;
+            e.Layout.Bands["Rutas"].Columns["Activity type"].ValueList = actividad;
+            e.Layout.Bands["wps"].Columns["Pictograph"].ValueList = pictograma;
         }
 
         public void ultraGrid1_ClickCell(object sender, ClickCellEventArgs e)
         {
-            throw new NotImplementedException("issue 6");
+            if (e.Cell.Column.Key == "URL" && !e.Cell.IsInEditMode && e.Cell.Value is string && ((string)e.Cell.Value).Length != 0)
+            {
+                Process.Start((string)e.Cell.Value);
+            }
         }
 
         public void ultraGrid1_DragDrop(object sender, DragEventArgs e)

@@ -532,20 +532,11 @@ internal partial class Module1
     return true;
   }
 
-
   internal static unsafe void dne(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
 
   internal static unsafe void dpg(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
 
   internal static unsafe void dqx(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
-
-  internal static unsafe void dof(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
-
-  internal static unsafe void dnx(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
-
-  internal static unsafe void dnz(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
-
-  internal static unsafe void dny(CMimefenDlg* dlg) => throw new NotImplementedException("issue 7");
 
   internal static unsafe void dps(CMimefenDlg* dlg) => throw new NotImplementedException("issue 9");
 
@@ -555,12 +546,6 @@ internal partial class Module1
 
   internal static unsafe void dpo(CMimefenDlg* dlg) => throw new NotImplementedException("issue 11");
 
-  internal static unsafe void dpb(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool valor) => throw new NotImplementedException("issue 6");
-
   internal static unsafe void dqy(CMimefenDlg* dlg, uint tipo) => throw new NotImplementedException("issue 8");
 
-  internal static unsafe void dqf(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool ajustar, int ruta) => throw new NotImplementedException("issue 6");
-
-  [STAThread]
-  internal static void Main() => throw new NotImplementedException("issue 6");
 }

@@ -41,6 +41,8 @@ public unsafe class LibreriaTests
 		_WAYPOINT* wp = (_WAYPOINT*)Module1.@new(6888u);
 		*(double*)((byte*)wp + 6160) = x;
 		*(double*)((byte*)wp + 6168) = y;
+		*(double*)((byte*)wp + 6184) = x / 1000;
+		*(double*)((byte*)wp + 6192) = y / 1000;
 		return wp;
 	}
 
