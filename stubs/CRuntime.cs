@@ -18,7 +18,7 @@ internal partial class Module1
 	private static long inicioMonton;
 	private static long finMonton;
 	private static long libreMonton;
-	private static readonly Dictionary<int, Stack<long>> bloquesLibres = new Dictionary<int, Stack<long>>();
+	private static readonly Dictionary<int, SortedSet<long>> bloquesLibres = new Dictionary<int, SortedSet<long>>();
 	private static readonly List<Stream> ficheros = new List<Stream>();
 	private static readonly HashSet<int> ficherosFin = new HashSet<int>();
 	private static readonly HashSet<int> ficherosError = new HashSet<int>();
@@ -41,7 +41,8 @@ internal partial class Module1
 		throw new OutOfMemoryException("no native heap below 2 GiB");
 	}
 
-	// Each block keeps its size in the 16 bytes before it.
+	// Each block keeps its size in the 16 bytes before it. A freed block is handed out again, lowest
+	// address first, so blocks of one size come in the order of their addresses.
 	internal static unsafe void* @new(uint size)
 	{
 		lock (bloquesLibres)
@@ -50,10 +51,11 @@ internal partial class Module1
 				ReservarMonton();
 			int tamano = (int)((size + 15u) & ~15u);
 			long bloque;
-			Stack<long> libres;
+			SortedSet<long> libres;
 			if (bloquesLibres.TryGetValue(tamano, out libres) && libres.Count > 0)
 			{
-				bloque = libres.Pop();
+				bloque = libres.Min;
+				libres.Remove(bloque);
 			}
 			else
 			{
@@ -78,10 +80,10 @@ internal partial class Module1
 		{
 			long bloque = (long)p;
 			int tamano = *(int*)(bloque - 16);
-			Stack<long> libres;
+			SortedSet<long> libres;
 			if (!bloquesLibres.TryGetValue(tamano, out libres))
-				bloquesLibres[tamano] = libres = new Stack<long>();
-			libres.Push(bloque);
+				bloquesLibres[tamano] = libres = new SortedSet<long>();
+			libres.Add(bloque);
 		}
 	}
 

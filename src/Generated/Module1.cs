@@ -11,7 +11,7 @@ internal partial class Module1
 		_PERFILL* perFill = *inicio;
 		while (perFill != null)
 		{
-			_PERFILL* siguiente = *(_PERFILL**)((nint)perFill + 36);
+			_PERFILL* siguiente = (_PERFILL*)*(int*)((nint)perFill + 36);
 			free(perFill);
 			perFill = siguiente;
 		}
@@ -33,8 +33,8 @@ internal partial class Module1
 			*(double*)((nint)nuevo + 8) = *(double*)((nint)punto + 8);
 			*(double*)((nint)nuevo + 16) = *(double*)((nint)punto + 16);
 			*(double*)((nint)nuevo + 24) = pk;
-			*(_PERFILL**)((nint)nuevo + 36) = null;
-			*(_PERFILL**)((nint)nuevo + 32) = null;
+			*(int*)((nint)nuevo + 36) = 0;
+			*(int*)((nint)nuevo + 32) = 0;
 			if (*inicio == null)
 			{
 				*inicio = nuevo;
@@ -45,33 +45,33 @@ internal partial class Module1
 				if (referencia == null)
 				{
 					referencia = *inicio;
-					while (*(_PERFILL**)((nint)referencia + 36) != null)
+					while (*(int*)((nint)referencia + 36) != 0)
 					{
-						referencia = *(_PERFILL**)((nint)referencia + 36);
+						referencia = (_PERFILL*)*(int*)((nint)referencia + 36);
 					}
 				}
-				if (*(_PERFILL**)((nint)referencia + 36) == null & !insertar)
+				if (*(int*)((nint)referencia + 36) == 0 & !insertar)
 				{
-					*(_PERFILL**)((nint)referencia + 36) = nuevo;
-					*(_PERFILL**)((nint)nuevo + 32) = referencia;
+					*(int*)((nint)referencia + 36) = (int)nuevo;
+					*(int*)((nint)nuevo + 32) = (int)referencia;
 					resultado = nuevo;
 				}
 				else
 				{
-					if (*(_PERFILL**)((nint)referencia + 32) == null)
+					if (*(int*)((nint)referencia + 32) == 0)
 					{
 						*inicio = nuevo;
-						*(_PERFILL**)((nint)nuevo + 36) = referencia;
-						*(_PERFILL**)((nint)referencia + 32) = nuevo;
+						*(int*)((nint)nuevo + 36) = (int)referencia;
+						*(int*)((nint)referencia + 32) = (int)nuevo;
 						resultado = nuevo;
 					}
 					else
 					{
-						_PERFILL* anterior = *(_PERFILL**)((nint)referencia + 32);
-						*(_PERFILL**)((nint)anterior + 36) = nuevo;
-						*(_PERFILL**)((nint)nuevo + 32) = anterior;
-						*(_PERFILL**)((nint)nuevo + 36) = referencia;
-						*(_PERFILL**)((nint)referencia + 32) = nuevo;
+						_PERFILL* anterior = (_PERFILL*)*(int*)((nint)referencia + 32);
+						*(int*)((nint)anterior + 36) = (int)nuevo;
+						*(int*)((nint)nuevo + 32) = (int)anterior;
+						*(int*)((nint)nuevo + 36) = (int)referencia;
+						*(int*)((nint)referencia + 32) = (int)nuevo;
 						resultado = nuevo;
 					}
 				}
@@ -89,22 +89,22 @@ internal partial class Module1
 		}
 		else
 		{
-			_PERFILL* prevPF = *(_PERFILL**)((nint)punto + 32);
-			_PERFILL* nextPF = *(_PERFILL**)((nint)punto + 36);
+			_PERFILL* prevPF = (_PERFILL*)*(int*)((nint)punto + 32);
+			_PERFILL* nextPF = (_PERFILL*)*(int*)((nint)punto + 36);
 			if (prevPF == null)
 			{
 				*inicio = nextPF;
 				if (nextPF != null)
 				{
-					*(_PERFILL**)((nint)nextPF + 32) = null;
+					*(int*)((nint)nextPF + 32) = 0;
 				}
 			}
 			else
 			{
-				*(_PERFILL**)((nint)prevPF + 36) = nextPF;
+				*(int*)((nint)prevPF + 36) = (int)nextPF;
 				if (nextPF != null)
 				{
-					*(_PERFILL**)((nint)nextPF + 32) = prevPF;
+					*(int*)((nint)nextPF + 32) = (int)prevPF;
 				}
 			}
 			free(punto);
@@ -287,7 +287,7 @@ internal partial class Module1
 		_LINEASS* lINEASS = *inicio;
 		while (lINEASS != null)
 		{
-			_LINEASS* siguiente = *(_LINEASS**)((nint)lINEASS + 32);
+			_LINEASS* siguiente = (_LINEASS*)*(int*)((nint)lINEASS + 32);
 			free(lINEASS);
 			lINEASS = siguiente;
 		}
@@ -301,7 +301,7 @@ internal partial class Module1
 		_TEXTO* actual = *inicio;
 		while (actual != null)
 		{
-			_TEXTO* siguiente = *(_TEXTO**)((nint)actual + 588);
+			_TEXTO* siguiente = (_TEXTO*)*(int*)((nint)actual + 588);
 			delete(actual);
 			actual = siguiente;
 		}
@@ -319,9 +319,9 @@ internal partial class Module1
 		else
 		{
 			_TEXTO* ptr = inicio;
-			while (*(_TEXTO**)((nint)ptr + 588) != null)
+			while (*(int*)((nint)ptr + 588) != 0)
 			{
-				ptr = *(_TEXTO**)((nint)ptr + 588);
+				ptr = (_TEXTO*)*(int*)((nint)ptr + 588);
 			}
 			resultado = ptr;
 		}

@@ -393,21 +393,124 @@ namespace Mimefen
 			gMapControl1.Refresh();
 		}
 		
+		// Un waypoint del mapa pasa a seleccionado (rojo) o deja de estarlo (verde)
 		public unsafe void seleccionarWayPoint(GMapMarker item)
 		{
-			throw new NotImplementedException("issue 11");
+			int i = markOverlay.Markers.IndexOf(item);
+			if (i < 0)
+				return;
+			GMapMarker marca = item is GMapMarkerGoogleRed ? (GMapMarker)new GMapMarkerGoogleGreen(item.Position) : new GMapMarkerGoogleRed(item.Position);
+			marca.ToolTipText = item.ToolTipText;
+			marca.Tag = item.Tag;
+			markOverlay.Markers[i] = marca;
 		}
 		
+		// En edición, el clic izquierdo hace lo que pide la herramienta (el de una marca ya se atendió en
+		// OnMarkerClick); el derecho acaba la ruta que se está creando
 		private unsafe void gMapControl1_MouseClick(object sender, MouseEventArgs e)
 		{
-			if (modoEdicion != 0)
-				throw new NotImplementedException("issue 11");
+			bool marcaPulsada = cancelarBotonIzquierdo;
+			cancelarBotonIzquierdo = false;
+			botonIzquierdoPulsandolo = false;
+			if (modoEdicion == 0 || marcaPulsada)
+				return;
+			localX = e.X;
+			localY = e.Y;
+			PointLatLng p = gMapControl1.FromLocalToLatLng(e.X, e.Y);
+			rx = p.Lng;
+			ry = p.Lat;
+			int n = crearRuta == null ? 0 : crearRuta.Points.Count;
+			if (e.Button == MouseButtons.Right)
+				pincharPuntoInicial |= modoEdicion == 1;
+			else if (e.Button != MouseButtons.Left)
+				return;
+			else if (unirRuta)
+			{
+				unirRuta = false;
+				GMapRoute otra = Module1.RutaEn(this, p, crearRuta);
+				if (otra != null)
+				{
+					crearRuta.Points.AddRange(otra.Points);
+					routeOverlay.Routes.Remove(otra);
+					Module1.EditarRuta(this, crearRuta);
+				}
+			}
+			else if (modoEdicion == 1 && pincharPuntoInicial)
+			{
+				GMapRoute nueva = new GMapRoute(new[] { p }, "New trail");
+				routeOverlay.Routes.Add(nueva);
+				Module1.EditarRuta(this, nueva);
+				pincharPuntoInicial = false;
+			}
+			else if (modoEdicion == 1)
+			{
+				if (n > 0 && Module1.Pixeles(this, crearRuta.Points[nPuntoActivo]) >= 3)
+					crearRuta.Points.Insert(++nPuntoActivo, p);
+			}
+			else if (modoEdicion == 2)
+			{
+				GMapRoute ruta = Module1.RutaEn(this, p, null);
+				if (ruta != null)
+				{
+					Module1.EditarRuta(this, ruta);
+					nPuntoActivo = Module1.VerticeCercano(ruta, p);
+				}
+			}
+			else if (moverVertice && n > 0)
+				crearRuta.Points[nPuntoActivo] = p;
+			else if (modoEdicion == 4)
+				CrearWayPoint();
+			else if (moverRuta)
+			{
+				Module1.MoverSeleccion(this, p);
+				moverRuta = false;
+				modoEdicion = 2;
+			}
+			crearRutaGoma.Points.Clear();
+			Module1.MostrarVertice(this);
 		}
 		
+		// La posición del ratón va a rx/ry (longitud, latitud) y localX/localY; sin edición, a la línea de estado.
+		// En edición la goma va del vértice activo al ratón (creando) o de sus vecinos al ratón (moviéndolo),
+		// con el botón izquierdo pulsado cada 8 píxeles se añade un vértice, y lo que se mueve sigue al ratón.
 		private unsafe void gMapControl1_MouseMove(object sender, MouseEventArgs e)
 		{
-			if (modoEdicion != 0)
-				throw new NotImplementedException("issue 11");
+			localX = e.X;
+			localY = e.Y;
+			PointLatLng p = gMapControl1.FromLocalToLatLng(e.X, e.Y);
+			rx = p.Lng;
+			ry = p.Lat;
+			if (modoEdicion == 0)
+			{
+				if (Papa != null && stringEstado != null)
+				{
+					Module1.AsignarString((ATL.bm*)stringEstado, string.Format(System.Globalization.CultureInfo.InvariantCulture, "Lat {0:F6}  Lng {1:F6}", ry, rx));
+					Module1.dpf((CMimefenDlg*)Papa, false);
+				}
+				return;
+			}
+			if ((e.Button & MouseButtons.Left) == 0)
+				botonIzquierdoPulsandolo = false;
+			int n = crearRuta == null ? 0 : crearRuta.Points.Count;
+			crearRutaGoma.Points.Clear();
+			if (moverRuta)
+				Module1.MoverSeleccion(this, p);
+			else if (n > 0 && modoEdicion == 1 && !pincharPuntoInicial && !unirRuta)
+			{
+				if (botonIzquierdoPulsandolo && Module1.Pixeles(this, crearRuta.Points[nPuntoActivo]) >= 8)
+					crearRuta.Points.Insert(++nPuntoActivo, p);
+				crearRutaGoma.Points.Add(crearRuta.Points[nPuntoActivo]);
+				crearRutaGoma.Points.Add(p);
+			}
+			else if (n > 0 && moverVertice)
+			{
+				if (nPuntoActivo > 0)
+					crearRutaGoma.Points.Add(crearRuta.Points[nPuntoActivo - 1]);
+				crearRutaGoma.Points.Add(p);
+				if (nPuntoActivo < n - 1)
+					crearRutaGoma.Points.Add(crearRuta.Points[nPuntoActivo + 1]);
+			}
+			Module1.MostrarVertice(this);
 		}
 	}
 }

@@ -1336,9 +1336,19 @@ namespace Mimefen
             }
         }
 
+        // Dropping dragged photos on a trail or waypoint row moves them there
         public void ultraGrid1_DragDrop(object sender, DragEventArgs e)
         {
-            throw new NotImplementedException("issue 9");
+            UIElement elemento = this.ultraGrid1.DisplayLayout.UIElement.ElementFromPoint(this.ultraGrid1.PointToClient(new Point(e.X, e.Y)));
+            UltraGridRow fila = elemento == null ? null : (UltraGridRow)elemento.GetContext(typeof(UltraGridRow), true);
+            if (this.dragRuta != null && fila != null && (fila.Band.Key == "Rutas" || fila.Band.Key == "wps"))
+            {
+                UltraDataRow drow = (UltraDataRow)fila.ListObject;
+                _RUTA* ruta = this.DameRutaSegunFila(drow);
+                Module1.MoverFotos(this, ruta, fila.Band.Key == "wps" ? Module1.dey(this.lib, ruta, drow.Index) : null);
+            }
+            this.dragRuta = null;
+            this.dragWayPoint = null;
         }
     }
 }

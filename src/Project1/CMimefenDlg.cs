@@ -210,6 +210,8 @@ internal partial class Module1
 		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
 		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
+		if (mapa.modoEdicion != 0)
+			return 0;
 		switch (wParam)
 		{
 			case 1:
@@ -279,6 +281,8 @@ internal partial class Module1
 		if (rutas.Count == 0 && puntos.Count == 0)
 			return;
 		tabla.ultraGrid1.Selected.Rows.Clear();
+		dpf(dlg, true);
+		dpf(dlg, false);
 		foreach (int punto in puntos)
 		{
 			if (punto > 0)
@@ -315,6 +319,8 @@ internal partial class Module1
 	{
 		_RUTA* ruta = tabla.rutaActiva;
 		*(int*)((byte*)dlg + 28064) = (int)ruta;
+		RehacerPerfil(dlg, false);
+		MostrarVisor(dlg);
 		if (ruta == null)
 			return;
 		string texto = "Trail " + *(int*)ruta + " " + LeerTexto(ruta, 4);
@@ -474,16 +480,12 @@ internal partial class Module1
 		tabla.ultraGrid1.Rows.Refresh(RefreshRow.ReloadData);
 	}
 
-	internal static unsafe void AnadirFoto(CMimefenDlg* dlg, TableMimefen tabla) => throw new NotImplementedException("issue 9");
-
-	// Los botones de ToolBarEditTrails
-	internal static unsafe int MensajeEdicion(CMimefenDlg* dlg, uint wParam, int lParam) => throw new NotImplementedException("issue 11");
-
 	// +22200: la cota de los perfiles y búsquedas sale de la Z UTM (true) o de la elevación GPS (false)
 	internal static unsafe void dpb(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool XYZ)
 	{
 		dpf(dlg, true);
 		*((sbyte*)dlg + 22200) = XYZ ? (sbyte)1 : (sbyte)0;
+		RehacerPerfil(dlg, true);
 	}
 
 	// Rellena la tabla con las rutas de la librería: una fila "Rutas" por ruta, bajo ella una fila

@@ -532,20 +532,4 @@ internal partial class Module1
     return true;
   }
 
-  internal static unsafe void dne(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
-
-  internal static unsafe void dpg(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
-
-  internal static unsafe void dqx(CMimefenDlg* dlg) => throw new NotImplementedException("issue 8");
-
-  internal static unsafe void dps(CMimefenDlg* dlg) => throw new NotImplementedException("issue 9");
-
-  internal static unsafe void dnw(CMimefenDlg* dlg) => throw new NotImplementedException("issue 9");
-
-  internal static unsafe void dph(CMimefenDlg* dlg) => throw new NotImplementedException("issue 10");
-
-  internal static unsafe void dpo(CMimefenDlg* dlg) => throw new NotImplementedException("issue 11");
-
-  internal static unsafe void dqy(CMimefenDlg* dlg, uint tipo) => throw new NotImplementedException("issue 8");
-
 }

@@ -702,13 +702,112 @@ internal partial class Module1 {
     internal static unsafe AFX_MSGMAP* dzu(CLibMensajes* dialog) {
         return dzv();
     }
+    // the program's language file (a CFicheroIdioma*), read the first time a window is translated
+    private static int ficheroIdioma;
+    private static bool idiomaLeido;
+
+    // A language file holds each string in two lines (ending in LF or CR LF), the text as the program
+    // writes it and its translation. Each _CADENA keeps them as CStrings, the text at +0 and its
+    // translation at +4.
+    internal static unsafe CFicheroIdioma* LeerFicheroIdioma(string nombre) {
+        string contenido = System.IO.File.ReadAllText(nombre);
+        CFicheroIdioma* idioma = (CFicheroIdioma*)@new(16u);
+        char* buffer = (char*)@new((uint)(contenido.Length + 1) * 2u);
+        for (int i = 0; i < contenido.Length; i++) {
+            buffer[i] = contenido[i];
+        }
+        *(int*)((IntPtr)idioma + 4) = (int)buffer;
+        *(int*)((IntPtr)idioma + 12) = contenido.Length;
+        char* texto = stackalloc char[500];
+        char* traduccion = stackalloc char[500];
+        char* p = buffer;
+        while ((p = dwy(idioma, p, texto)) != null && (p = dwy(idioma, p, traduccion)) != null) {
+            _CADENA* cadena = dwr((_CADENA*)@new(16u));
+            AsignarString((ATL.bm*)cadena, new string(texto));
+            AsignarString((ATL.bm*)((IntPtr)cadena + 4), new string(traduccion));
+            _CADENA* ultima = dwx(idioma, (_CADENA*)*(int*)((IntPtr)idioma + 8));
+            if (ultima == null) {
+                *(int*)((IntPtr)idioma + 8) = (int)cadena;
+            } else {
+                *(int*)((IntPtr)ultima + 8) = (int)cadena;
+            }
+        }
+        return idioma;
+    }
+    internal static unsafe void BorrarFicheroIdioma(CFicheroIdioma* idioma) {
+        for (_CADENA* cadena = (_CADENA*)*(int*)((IntPtr)idioma + 8); cadena != null; cadena = (_CADENA*)*(int*)((IntPtr)cadena + 8)) {
+            ekp((ATL.bm*)cadena);
+            ekp((ATL.bm*)((IntPtr)cadena + 4));
+        }
+        dwv(idioma);
+        free((void*)*(int*)((IntPtr)idioma + 4));
+        free((void*)idioma);
+    }
+    // the translation of a text, null when the language file does not hold it
+    internal static unsafe string TraducirTexto(CFicheroIdioma* idioma, string texto) {
+        for (_CADENA* cadena = (_CADENA*)*(int*)((IntPtr)idioma + 8); cadena != null; cadena = (_CADENA*)*(int*)((IntPtr)cadena + 8)) {
+            if (new string(edq((ATL.bm*)cadena)) == texto) {
+                return new string(edq((ATL.bm*)((IntPtr)cadena + 4)));
+            }
+        }
+        return null;
+    }
+    // sets the program's language file: a name relative to the program's folder, none when empty or missing
+    internal static unsafe void CargarIdioma(string nombre) {
+        if (ficheroIdioma != 0) {
+            BorrarFicheroIdioma((CFicheroIdioma*)ficheroIdioma);
+        }
+        ficheroIdioma = 0;
+        if (!string.IsNullOrEmpty(nombre)) {
+            string ruta = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, nombre);
+            if (System.IO.File.Exists(ruta)) {
+                ficheroIdioma = (int)LeerFicheroIdioma(ruta);
+            }
+        }
+        idiomaLeido = true;
+    }
+    private static unsafe void TraducirControl(CFicheroIdioma* idioma, System.Windows.Forms.Control control) {
+        string traduccion = TraducirTexto(idioma, control.Text);
+        if (traduccion != null) {
+            control.Text = traduccion;
+        }
+        foreach (System.Windows.Forms.Control hijo in control.Controls) {
+            TraducirControl(idioma, hijo);
+        }
+    }
     internal static unsafe void LibTraducirVentana(CDialog* dialog) {
-        throw new NotImplementedException("issue 5");
+        if (!idiomaLeido) {
+            CargarIdioma(System.Configuration.ConfigurationSettings.AppSettings["FicheroIdioma"]);
+        }
+        System.Windows.Forms.Control ventana = System.Windows.Forms.Control.FromHandle((IntPtr)((CWnd*)dialog)->m_hWnd);
+        if (ficheroIdioma != 0 && ventana != null) {
+            TraducirControl((CFicheroIdioma*)ficheroIdioma, ventana);
+        }
     }
     internal static unsafe int dzy(CLibMensajes* dialog) {
         egd((CDialog*)dialog);
         LibTraducirVentana((CDialog*)dialog);
         return 1;
+    }
+    // shows a message in the program's message dialog (CLibMensajes): the text (control 51300)
+    // under its title (control 51301)
+    internal static unsafe void MostrarMensaje(string texto, string titulo) {
+        CLibMensajes* dialogo = (CLibMensajes*)@new(124u);
+        AsignarString((ATL.bm*)((IntPtr)dialogo + 116), texto);
+        AsignarString((ATL.bm*)((IntPtr)dialogo + 120), titulo);
+        using (Mimefen.VentanaMensajes ventana = new Mimefen.VentanaMensajes()) {
+            ((CWnd*)dialogo)->m_hWnd = (HWND__*)ventana.Handle;
+            // +0 0: from the CStrings to the window; +4 the window
+            CDataExchange* pDX = (CDataExchange*)@new(8u);
+            *(int*)((IntPtr)pDX + 4) = (int)ventana.Handle;
+            dzt(dialogo, pDX);
+            dzy(dialogo);
+            ventana.ShowDialog();
+            free((void*)pDX);
+        }
+        ekp((ATL.bm*)((IntPtr)dialogo + 116));
+        ekp((ATL.bm*)((IntPtr)dialogo + 120));
+        free((void*)dialogo);
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool eas(CMalla* malla, double xMin, double yMin, double xMax, double yMax) {

@@ -532,32 +532,32 @@ using System.Security;
         internal static unsafe bool due(CMDT* a, _PUNTOS* b)
         {
             bool c = false;
-            if (b->x > a->Dato_min_X)
+            if (b->x < a->Dato_min_X)
             {
                 c = true;
                 a->Dato_min_X = b->x;
             }
-            if (b->y > a->Dato_min_Y)
+            if (b->y < a->Dato_min_Y)
             {
                 c = true;
                 a->Dato_min_Y = b->y;
             }
-            if (b->z > a->Dato_min_Z)
+            if (b->z < a->Dato_min_Z)
             {
                 c = true;
                 a->Dato_min_Z = b->z;
             }
-            if (b->x < a->Dato_max_X)
+            if (b->x > a->Dato_max_X)
             {
                 c = true;
                 a->Dato_max_X = b->x;
             }
-            if (b->y < a->Dato_max_Y)
+            if (b->y > a->Dato_max_Y)
             {
                 c = true;
                 a->Dato_max_Y = b->y;
             }
-            if (b->z < a->Dato_max_Z)
+            if (b->z > a->Dato_max_Z)
             {
                 c = true;
                 a->Dato_max_Z = b->z;
@@ -571,12 +571,12 @@ using System.Security;
             _PUNTOS* b;
             _CONTORNOS* c;
             _CURVASNIVEL* e;
-            a->Dato_min_Z = -100000000000;
-            a->Dato_min_Y = -100000000000;
-            a->Dato_min_X = -100000000000;
-            a->Dato_max_Z = 100000000000;
-            a->Dato_max_Y = 100000000000;
-            a->Dato_max_X = 100000000000;
+            a->Dato_min_Z = 100000000000;
+            a->Dato_min_Y = 100000000000;
+            a->Dato_min_X = 100000000000;
+            a->Dato_max_Z = -100000000000;
+            a->Dato_max_Y = -100000000000;
+            a->Dato_max_X = -100000000000;
             b = inicio;
             while (b != null)
             {
@@ -606,7 +606,7 @@ using System.Security;
                 e = e->next;
             }
             bool returnValue;
-            if ((a->Dato_min_X == -100000000000 || a->Dato_max_X == 100000000000))
+            if ((a->Dato_min_X == 100000000000 || a->Dato_max_X == -100000000000))
             {
                 a->Dato_max_Z = 0;
                 a->Dato_max_Y = 0;
@@ -674,7 +674,7 @@ using System.Security;
             {
                 l = -1;
             }
-            else if (((r * o < 0) && (p * n < 0)))
+            else if (((r * o < 0) || (p * n < 0)))
             {
                 l = -1;
             }
@@ -941,7 +941,7 @@ using System.Security;
             {
                 n = null;
                 l = n;
-                b = *line;
+                b = (_PUNTOS*)*(int*)line;
                 while (b != null)
                 {
                     if (!b->rotura)
@@ -969,12 +969,12 @@ using System.Security;
                         {
                             if (c == null)
                             {
-                                *line = null;
+                                *(int*)line = 0;
                             }
                             else
                             {
                                 c->padre = e;
-                                *line = c;
+                                *(int*)line = (int)c;
                             }
                         }
                         else
@@ -988,11 +988,11 @@ using System.Security;
                     }
                 }
             }
-            if (*line != null && *line == a->MDT_Points)
+            if (*(int*)line != 0 && (_PUNTOS*)*(int*)line == a->MDT_Points)
             {
                 dvb(a);
             }
-            b = *line;
+            b = (_PUNTOS*)*(int*)line;
             while (b != null)
             {
                 e = b->next;
@@ -1008,7 +1008,7 @@ using System.Security;
             {
                 o = n;
             }
-            *line = o;
+            *(int*)line = (int)o;
             bool p = true;
             return p;
         }

@@ -124,6 +124,7 @@ namespace GMap.NET.WindowsForms
 		}
 
 		public string Name { get; set; }
+		public object Tag;
 		public List<PointLatLng> Points { get; } = new List<PointLatLng>();
 		public Pen Stroke { get; set; }
 	}
@@ -143,6 +144,8 @@ namespace GMap.NET.WindowsForms
 		internal GMapOverlay Overlay { get; set; }
 
 		public string ToolTipText { get; set; }
+
+		public object Tag;
 
 		public PointLatLng Position
 		{

@@ -115,6 +115,17 @@ namespace Infragistics.Win
 		public ValueList Add(string key) => Add(new ValueList(key));
 	}
 
+	// An element of a control's drawing and the object it shows; ElementFromPoint gives the one under a point
+	// (of the grid: the row there, as GetContext(typeof(UltraGridRow))).
+	public class UIElement
+	{
+		readonly Func<Point, object> find;
+		readonly object context;
+		internal UIElement(Func<Point, object> find, object context) { this.find = find; this.context = context; }
+		public UIElement ElementFromPoint(Point point) => new UIElement(find, find(point));
+		public object GetContext(Type type, bool checkParentElementContexts = false) => type.IsInstanceOfType(context) ? context : null;
+	}
+
 	// What an element looks like once a chain of appearances (the first wins) is laid over defaults.
 	internal sealed class Look
 	{

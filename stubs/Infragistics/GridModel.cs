@@ -87,6 +87,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public BandsCollection Bands { get; }
 		// Band settings given before binding, matched to the data bands by key.
 		public BandsSerializer BandsSerializer { get; }
+		public UIElement UIElement => new UIElement(Grid.RowAt, null);
 	}
 
 	public class BandsSerializer : KeyedList<UltraGridBand>

@@ -397,6 +397,9 @@ namespace Infragistics.Win.UltraWinGrid
 			return Hit.None;
 		}
 
+		// The row at a point of the grid (a cell or row selector), or null.
+		internal object RowAt(Point p) => HitTest(p, out var line, out _, out _) is var hit && (hit == Hit.Cell || hit == Hit.Selector || hit == Hit.SelectorEdge) ? line.Row : null;
+
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			base.OnMouseDown(e);
