@@ -453,7 +453,9 @@ namespace Mimefen
 				if (ruta != null)
 				{
 					Module1.EditarRuta(this, ruta);
-					nPuntoActivo = Module1.VerticeCercano(ruta, p);
+					for (int i = 0; i < ruta.Points.Count; i++)
+						if (Module1.Distancia(p, ruta.Points[i], ruta.Points[i]) < Module1.Distancia(p, ruta.Points[nPuntoActivo], ruta.Points[nPuntoActivo]))
+							nPuntoActivo = i;
 				}
 			}
 			else if (moverVertice && n > 0)

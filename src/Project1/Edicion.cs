@@ -16,8 +16,8 @@ using Mimefen;
 internal partial class Module1
 {
 	private static readonly string[] ayudaEdicion = {
-		null, "Create trail: click to add vertices (hold the left button to draw), right click ends the trail",
-		"Select: click on a trail or on a waypoint", "Move vertex: click where the active vertex goes",
+		null, "Create trail: click to add vertices, hold the button to draw, right click to end",
+		"Select: click on a trail or a waypoint", "Move vertex: click where it goes",
 		"New waypoint: click on its place", null, null, null, null, "Move: click where the selection goes" };
 
 	// El botón Edition de ToolBarMimefen: muestra la barra de edición (la ruta activa pasa a editarse) o la
@@ -29,14 +29,9 @@ internal partial class Module1
 		if (barra == null)
 		{
 			barra = new ToolBarEditTrails();
-			Form marco = new Form();
-			marco.Text = "Edition";
-			marco.FormBorderStyle = FormBorderStyle.FixedToolWindow;
-			marco.ShowInTaskbar = false;
-			marco.StartPosition = FormStartPosition.Manual;
-			marco.ClientSize = new Size(barra.toolStrip1.Width, barra.toolStrip1.Height);
+			Form marco = new Form { Text = "Edition", FormBorderStyle = FormBorderStyle.FixedToolWindow, ShowInTaskbar = false,
+				StartPosition = FormStartPosition.Manual, ClientSize = barra.toolStrip1.Size, Owner = ventana };
 			marco.Controls.Add(barra);
-			marco.Owner = ventana;
 			IntPtr dialogo = (IntPtr)dlg;
 			marco.FormClosing += (s, e) =>
 			{
@@ -88,23 +83,17 @@ internal partial class Module1
 		GMapRoute editada = null;
 		for (_RUTA* ruta = lib->Primera; ruta != null; ruta = ruta->Siguiente)
 		{
-			GMapRoute linea = new GMapRoute(null, LeerTexto(ruta, 4));
-			linea.Tag = (int)ruta;
+			GMapRoute linea = new GMapRoute(null, LeerTexto(ruta, 4)) { Tag = (int)ruta };
 			for (_TRACKPOINT* tp = ruta->TrackPoints; tp != null; tp = tp->Siguiente)
 				linea.Points.Add(new PointLatLng(*(double*)((byte*)tp + 40), *(double*)((byte*)tp + 32)));
 			mapa.routeOverlay.Routes.Add(linea);
 			if ((int)ruta == *(int*)((byte*)dlg + 28064))
 				editada = linea;
 			for (_WAYPOINT* wp = ruta->WayPoints; wp != null; wp = wp->Siguiente)
-			{
-				GMapMarker marca = new GMapMarkerGoogleGreen(new PointLatLng(*(double*)((byte*)wp + 6192), *(double*)((byte*)wp + 6184)));
-				marca.ToolTipText = LeerTexto(wp, 4);
-				marca.Tag = (int)wp;
-				mapa.markOverlay.Markers.Add(marca);
-			}
+				mapa.markOverlay.Markers.Add(new GMapMarkerGoogleGreen(new PointLatLng(*(double*)((byte*)wp + 6192), *(double*)((byte*)wp + 6184)))
+					{ ToolTipText = LeerTexto(wp, 4), Tag = (int)wp });
 		}
-		mapa.crearRutaGoma = new GMapRoute(null, "Goma");
-		mapa.crearRutaGoma.Stroke = new Pen(Color.DimGray, 2f) { DashStyle = DashStyle.Dash };
+		mapa.crearRutaGoma = new GMapRoute(null, "Goma") { Stroke = new Pen(Color.DimGray, 2f) { DashStyle = DashStyle.Dash } };
 		edicion.Routes.Add(mapa.crearRutaGoma);
 		edicion.Routes.Add(new GMapRoute(null, "Vertice") { Stroke = new Pen(Color.DarkOrange, 3f) });
 		control.Overlays.Add(mapa.routeOverlay);
@@ -112,8 +101,7 @@ internal partial class Module1
 		control.Overlays.Add(edicion);
 		mapa.modoEdicion = 2;
 		mapa.pincharPuntoInicial = true;
-		mapa.moverVertice = mapa.moverRuta = mapa.unirRuta = false;
-		mapa.botonIzquierdoPulsandolo = mapa.cancelarBotonIzquierdo = false;
+		mapa.moverVertice = mapa.moverRuta = mapa.unirRuta = mapa.botonIzquierdoPulsandolo = mapa.cancelarBotonIzquierdo = false;
 		control.CanDragMap = false;
 		((VentanaMimefen)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)))).menuStrip1.Enabled = false;
 		mapa.CalculaUnPixelGeograficas();
@@ -180,15 +168,6 @@ internal partial class Module1
 	// Lo que se elige con el ratón está a menos de 6 píxeles
 	internal static GMapRoute RutaEn(GMapMimefen mapa, PointLatLng p, GMapRoute excluir) =>
 		RutaCercana(mapa.routeOverlay, p, excluir, 6 * Math.Abs(mapa.unPixelGeograficas));
-
-	internal static int VerticeCercano(GMapRoute ruta, PointLatLng p)
-	{
-		int elegido = 0;
-		for (int i = 1; i < ruta.Points.Count; i++)
-			if (Distancia(p, ruta.Points[i], ruta.Points[i]) < Distancia(p, ruta.Points[elegido], ruta.Points[elegido]))
-				elegido = i;
-		return elegido;
-	}
 
 	// Píxeles entre el ratón (localX, localY) y un punto
 	internal static double Pixeles(GMapMimefen mapa, PointLatLng punto)
@@ -323,7 +302,8 @@ internal partial class Module1
 	}
 
 	// Las rutas y waypoints del mapa pasan a la librería en su orden, con track points y waypoints nuevos;
-	// la UTM sale de la latitud y longitud (CGeoUTM, WGS84); los puntos que no se movieron copian su bloque
+	// la UTM sale de la latitud y longitud (CGeoUTM, WGS84) en el huso de la ruta (+13424, si no lo tiene el
+	// de su primer punto nuevo); los puntos que no se movieron copian su bloque
 	// (elevaciones, fechas). Cada waypoint vuelve a su ruta si sigue, si no a la ruta más cercana.
 	// Devuelve la ruta que se editaba.
 	internal static unsafe _RUTA* GuardarEdicion(CMimefenDlg* dlg, GMapMimefen mapa)
@@ -356,7 +336,7 @@ internal partial class Module1
 			rutas[i] = (int)ruta;
 			tps[i] = new List<int>();
 			wps[i] = new List<int>();
-			short huso = 0;
+			short huso = *(short*)((byte*)ruta + 13424);
 			foreach (PointLatLng p in linea.Points)
 			{
 				_TRACKPOINT* tp = (_TRACKPOINT*)@new(224u);
@@ -373,6 +353,7 @@ internal partial class Module1
 				*(int*)((byte*)tp + 180) = tps[i].Count + 1;
 				tps[i].Add((int)tp);
 			}
+			*(short*)((byte*)ruta + 13424) = huso;
 		}
 		foreach (GMapMarker marca in mapa.markOverlay.Markers)
 		{
@@ -393,10 +374,10 @@ internal partial class Module1
 			{
 				*(double*)((byte*)wp + 6184) = p.Lng;
 				*(double*)((byte*)wp + 6192) = p.Lat;
-				short huso = 0;
-				dtw(utm, p.Lat, p.Lng, (double*)((byte*)wp + 6160), (double*)((byte*)wp + 6168), &huso, false);
+				short huso = *(short*)(rutas[i] + 13424);
+				dtw(utm, p.Lat, p.Lng, (double*)((byte*)wp + 6160), (double*)((byte*)wp + 6168), &huso, huso != 0);
 			}
-			wp->WP_Seleccionado = marca is GMapMarkerGoogleRed ? 1 : 0;
+			wp->WP_Seleccionado = 0;
 			wps[i].Add((int)wp);
 		}
 		for (_RUTA* r = lib->Primera, siguiente = null; r != null; r = siguiente)

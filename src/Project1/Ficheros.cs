@@ -7,15 +7,13 @@ using System.Xml;
 using GMap.NET;
 using Mimefen;
 
-// Files: import GPX 1.1 trails (dpg), save every trail to a GPX 1.1 file (dne), export the selected
-// trails' rows to Excel or PDF (dqx, dqy). What GPX has no element for goes in <extensions> (Mimefen's namespace).
+// Files: import GPX 1.1 trails (dpg), save every trail to GPX 1.1 (dne; what GPX has no element for goes in
+// <extensions>), export the selected trails' rows to Excel or PDF (dqx, dqy).
 internal partial class Module1
 {
 	private const string Gpx = "http://www.topografix.com/GPX/1/1", Mf = "urn:mimefen:gpx:1";
 	private static readonly string[] Actividades = { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
 	private static readonly string[] Pictogramas = { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
-
-	private static unsafe IWin32Window VentanaDe(CMimefenDlg* dlg) => Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
 
 	private static unsafe void Estado(CMimefenDlg* dlg, string texto)
 	{
@@ -30,13 +28,13 @@ internal partial class Module1
 			dialogo.Title = "Import trails";
 			dialogo.Filter = "GPX trail files (*.gpx)|*.gpx|All files (*.*)|*.*";
 			dialogo.Multiselect = true;
-			if (dialogo.ShowDialog(VentanaDe(dlg)) == DialogResult.OK)
+			if (dialogo.ShowDialog() == DialogResult.OK)
 				ImportarGpx(dlg, dialogo.FileNames);
 		}
 	}
 
-	// Each trk (or rte) of the files becomes a trail after the library's last, numbered after the highest, with its
-	// points and the file's waypoints. On any error nothing is added and the user is told why.
+	// Each trk (or rte) becomes a trail after the last, numbered after the highest, with its points and the
+	// file's waypoints. On any error nothing is added and the user is told why.
 	internal static unsafe bool ImportarGpx(CMimefenDlg* dlg, string[] ficheros)
 	{
 		CLibreriaMimefen* lib = (CLibreriaMimefen*)((byte*)dlg + 26744);
@@ -47,23 +45,16 @@ internal partial class Module1
 			foreach (string fichero in ficheros)
 				LeerGpx(lib, actual = fichero, &primera, ref numero);
 		}
-		catch (Exception e) when (e is IOException || e is XmlException || e is InvalidDataException || e is FormatException || e is UnauthorizedAccessException || e is OverflowException)
+		catch (Exception e) when (ErrorDeFichero(e))
 		{
 			while (primera != 0)
 				deo(lib, (_RUTA**)&primera, (_RUTA*)primera);
-			MostrarMensaje(Path.GetFileName(actual) + ": " + e.Message, "Import");
+			MostrarMensaje(Path.GetFileName(actual) + ": " + (e is XmlException ? "this is not a trail file (GPX 1.1)." : e.Message), "Import");
 			return false;
 		}
 		if (primera == 0)
 			return false;
-		_RUTA* ultima = den(lib, (_RUTA*)*(int*)((byte*)lib + 552));
-		if (ultima == null)
-			*(int*)((byte*)lib + 552) = primera;
-		else
-		{
-			*(int*)((byte*)ultima + 13472) = primera;
-			*(int*)((byte*)primera + 13476) = (int)ultima;
-		}
+		Enlazar((int*)((byte*)lib + 552), null, (byte*)primera, 13472);
 		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
 		*tabla.modificado = true;
 		dqf(dlg, true, primera);
@@ -87,17 +78,10 @@ internal partial class Module1
 	private static unsafe void LeerGpx(CLibreriaMimefen* lib, string fichero, int* primera, ref int numero)
 	{
 		XmlDocument documento = new XmlDocument();
-		try
-		{
-			using (XmlReader lector = XmlReader.Create(fichero, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
-				documento.Load(lector);
-		}
-		catch (XmlException)
-		{
-			documento = null;
-		}
-		if (documento == null || documento.DocumentElement.LocalName != "gpx")
-			throw new InvalidDataException("this is not a trail file (GPX 1.1).");
+		using (XmlReader lector = XmlReader.Create(fichero, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
+			documento.Load(lector);
+		if (documento.DocumentElement.LocalName != "gpx")
+			throw new XmlException();
 		XmlNamespaceManager ns = new XmlNamespaceManager(documento.NameTable);
 		ns.AddNamespace("g", documento.DocumentElement.NamespaceURI);
 		ns.AddNamespace("m", Mf);
@@ -113,14 +97,7 @@ internal partial class Module1
 		{
 			XmlNode pista = pistas[i];
 			byte* r = (byte*)@new(13480u);
-			_RUTA* ultima = den(lib, (_RUTA*)*primera);
-			if (ultima == null)
-				*primera = (int)r;
-			else
-			{
-				*(int*)((byte*)ultima + 13472) = (int)r;
-				*(int*)(r + 13476) = (int)ultima;
-			}
+			Enlazar(primera, null, r, 13472);
 			rutas[i] = (_RUTA*)r;
 			*(int*)r = ++numero;
 			EscribirTexto(r, 4, Texto(pista, "g:name", ns), 256);
@@ -143,13 +120,7 @@ internal partial class Module1
 			for (int p = 0; p < puntos.Count; p++)
 			{
 				byte* tp = (byte*)@new(224u);
-				if (anterior == null)
-					*(int*)(r + 13464) = (int)tp;
-				else
-				{
-					*(int*)(anterior + 216) = (int)tp;
-					*(int*)(tp + 220) = (int)anterior;
-				}
+				Enlazar((int*)(r + 13464), anterior, tp, 216);
 				anterior = tp;
 				*(int*)(tp + 180) = p + 1;
 				LeerPunto(&geo, puntos[p], ns, (short*)(r + 13424), (double*)(tp + 8), tp + 56, tp + 116);
@@ -160,15 +131,8 @@ internal partial class Module1
 			int k = Indice(null, Texto(punto, "g:extensions/m:trail", ns), 1) - 1;
 			byte* r = (byte*)rutas[k >= 0 && k < rutas.Length ? k : 0];
 			byte* wp = (byte*)@new(6888u);
-			byte* ultimo = (byte*)den(lib, (_WAYPOINT*)*(int*)(r + 13468));
-			if (ultimo == null)
-				*(int*)(r + 13468) = (int)wp;
-			else
-			{
-				*(int*)(ultimo + 6880) = (int)wp;
-				*(int*)(wp + 6884) = (int)ultimo;
-			}
-			*(int*)wp = ultimo == null ? 1 : *(int*)ultimo + 1;
+			*(int*)wp = dfa(lib, (_RUTA*)r) + 1;
+			Enlazar((int*)(r + 13468), null, wp, 6880);
 			EscribirTexto(wp, 4, Texto(punto, "g:name", ns), 256);
 			EscribirTexto(wp, 516, Texto(punto, "g:desc", ns), 256);
 			EscribirTexto(wp, 6208, Texto(punto, "g:link/@href", ns), 256);
@@ -178,19 +142,18 @@ internal partial class Module1
 		}
 	}
 
-	// xyz[3..5]: longitude, latitude, elevation; xyz[0..2]: UTM x, y in the trail's zone (the first point's unless
-	// the file gave it) and z (the elevation unless the file kept another)
+	// xyz[3..5]: longitude, latitude, elevation; xyz[0..2]: UTM x, y in the trail's zone (the first point's
+	// unless the file gives it) and z = elevation
 	private static unsafe void LeerPunto(CGeoUTM* geo, XmlNode punto, XmlNamespaceManager ns, short* huso, double* xyz, byte* fecha, byte* hora)
 	{
 		xyz[3] = XmlConvert.ToDouble(((XmlElement)punto).GetAttribute("lon"));
 		xyz[4] = XmlConvert.ToDouble(((XmlElement)punto).GetAttribute("lat"));
 		if (Math.Abs(xyz[4]) > 90.0 || Math.Abs(xyz[3]) > 180.0)
-			throw new InvalidDataException("a point is outside latitude -90..90, longitude -180..180.");
+			throw new InvalidDataException("a point is off the globe.");
 		string texto = Texto(punto, "g:ele", ns);
 		xyz[5] = texto.Length == 0 ? 0.0 : XmlConvert.ToDouble(texto);
 		dtw(geo, xyz[4], xyz[3], xyz, xyz + 1, huso, *huso != 0);
-		texto = Texto(punto, "g:extensions/m:z", ns);
-		xyz[2] = texto.Length == 0 ? xyz[5] : XmlConvert.ToDouble(texto);
+		xyz[2] = xyz[5];
 		texto = Texto(punto, "g:time", ns);
 		if (texto.Length != 0)
 		{
@@ -199,6 +162,23 @@ internal partial class Module1
 			EscribirTexto(hora, 0, tiempo.ToString("HH:mm:ss", CultureInfo.InvariantCulture), 30);
 		}
 	}
+
+	// Links nuevo after ultimo, or after the last node of the list *cabeza; next at +enlace, previous at +enlace + 4
+	private static unsafe void Enlazar(int* cabeza, byte* ultimo, byte* nuevo, int enlace)
+	{
+		for (byte* nodo = ultimo == null ? (byte*)*cabeza : null; nodo != null; nodo = (byte*)*(int*)(nodo + enlace))
+			ultimo = nodo;
+		if (ultimo == null)
+			*cabeza = (int)nuevo;
+		else
+		{
+			*(int*)(ultimo + enlace) = (int)nuevo;
+			*(int*)(nuevo + enlace + 4) = (int)ultimo;
+		}
+	}
+
+	private static bool ErrorDeFichero(Exception e) => e is IOException || e is UnauthorizedAccessException || e is XmlException || e is FormatException
+		|| e is OverflowException || e is InvalidDataException || e is ArgumentException || e is NotSupportedException;
 
 	private static string Texto(XmlNode nodo, string camino, XmlNamespaceManager ns) => nodo.SelectSingleNode(camino, ns)?.InnerText ?? "";
 
@@ -209,7 +189,7 @@ internal partial class Module1
 		return indice >= 0 || int.TryParse(texto, NumberStyles.Integer, CultureInfo.InvariantCulture, out indice) ? indice : otro;
 	}
 
-	private static string Nombre(string[] nombres, int indice) => indice >= 0 && indice < nombres.Length ? nombres[indice] : indice.ToString(CultureInfo.InvariantCulture);
+	private static string Nombre(string[] nombres, int indice) => indice >= 0 && indice < nombres.Length ? nombres[indice] : XmlConvert.ToString(indice);
 
 	private static unsafe void LeerFotos(XmlNodeList fotos, byte* destino, int maximo)
 	{
@@ -223,8 +203,7 @@ internal partial class Module1
 		{
 			dialogo.Title = "Save trail file";
 			dialogo.Filter = "GPX trail files (*.gpx)|*.gpx";
-			dialogo.DefaultExt = "gpx";
-			if (dialogo.ShowDialog(VentanaDe(dlg)) == DialogResult.OK)
+			if (dialogo.ShowDialog() == DialogResult.OK)
 				GrabarGpx(dlg, dialogo.FileName);
 		}
 	}
@@ -245,69 +224,62 @@ internal partial class Module1
 			MostrarMensaje("There are no trails to save.", "Save trail file");
 			return false;
 		}
-		MemoryStream memoria = new MemoryStream();
-		using (XmlWriter w = XmlWriter.Create(memoria, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
+		try
 		{
-			w.WriteStartElement("gpx", Gpx);
-			w.WriteAttributeString("version", "1.1");
-			w.WriteAttributeString("creator", "Mimefen");
-			w.WriteAttributeString("xmlns", "m", null, Mf);
-			int k = 1;
-			for (byte* r = (byte*)*(int*)((byte*)lib + 552); r != null; r = (byte*)*(int*)(r + 13472), k++)
-				for (byte* wp = (byte*)*(int*)(r + 13468); wp != null; wp = (byte*)*(int*)(wp + 6880))
-				{
-					w.WriteStartElement("wpt", Gpx);
-					EscribirPunto(w, (double*)(wp + 6160), wp + 6720, wp + 6780);
-					Elemento(w, Gpx, "name", LeerTexto(wp, 4));
-					Elemento(w, Gpx, "desc", LeerTexto(wp, 516));
-					Enlace(w, LeerTexto(wp, 6208));
-					w.WriteElementString("sym", Gpx, Nombre(Pictogramas, *(int*)(wp + 1028)));
-					w.WriteStartElement("extensions", Gpx);
-					w.WriteElementString("trail", Mf, k.ToString(CultureInfo.InvariantCulture));
-					EscribirZ(w, (double*)(wp + 6160));
-					EscribirFotos(w, wp + 1032, 10);
-					w.WriteEndElement();
-					w.WriteEndElement();
-				}
-			for (byte* r = (byte*)*(int*)((byte*)lib + 552); r != null; r = (byte*)*(int*)(r + 13472))
+			MemoryStream memoria = new MemoryStream();
+			using (XmlWriter w = XmlWriter.Create(memoria, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
 			{
-				w.WriteStartElement("trk", Gpx);
-				Elemento(w, Gpx, "name", LeerTexto(r, 4));
-				Elemento(w, Gpx, "desc", LeerTexto(r, 516));
-				Enlace(w, LeerTexto(r, 2540));
-				w.WriteElementString("type", Gpx, Nombre(Actividades, *(int*)(r + 3176)));
-				w.WriteStartElement("extensions", Gpx);
-				Elemento(w, Mf, "user", LeerTexto(r, 1516));
-				w.WriteElementString("difficulty", Mf, (*(int*)(r + 3172)).ToString(CultureInfo.InvariantCulture));
-				Elemento(w, Mf, "location", LeerTexto(r, 2028));
-				Elemento(w, Mf, "recorded", LeerTexto(r, 3052));
-				Elemento(w, Mf, "uploaded", LeerTexto(r, 3112));
-				w.WriteElementString("zone", Mf, (*(short*)(r + 13424)).ToString(CultureInfo.InvariantCulture));
-				EscribirFotos(w, r + 3180, 20);
-				w.WriteEndElement();
-				w.WriteStartElement("trkseg", Gpx);
-				for (byte* tp = (byte*)*(int*)(r + 13464); tp != null; tp = (byte*)*(int*)(tp + 216))
-				{
-					w.WriteStartElement("trkpt", Gpx);
-					EscribirPunto(w, (double*)(tp + 8), tp + 56, tp + 116);
-					if (*(double*)(tp + 24) != *(double*)(tp + 48))
+				w.WriteStartElement("gpx", Gpx);
+				w.WriteAttributeString("version", "1.1");
+				w.WriteAttributeString("creator", "Mimefen");
+				w.WriteAttributeString("xmlns", "m", null, Mf);
+				int k = 1;
+				for (byte* r = (byte*)*(int*)((byte*)lib + 552); r != null; r = (byte*)*(int*)(r + 13472), k++)
+					for (byte* wp = (byte*)*(int*)(r + 13468); wp != null; wp = (byte*)*(int*)(wp + 6880))
 					{
+						w.WriteStartElement("wpt", Gpx);
+						EscribirPunto(w, (double*)(wp + 6160), wp + 6720, wp + 6780);
+						Elemento(w, Gpx, "name", LeerTexto(wp, 4));
+						Elemento(w, Gpx, "desc", LeerTexto(wp, 516));
+						Enlace(w, LeerTexto(wp, 6208));
+						w.WriteElementString("sym", Gpx, Nombre(Pictogramas, *(int*)(wp + 1028)));
 						w.WriteStartElement("extensions", Gpx);
-						EscribirZ(w, (double*)(tp + 8));
+						w.WriteElementString("trail", Mf, XmlConvert.ToString(k));
+						EscribirFotos(w, wp + 1032, 10);
+						w.WriteEndElement();
+						w.WriteEndElement();
+					}
+				for (byte* r = (byte*)*(int*)((byte*)lib + 552); r != null; r = (byte*)*(int*)(r + 13472))
+				{
+					w.WriteStartElement("trk", Gpx);
+					Elemento(w, Gpx, "name", LeerTexto(r, 4));
+					Elemento(w, Gpx, "desc", LeerTexto(r, 516));
+					Enlace(w, LeerTexto(r, 2540));
+					w.WriteElementString("type", Gpx, Nombre(Actividades, *(int*)(r + 3176)));
+					w.WriteStartElement("extensions", Gpx);
+					Elemento(w, Mf, "user", LeerTexto(r, 1516));
+					w.WriteElementString("difficulty", Mf, XmlConvert.ToString(*(int*)(r + 3172)));
+					Elemento(w, Mf, "location", LeerTexto(r, 2028));
+					Elemento(w, Mf, "recorded", LeerTexto(r, 3052));
+					Elemento(w, Mf, "uploaded", LeerTexto(r, 3112));
+					w.WriteElementString("zone", Mf, XmlConvert.ToString(*(short*)(r + 13424)));
+					EscribirFotos(w, r + 3180, 20);
+					w.WriteEndElement();
+					w.WriteStartElement("trkseg", Gpx);
+					for (byte* tp = (byte*)*(int*)(r + 13464); tp != null; tp = (byte*)*(int*)(tp + 216))
+					{
+						w.WriteStartElement("trkpt", Gpx);
+						EscribirPunto(w, (double*)(tp + 8), tp + 56, tp + 116);
 						w.WriteEndElement();
 					}
 					w.WriteEndElement();
+					w.WriteEndElement();
 				}
 				w.WriteEndElement();
-				w.WriteEndElement();
 			}
-			w.WriteEndElement();
-		}
-		try
-		{
 			File.WriteAllBytes(fichero, memoria.ToArray());
 		}
-		catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
+		catch (Exception e) when (ErrorDeFichero(e))
 		{
 			MostrarMensaje(e.Message, "Save trail file");
 			return false;
@@ -317,7 +289,7 @@ internal partial class Module1
 		return true;
 	}
 
-	// lat, lon, ele and time of the point whose UTM x, y, z are at xyz and longitude, latitude, elevation at xyz + 3
+	// lat, lon, ele and time of the point whose UTM x, y, z are at xyz, longitude, latitude, elevation at xyz + 3
 	private static unsafe void EscribirPunto(XmlWriter w, double* xyz, byte* fecha, byte* hora)
 	{
 		w.WriteAttributeString("lat", XmlConvert.ToString(xyz[4]));
@@ -325,12 +297,6 @@ internal partial class Module1
 		w.WriteElementString("ele", Gpx, XmlConvert.ToString(xyz[5]));
 		if (*(short*)fecha != 0)
 			w.WriteElementString("time", Gpx, LeerTexto(fecha, 0) + "T" + (*(short*)hora != 0 ? LeerTexto(hora, 0) : "00:00:00") + "Z");
-	}
-
-	private static unsafe void EscribirZ(XmlWriter w, double* xyz)
-	{
-		if (xyz[2] != xyz[5])
-			w.WriteElementString("z", Mf, XmlConvert.ToString(xyz[2]));
 	}
 
 	private static void Elemento(XmlWriter w, string espacio, string nombre, string texto)
@@ -364,9 +330,8 @@ internal partial class Module1
 			return;
 		using (SaveFileDialog dialogo = new SaveFileDialog())
 		{
-			dialogo.Title = tipo == 1 ? "Export track points" : tipo == 2 ? "Export waypoints" : "Export";
 			dialogo.Filter = "Excel workbook (*.xlsx)|*.xlsx|PDF document (*.pdf)|*.pdf";
-			if (dialogo.ShowDialog(VentanaDe(dlg)) == DialogResult.OK)
+			if (dialogo.ShowDialog() == DialogResult.OK)
 				Exportar(dlg, tipo, dialogo.FileName);
 		}
 	}
@@ -393,7 +358,7 @@ internal partial class Module1
 				return false;
 			}
 		}
-		catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+		catch (Exception e) when (ErrorDeFichero(e))
 		{
 			MostrarMensaje(e.Message, "Export");
 			return false;

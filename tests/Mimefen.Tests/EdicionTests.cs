@@ -228,6 +228,7 @@ public unsafe class EdicionTests
 		Assert.Equal(x, *(double*)((byte*)tp + 8), 3);
 		Assert.Equal(y, *(double*)((byte*)tp + 16), 3);
 		Assert.InRange(x, 470000, 480000);
+		Assert.Equal(30, *(short*)((byte*)nueva + 13424));
 		_WAYPOINT* wp = nueva->WayPoints;
 		Assert.Equal("New WayPoint", Module1.LeerTexto(wp, 4));
 		Assert.Equal(1, *(int*)wp);

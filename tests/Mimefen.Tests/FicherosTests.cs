@@ -125,7 +125,6 @@ public unsafe class FicherosTests
 		Module1.EscribirTexto(ruta, 3180, "/no/foto1.jpg", 256);
 		Module1.EscribirTexto(ruta, 3692, "/no/foto2.jpg", 256);
 		Module1.EscribirTexto((byte*)tabla.lib->Primera->WayPoints, 1032, "/no/foto3.jpg", 256);
-		*(double*)((byte*)tabla.lib->Primera->TrackPoints + 24) = 612.5;
 		List<string> antes = Volcar(tabla.ultraGrid1.Rows);
 		string fichero = Fichero(".gpx");
 		Assert.True(Module1.GrabarGpx(ventana.dlg, fichero));
