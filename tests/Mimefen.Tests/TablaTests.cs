@@ -35,6 +35,7 @@ public unsafe class TablaTests
 		_TRACKPOINT* tercero = Module1.dew(v.lib, v.ruta1, 2);
 		Hijas(v, 0, "tps")[1].Activated = true;
 		Hijas(v, 0, "tps")[1].Selected = true;
+		Assert.Equal(1, primero->Siguiente->TP_Seleccionado);
 		Mensaje(v, 1);
 		Assert.True(primero->Siguiente == tercero);
 		Assert.Equal((int)primero, *(int*)((byte*)tercero + 220));
