@@ -164,8 +164,9 @@ internal partial class Module1
 		mapa.stringEstado = (ATL.CStringT*)((byte*)dlg + 28596);
 		mapa.gMapControl1.Position = new PointLatLng(40.4, -3.7);
 		mapa.gMapControl1.Zoom = 6;
-		((DivisionBar)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80))).Papa = (CWnd*)dlg;
-		((DivisionBar)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80))).ultraTrackBar1.Value = 400;
+		DivisionBar division = (DivisionBar)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
+		division.Papa = (CWnd*)dlg;
+		division.ultraTrackBar1.Value = 400;
 		dri((ig*)((byte*)dlg + 1380)).Papa = (CWnd*)dlg;
 		ColocarControles(dlg);
 		dqf(dlg, false, 0);
@@ -203,6 +204,13 @@ internal partial class Module1
 		mapa.SetBounds(18, arriba + altoTabla, ancho, alto - altoTabla);
 	}
 
+	// La línea de estado (control 18300) dice texto
+	internal static unsafe void Estado(CMimefenDlg* dlg, string texto)
+	{
+		AsignarString((ATL.bm*)((byte*)dlg + 28596), texto);
+		dpf(dlg, false);
+	}
+
 	// WM_USUARIO de TableMimefen: 1 y VWI_BORRAR 2 borrar, VWI_NUEVA 3, VWI_MOSTRAR 30, VWI_IMAGEN 43,
 	// VWI_ACTUALIZATR 44, VWI_SELECCIONARUTA 45, VWI_ACTUALIZAMAP 46, VWI_CHOOSECOLUMNS 50
 	internal static unsafe int MensajeTabla(CMimefenDlg* dlg, uint wParam, int lParam)
@@ -222,14 +230,7 @@ internal partial class Module1
 			{
 				_RUTA* nueva = (_RUTA*)@new(13480u);
 				*(int*)nueva = dfb(libreria) + 1;
-				_RUTA* ultima = den(libreria, (_RUTA*)*(int*)((byte*)libreria + 552));
-				if (ultima == null)
-					*(int*)((byte*)libreria + 552) = (int)nueva;
-				else
-				{
-					*(int*)((byte*)ultima + 13472) = (int)nueva;
-					*(int*)((byte*)nueva + 13476) = (int)ultima;
-				}
+				Enlazar((int*)((byte*)libreria + 552), null, (byte*)nueva, 13472);
 				*tabla.modificado = true;
 				dqf(dlg, true, (int)nueva);
 				break;
@@ -336,18 +337,25 @@ internal partial class Module1
 		}
 		else if (ruta->TrackPoints != null)
 		{
-			double minLat = 90.0, maxLat = -90.0, minLng = 180.0, maxLng = -180.0;
-			for (_TRACKPOINT* tp = ruta->TrackPoints; tp != null; tp = tp->Siguiente)
-			{
-				minLat = Math.Min(minLat, *(double*)((byte*)tp + 40));
-				maxLat = Math.Max(maxLat, *(double*)((byte*)tp + 40));
-				minLng = Math.Min(minLng, *(double*)((byte*)tp + 32));
-				maxLng = Math.Max(maxLng, *(double*)((byte*)tp + 32));
-			}
-			mapa.gMapControl1.Position = new PointLatLng((minLat + maxLat) / 2, (minLng + maxLng) / 2);
+			RectLatLng area = RectanguloRutas(ruta, ruta->Siguiente);
+			mapa.gMapControl1.Position = new PointLatLng(area.Lat - area.HeightLat / 2, area.Lng + area.WidthLng / 2);
 		}
-		AsignarString((ATL.bm*)((byte*)dlg + 28596), texto);
-		dpf(dlg, false);
+		Estado(dlg, texto);
+	}
+
+	// El rectángulo (latitud y longitud) de los track points de las rutas desde primera hasta fin, sin ella
+	internal static unsafe RectLatLng RectanguloRutas(_RUTA* primera, _RUTA* fin)
+	{
+		double minLat = 90.0, maxLat = -90.0, minLng = 180.0, maxLng = -180.0;
+		for (_RUTA* ruta = primera; ruta != fin; ruta = (_RUTA*)*(int*)((byte*)ruta + 13472))
+			for (byte* tp = (byte*)*(int*)((byte*)ruta + 13464); tp != null; tp = (byte*)*(int*)(tp + 216))
+			{
+				minLat = Math.Min(minLat, *(double*)(tp + 40));
+				maxLat = Math.Max(maxLat, *(double*)(tp + 40));
+				minLng = Math.Min(minLng, *(double*)(tp + 32));
+				maxLng = Math.Max(maxLng, *(double*)(tp + 32));
+			}
+		return new RectLatLng(maxLat, minLng, maxLng - minLng, maxLat - minLat);
 	}
 
 	// VWI_CHOOSECOLUMNS: el usuario elige qué columnas de la banda activa se ven
@@ -389,8 +397,7 @@ internal partial class Module1
 		{
 			if (activa == null)
 			{
-				AsignarString((ATL.bm*)((byte*)dlg + 28596), "No active trail");
-				dpf(dlg, false);
+				Estado(dlg, "No active trail");
 				return;
 			}
 			UltraGridRow fila = filas.GetRowWithListIndex(deu(libreria, activa));
@@ -426,8 +433,7 @@ internal partial class Module1
 		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
 		if (tabla.ultraGrid1.Selected.Rows.Count == 0)
 		{
-			AsignarString((ATL.bm*)((byte*)dlg + 28596), "No rows selected");
-			dpf(dlg, false);
+			Estado(dlg, "No rows selected");
 			return;
 		}
 		UltraGridBand banda = tabla.ultraGrid1.Selected.Rows[0].Band;

@@ -64,12 +64,6 @@ internal partial class Module1
 		return null;
 	}
 
-	internal static unsafe void EstadoEdicion(CMimefenDlg* dlg, string texto)
-	{
-		AsignarString((ATL.bm*)((byte*)dlg + 28596), texto);
-		dpf(dlg, false);
-	}
-
 	// El mapa pasa a edición con todas las rutas y waypoints de la librería; la ruta activa es la editada
 	internal static unsafe void IniciarEdicion(CMimefenDlg* dlg)
 	{
@@ -106,7 +100,7 @@ internal partial class Module1
 		((VentanaMimefen)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)))).menuStrip1.Enabled = false;
 		mapa.CalculaUnPixelGeograficas();
 		EditarRuta(mapa, editada);
-		EstadoEdicion(dlg, ayudaEdicion[2]);
+		Estado(dlg, ayudaEdicion[2]);
 	}
 
 	// La ruta pasa a ser la editada (en rojo), con su último vértice activo
@@ -269,7 +263,7 @@ internal partial class Module1
 		MostrarVertice(mapa);
 		if (texto == null && mapa.crearRuta != null)
 			texto = "Vertex " + (mapa.nPuntoActivo + 1) + " of " + mapa.crearRuta.Points.Count;
-		EstadoEdicion(dlg, texto ?? "");
+		Estado(dlg, texto ?? "");
 		mapa.gMapControl1.Invalidate();
 		return 0;
 	}
@@ -298,7 +292,7 @@ internal partial class Module1
 		BarraEdicion(ventana).FindForm().Hide();
 		dqf(dlg, true, *(int*)((byte*)dlg + 28064));
 		mapa.DibujarGMapRutas(false);
-		EstadoEdicion(dlg, guardar ? "Edition saved" : "Edition cancelled");
+		Estado(dlg, guardar ? "Edition saved" : "Edition cancelled");
 	}
 
 	// Las rutas y waypoints del mapa pasan a la librería en su orden, con track points y waypoints nuevos;

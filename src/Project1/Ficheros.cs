@@ -15,12 +15,6 @@ internal partial class Module1
 	private static readonly string[] Actividades = { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
 	private static readonly string[] Pictogramas = { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
 
-	private static unsafe void Estado(CMimefenDlg* dlg, string texto)
-	{
-		AsignarString((ATL.bm*)((byte*)dlg + 28596), texto);
-		dpf(dlg, false);
-	}
-
 	internal static unsafe void dpg(CMimefenDlg* dlg)
 	{
 		using (OpenFileDialog dialogo = new OpenFileDialog())
@@ -58,17 +52,8 @@ internal partial class Module1
 		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
 		*tabla.modificado = true;
 		dqf(dlg, true, primera);
-		double minLat = 90.0, maxLat = -90.0, minLng = 180.0, maxLng = -180.0;
-		for (_RUTA* ruta = (_RUTA*)primera; ruta != null; ruta = (_RUTA*)*(int*)((byte*)ruta + 13472))
-			for (byte* tp = (byte*)*(int*)((byte*)ruta + 13464); tp != null; tp = (byte*)*(int*)(tp + 216))
-			{
-				minLng = Math.Min(minLng, *(double*)(tp + 32));
-				maxLng = Math.Max(maxLng, *(double*)(tp + 32));
-				minLat = Math.Min(minLat, *(double*)(tp + 40));
-				maxLat = Math.Max(maxLat, *(double*)(tp + 40));
-			}
 		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
-		mapa.gMapControl1.SetZoomToFitRect(new RectLatLng(maxLat, minLng, maxLng - minLng, maxLat - minLat));
+		mapa.gMapControl1.SetZoomToFitRect(RectanguloRutas((_RUTA*)primera, null));
 		mapa.DibujarGMapRutas(false);
 		Estado(dlg, "Imported " + (dfb(lib) - *(int*)primera + 1) + " trails");
 		return true;
@@ -164,7 +149,7 @@ internal partial class Module1
 	}
 
 	// Links nuevo after ultimo, or after the last node of the list *cabeza; next at +enlace, previous at +enlace + 4
-	private static unsafe void Enlazar(int* cabeza, byte* ultimo, byte* nuevo, int enlace)
+	internal static unsafe void Enlazar(int* cabeza, byte* ultimo, byte* nuevo, int enlace)
 	{
 		for (byte* nodo = ultimo == null ? (byte*)*cabeza : null; nodo != null; nodo = (byte*)*(int*)(nodo + enlace))
 			ultimo = nodo;

@@ -70,8 +70,7 @@ internal partial class Module1
 		EscribirTexto(bloque, (wp == null ? 3180 : 1032) + hueco * 512, fichero, 256);
 		*(int*)(bloque + (wp == null ? 13420 : 6152)) = hueco;
 		RefrescarFotos(dlg, ruta);
-		AsignarString((ATL.bm*)((byte*)dlg + 28596), "Photo " + (hueco + 1) + (wp == null ? " of trail " + *(int*)ruta : " of waypoint " + *(int*)wp) + ": " + fichero);
-		dpf(dlg, false);
+		Estado(dlg, "Photo " + (hueco + 1) + (wp == null ? " of trail " + *(int*)ruta : " of waypoint " + *(int*)wp) + ": " + fichero);
 	}
 
 	// La tabla y el visor vuelven a leer las fotos de la ruta y sus waypoints; el diálogo queda modificado si se dice
@@ -117,8 +116,7 @@ internal partial class Module1
 		RefrescarFotos(dlg, origen);
 		if (ruta != origen)
 			RefrescarFotos(dlg, ruta);
-		AsignarString((ATL.bm*)((byte*)dlg + 28596), cuantas + " photos moved to " + destino);
-		dpf(dlg, false);
+		Estado(dlg, cuantas + " photos moved to " + destino);
 		return true;
 	}
 
