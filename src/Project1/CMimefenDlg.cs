@@ -204,6 +204,14 @@ internal partial class Module1
 		mapa.SetBounds(18, arriba + altoTabla, ancho, alto - altoTabla);
 	}
 
+	// UTM sobre WGS84: escala FE 0.9996 y e1 = sen(1"), como piden dtt y dtw
+	internal static unsafe void IniciarGeoUTM(CGeoUTM* geo)
+	{
+		geo->FE = 0.9996;
+		geo->e1 = Math.Sin(Math.PI / 648000.0);
+		dts(geo, false);
+	}
+
 	// La línea de estado (control 18300) dice texto
 	internal static unsafe void Estado(CMimefenDlg* dlg, string texto)
 	{

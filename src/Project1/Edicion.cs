@@ -303,10 +303,9 @@ internal partial class Module1
 	internal static unsafe _RUTA* GuardarEdicion(CMimefenDlg* dlg, GMapMimefen mapa)
 	{
 		CLibreriaMimefen* lib = (CLibreriaMimefen*)((byte*)dlg + 26744);
-		CGeoUTM* utm = (CGeoUTM*)@new((uint)sizeof(CGeoUTM));
-		utm->FE = 0.9996;
-		utm->e1 = Math.Sin(Math.PI / 648000.0);
-		dts(utm, false);
+		CGeoUTM geo = default(CGeoUTM);
+		CGeoUTM* utm = &geo;
+		IniciarGeoUTM(utm);
 		Dictionary<PointLatLng, int> guardados = new Dictionary<PointLatLng, int>();
 		for (_RUTA* r = lib->Primera; r != null; r = r->Siguiente)
 			for (_TRACKPOINT* tp = r->TrackPoints; tp != null; tp = tp->Siguiente)

@@ -74,9 +74,7 @@ internal partial class Module1
 		if (pistas.Count == 0)
 			throw new InvalidDataException("the file has no trails (trk).");
 		CGeoUTM geo = default(CGeoUTM);
-		geo.FE = 0.9996;
-		geo.e1 = Math.Sin(Math.PI / 648000.0);
-		dts(&geo, false);
+		IniciarGeoUTM(&geo);
 		_RUTA*[] rutas = new _RUTA*[pistas.Count];
 		for (int i = 0; i < pistas.Count; i++)
 		{
