@@ -1316,11 +1316,11 @@ namespace Mimefen
             for (int i = 0; i < textos.Length; i++)
                 dificultad.ValueListItems.Add(i, textos[i]);
             ValueList actividad = e.Layout.ValueLists.Add("Activity type");
-            textos = new[] { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
+            textos = Module1.Actividades;
             for (int i = 0; i < textos.Length; i++)
                 actividad.ValueListItems.Add(i, textos[i]);
             ValueList pictograma = e.Layout.ValueLists.Add("Pictograph");
-            textos = new[] { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
+            textos = Module1.Pictogramas;
             for (int i = 0; i < textos.Length; i++)
                 pictograma.ValueListItems.Add(i, textos[i]);
             e.Layout.Bands["Rutas"].Columns["Technical difficulty"].ValueList = dificultad;

@@ -12,8 +12,8 @@ using Mimefen;
 internal partial class Module1
 {
 	private const string Gpx = "http://www.topografix.com/GPX/1/1", Mf = "urn:mimefen:gpx:1";
-	private static readonly string[] Actividades = { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
-	private static readonly string[] Pictogramas = { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
+	internal static readonly string[] Actividades = { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
+	internal static readonly string[] Pictogramas = { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
 
 	internal static unsafe void dpg(CMimefenDlg* dlg)
 	{
