@@ -1305,6 +1305,7 @@ namespace Mimefen
             }
             if (this.modificado != null)
                 *this.modificado = true;
+            Module1.RehacerPerfil((CMimefenDlg*)this.Papa, true);
         }
 
         public void ultraGrid1_InitializeLayout(object sender, InitializeLayoutEventArgs e)

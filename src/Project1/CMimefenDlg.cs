@@ -164,11 +164,24 @@ internal partial class Module1
 		mapa.stringEstado = (ATL.CStringT*)((byte*)dlg + 28596);
 		mapa.gMapControl1.Position = new PointLatLng(40.4, -3.7);
 		mapa.gMapControl1.Zoom = 6;
+		ToolStripMenuItem mapas = new ToolStripMenuItem("Map");
+		for (int i = 0; i < 17; i++)
+		{
+			int proveedor = i;
+			mapas.DropDownItems.Add(mapa.DameProveedor(i).Name, null, (s, e) => mapa.gMapControl1.MapProvider = mapa.DameProveedor(proveedor));
+		}
+		mapas.DropDownOpening += (s, e) =>
+		{
+			for (int i = 0; i < 17; i++)
+				((ToolStripMenuItem)mapas.DropDownItems[i]).Checked = mapa.gMapControl1.MapProvider == mapa.DameProveedor(i);
+		};
+		((ToolStripMenuItem)ventana.menuStrip1.Items[4]).DropDownItems.Add(mapas);
 		DivisionBar division = (DivisionBar)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
 		division.Papa = (CWnd*)dlg;
 		division.ultraTrackBar1.Value = 400;
 		dri((ig*)((byte*)dlg + 1380)).Papa = (CWnd*)dlg;
 		ColocarControles(dlg);
+		LibTraducirVentana((CDialog*)dlg);
 		dqf(dlg, false, 0);
 		mapa.DibujarGMapRutas(true);
 	}
@@ -475,21 +488,40 @@ internal partial class Module1
 		ventana.Dispose();
 	}
 
-	// Escribe el valor en la columna de cada fila seleccionada, por el mismo camino que la edición de una celda
+	// Escribe el valor en la columna de cada fila seleccionada, por el mismo camino que la edición de una celda;
+	// un valor que la columna no toma (fuera de su lista o no de su tipo) se rechaza y ninguna fila cambia
 	internal static void CambiarDato(TableMimefen tabla, string columna, string texto)
 	{
+		UltraGridColumn columnaGrid = tabla.ultraGrid1.Selected.Rows[0].Cells[columna].Column;
+		object valor = null;
+		Infragistics.Win.ValueList lista = columnaGrid.ValueList;
+		if (lista != null)
+		{
+			foreach (Infragistics.Win.ValueListItem item in lista.ValueListItems)
+				if (item.DisplayText == texto)
+					valor = item.DataValue;
+		}
+		else
+		{
+			try
+			{
+				valor = texto.Length == 0 && columnaGrid.DataType == typeof(DateTime) ? DBNull.Value
+					: System.ComponentModel.TypeDescriptor.GetConverter(columnaGrid.DataType).ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, texto);
+			}
+			catch (Exception)
+			{
+			}
+		}
+		if (valor == null)
+		{
+			MostrarMensaje("\"" + texto + "\" is not a value of " + columna + ".", "Change data");
+			return;
+		}
 		foreach (UltraGridRow fila in tabla.ultraGrid1.Selected.Rows)
 		{
 			UltraGridCell celda = fila.Cells[columna];
-			if (celda.Column.IsReadOnly)
-				continue;
-			object valor = texto;
-			Infragistics.Win.ValueList lista = celda.Column.ValueList;
-			if (lista != null)
-				foreach (Infragistics.Win.ValueListItem item in lista.ValueListItems)
-					if (item.DisplayText == texto)
-						valor = item.DataValue;
-			celda.Value = valor;
+			if (!celda.Column.IsReadOnly)
+				celda.Value = valor;
 		}
 		tabla.ultraGrid1.Rows.Refresh(RefreshRow.ReloadData);
 	}
@@ -504,7 +536,7 @@ internal partial class Module1
 
 	// Rellena la tabla con las rutas de la librería: una fila "Rutas" por ruta, bajo ella una fila
 	// "TrackPoints" con una "tps" por track point y una "Waypoints" con una "wps" por waypoint.
-	// activar: la fila de la ruta dada queda activa.
+	// activar: la fila de la ruta dada queda activa. El perfil y el visor siguen a la librería.
 	internal static unsafe void dqf(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool activar, int ruta)
 	{
 		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
@@ -532,6 +564,8 @@ internal partial class Module1
 		tabla.inicializando = false;
 		if (deu(libreria, (_RUTA*)*(int*)((byte*)dlg + 28064)) < 0)
 			*(int*)((byte*)dlg + 28064) = 0;
+		RehacerPerfil(dlg, true);
+		MostrarVisor(dlg);
 		if (activar && ruta != 0)
 		{
 			UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(deu(libreria, (_RUTA*)ruta));

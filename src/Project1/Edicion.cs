@@ -43,6 +43,7 @@ internal partial class Module1
 			};
 			barra.Papa = (CWnd*)@new(84u);
 			barra.Papa->m_hWnd = (HWND__*)marco.Handle;
+			LibTraducirVentana((CDialog*)barra.Papa);
 			barra.Abuelo = (CWnd*)dlg;
 		}
 		Form papa = (Form)Control.FromHandle((IntPtr)barra.Papa->m_hWnd);
@@ -296,9 +297,9 @@ internal partial class Module1
 	}
 
 	// Las rutas y waypoints del mapa pasan a la librería en su orden, con track points y waypoints nuevos;
-	// la UTM sale de la latitud y longitud (CGeoUTM, WGS84) en el huso de la ruta (+13424, si no lo tiene el
-	// de su primer punto nuevo); los puntos que no se movieron copian su bloque
-	// (elevaciones, fechas). Cada waypoint vuelve a su ruta si sigue, si no a la ruta más cercana.
+	// la UTM sale de la latitud y longitud (CGeoUTM, WGS84) en el huso de la ruta (+13424; si no lo tiene, el
+	// de la ruta de su primer punto copiado o el de su primer punto nuevo); los puntos que no se movieron copian
+	// su bloque (elevaciones, fechas). Cada waypoint vuelve a su ruta si sigue, si no a la ruta más cercana.
 	// Devuelve la ruta que se editaba.
 	internal static unsafe _RUTA* GuardarEdicion(CMimefenDlg* dlg, GMapMimefen mapa)
 	{
@@ -335,7 +336,11 @@ internal partial class Module1
 				_TRACKPOINT* tp = (_TRACKPOINT*)@new(224u);
 				int guardado;
 				if (guardados.TryGetValue(p, out guardado))
+				{
 					Buffer.MemoryCopy((void*)guardado, tp, 216, 216);
+					if (huso == 0)
+						huso = *(short*)((byte*)RutaDeTrackPoint(lib, (_TRACKPOINT*)guardado) + 13424);
+				}
 				else
 				{
 					*(double*)((byte*)tp + 32) = p.Lng;
@@ -393,7 +398,6 @@ internal partial class Module1
 			*(int*)(rutas[i] + 13464) = Enlazar(tps[i], 216, 220);
 			*(int*)(rutas[i] + 13468) = Enlazar(wps[i], 6880, 6884);
 		}
-		free(utm);
 		int editada = mapa.crearRuta == null ? -1 : lineas.Routes.IndexOf(mapa.crearRuta);
 		return editada < 0 ? null : (_RUTA*)rutas[editada];
 	}

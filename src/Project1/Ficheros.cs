@@ -97,8 +97,6 @@ internal partial class Module1
 			*(short*)(r + 13424) = (short)(huso >= 1 && huso <= 60 ? huso : 0);
 			LeerFotos(pista.SelectNodes("g:extensions/m:photo", ns), r + 3180, 20);
 			XmlNodeList puntos = pista.SelectNodes("g:trkseg/g:trkpt|g:rtept", ns);
-			if (puntos.Count == 0)
-				throw new InvalidDataException("trail \"" + LeerTexto(r, 4) + "\" has no points.");
 			byte* anterior = null;
 			for (int p = 0; p < puntos.Count; p++)
 			{
@@ -196,12 +194,8 @@ internal partial class Module1
 	{
 		CLibreriaMimefen* lib = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		int numero = 0;
-		for (byte* r = (byte*)*(int*)((byte*)lib + 552); r != null; r = (byte*)*(int*)(r + 13472), numero++)
-			if (*(int*)(r + 13464) == 0)
-			{
-				MostrarMensaje("Trail " + *(int*)r + " has no track points; give it points or delete it before saving.", "Save trail file");
-				return false;
-			}
+		for (byte* r = (byte*)*(int*)((byte*)lib + 552); r != null; r = (byte*)*(int*)(r + 13472))
+			numero++;
 		if (numero == 0)
 		{
 			MostrarMensaje("There are no trails to save.", "Save trail file");

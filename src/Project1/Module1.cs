@@ -190,7 +190,8 @@ internal partial class Module1
         Control map = null;
         if (mapSite != null)
           map = Module1.dcm(mapSite);
-        if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0)
+        if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0
+          && Module1.dex((CLibreriaMimefen*) ((byte*) dlg + 26744), (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam) >= 0)
         {
           ib* tableSite = (ib*) ((byte*) dlg + 116);
           Module1.drd(tableSite).ActualizarGMapMimefen = false;

@@ -774,6 +774,21 @@ internal partial class Module1 {
         foreach (System.Windows.Forms.Control hijo in control.Controls) {
             TraducirControl(idioma, hijo);
         }
+        if (control is System.Windows.Forms.ToolStrip) {
+            foreach (System.Windows.Forms.ToolStripItem item in ((System.Windows.Forms.ToolStrip)control).Items) {
+                TraducirItem(idioma, item);
+            }
+        }
+    }
+    // a menu or toolbar item: its text, its tooltip and its drop-down items
+    private static unsafe void TraducirItem(CFicheroIdioma* idioma, System.Windows.Forms.ToolStripItem item) {
+        item.Text = TraducirTexto(idioma, item.Text) ?? item.Text;
+        item.ToolTipText = TraducirTexto(idioma, item.ToolTipText) ?? item.ToolTipText;
+        if (item is System.Windows.Forms.ToolStripDropDownItem) {
+            foreach (System.Windows.Forms.ToolStripItem hijo in ((System.Windows.Forms.ToolStripDropDownItem)item).DropDownItems) {
+                TraducirItem(idioma, hijo);
+            }
+        }
     }
     internal static unsafe void LibTraducirVentana(CDialog* dialog) {
         if (!idiomaLeido) {

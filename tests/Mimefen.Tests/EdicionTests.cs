@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -18,8 +19,7 @@ public unsafe class EdicionTests
 	private static void Raton(Ventana v, string evento, PointLatLng p, MouseButtons boton = MouseButtons.Left, int dy = 0)
 	{
 		GPoint pixel = Pixel(v, p);
-		typeof(Control).GetMethod("On" + evento, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(MouseEventArgs) }, null)
-			.Invoke(v.Mapa.gMapControl1, new object[] { new MouseEventArgs(boton, 1, (int)pixel.X, (int)pixel.Y + dy, 0) });
+		v.Raton(evento, pixel.X, pixel.Y + dy, boton);
 	}
 
 	// dy = -15 clicks on the pin of a marker whose tip is at p
@@ -218,13 +218,11 @@ public unsafe class EdicionTests
 		_TRACKPOINT* tp = Module1.dew(v.lib, nueva, 1);
 		Assert.Equal(2, *(int*)((byte*)tp + 180));
 		Assert.Equal(-3.3, *(double*)((byte*)tp + 32), 2);
-		CGeoUTM* utm = (CGeoUTM*)Module1.@new((uint)sizeof(CGeoUTM));
-		utm->FE = 0.9996;
-		utm->e1 = System.Math.Sin(System.Math.PI / 648000);
-		Module1.dts(utm, false);
+		CGeoUTM utm;
+		Module1.IniciarGeoUTM(&utm);
 		double x, y;
 		short huso = 0;
-		Module1.dtw(utm, *(double*)((byte*)tp + 40), *(double*)((byte*)tp + 32), &x, &y, &huso, false);
+		Module1.dtw(&utm, *(double*)((byte*)tp + 40), *(double*)((byte*)tp + 32), &x, &y, &huso, false);
 		Assert.Equal(x, *(double*)((byte*)tp + 8), 3);
 		Assert.Equal(y, *(double*)((byte*)tp + 16), 3);
 		Assert.InRange(x, 470000, 480000);
@@ -239,6 +237,25 @@ public unsafe class EdicionTests
 		Assert.Equal(3, v.Tabla.ultraGrid1.Rows.Count);
 		Assert.True(*((bool*)((byte*)v.dlg + 28640)));
 		Assert.Equal(3, v.Mapa.routeOverlay.Routes.Count);
+		v.Cerrar();
+	}
+
+	// Exit/Save after a Break: the broken-off trail keeps its trail's UTM zone, and the heap gets back only its own blocks
+	[Fact]
+	public void RomperYGuardar()
+	{
+		Ventana v = Editar(true);
+		*(short*)((byte*)v.ruta1 + 13424) = 30;
+		Boton(v, 7);
+		Boton(v, 11);
+		Boton(v, 13);
+		_RUTA* rota = v.ruta1->Siguiente;
+		Assert.Equal(new[] { 3, 30 }, new[] { *(int*)rota, *(short*)((byte*)rota + 13424) });
+		BindingFlags privado = BindingFlags.NonPublic | BindingFlags.Static;
+		long inicio = (long)typeof(Module1).GetField("inicioMonton", privado).GetValue(null);
+		long fin = (long)typeof(Module1).GetField("finMonton", privado).GetValue(null);
+		foreach (SortedSet<long> libres in ((Dictionary<int, SortedSet<long>>)typeof(Module1).GetField("bloquesLibres", privado).GetValue(null)).Values)
+			Assert.All(libres, bloque => Assert.InRange(bloque, inicio, fin));
 		v.Cerrar();
 	}
 

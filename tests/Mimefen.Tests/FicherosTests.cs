@@ -28,28 +28,6 @@ public unsafe class FicherosTests
 		return nombre;
 	}
 
-	// The text of the message the action shows (its dialog closed as the user would), or null
-	private static string Mensaje(Action accion)
-	{
-		string visto = null;
-		EventHandler alAbrirse = null;
-		alAbrirse = (s, e) =>
-		{
-			foreach (Form abierta in Application.OpenForms)
-				if (abierta is VentanaMensajes ventana && ventana.Visible)
-				{
-					Application.Idle -= alAbrirse;
-					visto = ventana.textBoxMensaje.Text;
-					ventana.buttonAceptar.PerformClick();
-					return;
-				}
-		};
-		Application.Idle += alAbrirse;
-		accion();
-		Application.Idle -= alAbrirse;
-		return visto;
-	}
-
 	// Every row of the table with the text of its cells
 	private static List<string> Volcar(RowsCollection filas, List<string> lineas = null)
 	{
@@ -112,6 +90,8 @@ public unsafe class FicherosTests
 		VentanaMimefen ventana = new VentanaMimefen();
 		ventana.Show();
 		Module1.ImportarGpx(ventana.dlg, new[] { GpxA, GpxB });
+		// and a trail with no points, as Insert makes it
+		Module1.MensajeTabla(ventana.dlg, 3, 0);
 		TableMimefen tabla = Module1.drd((ib*)((byte*)ventana.dlg + 116));
 		UltraGridRow fila = tabla.ultraGrid1.Rows[0];
 		fila.Cells["Technical difficulty"].Value = 3;
@@ -127,7 +107,7 @@ public unsafe class FicherosTests
 		Module1.EscribirTexto((byte*)tabla.lib->Primera->WayPoints, 1032, "/no/foto3.jpg", 256);
 		List<string> antes = Volcar(tabla.ultraGrid1.Rows);
 		string fichero = Fichero(".gpx");
-		Assert.True(Module1.GrabarGpx(ventana.dlg, fichero));
+		Assert.Empty(Ventana.Mensajes(() => Assert.True(Module1.GrabarGpx(ventana.dlg, fichero))));
 		Assert.False(*tabla.modificado);
 		ventana.Dispose();
 
@@ -176,32 +156,18 @@ public unsafe class FicherosTests
 	}
 
 	[Fact]
-	public void UnFicheroQueNoEsDeRutasOUnaRutaSinPuntosNoCambianLaLibreria()
+	public void UnFicheroQueNoEsDeRutasNoCambiaLaLibreria()
 	{
 		Ventana v = new Ventana();
 		string texto = Fichero(".gpx", "no soy un gpx");
-		Assert.Contains("not a trail file", Mensaje(() => Assert.False(Module1.ImportarGpx(v.dlg, new[] { texto }))));
+		Assert.Contains("not a trail file", Assert.Single(Ventana.Mensajes(() => Assert.False(Module1.ImportarGpx(v.dlg, new[] { texto })))));
 		string otroXml = Fichero(".gpx", "<kml/>");
-		Assert.Contains("not a trail file", Mensaje(() => Module1.ImportarGpx(v.dlg, new[] { otroXml })));
-		string sinPuntos = Gpx("<trk><name>Vacía</name><trkseg/></trk>");
-		Assert.Contains("\"Vacía\" has no points", Mensaje(() => Assert.False(Module1.ImportarGpx(v.dlg, new[] { GpxA, sinPuntos }))));
+		Assert.Contains("not a trail file", Assert.Single(Ventana.Mensajes(() => Module1.ImportarGpx(v.dlg, new[] { otroXml }))));
 		string malo = Gpx("<trk><trkseg>" + PuntoMadrid + "<trkpt lat=\"x\" lon=\"1\"/></trkseg></trk>");
-		Assert.NotNull(Mensaje(() => Module1.ImportarGpx(v.dlg, new[] { malo })));
+		Assert.Single(Ventana.Mensajes(() => Module1.ImportarGpx(v.dlg, new[] { malo })));
 		Assert.Equal(2, Rutas(v.lib));
 		Assert.Equal(2, v.Tabla.ultraGrid1.Rows.Count);
 		Assert.False(*v.Tabla.modificado);
-		v.Cerrar();
-	}
-
-	[Fact]
-	public void UnaRutaSinPuntosNoSeGraba()
-	{
-		Ventana v = new Ventana();
-		Module1.MensajeTabla(v.dlg, 3, 0);
-		string fichero = Fichero(".gpx");
-		Assert.Contains("Trail 3 has no track points", Mensaje(() => Assert.False(Module1.GrabarGpx(v.dlg, fichero))));
-		Assert.False(File.Exists(fichero));
-		Assert.True(*v.Tabla.modificado);
 		v.Cerrar();
 	}
 
@@ -210,11 +176,11 @@ public unsafe class FicherosTests
 	{
 		Ventana v = new Ventana();
 		string fichero = Fichero(".xlsx");
-		Assert.Contains("Nothing selected", Mensaje(() => Assert.False(Module1.Exportar(v.dlg, 0, fichero))));
+		Assert.Contains("Nothing selected", Assert.Single(Ventana.Mensajes(() => Assert.False(Module1.Exportar(v.dlg, 0, fichero)))));
 		Assert.False(File.Exists(fichero));
 		v.ruta2->RUTA_Seleccionada = 1;
 		fichero = Fichero(".txt");
-		Assert.Contains("Excel", Mensaje(() => Assert.False(Module1.Exportar(v.dlg, 2, fichero))));
+		Assert.Contains("Excel", Assert.Single(Ventana.Mensajes(() => Assert.False(Module1.Exportar(v.dlg, 2, fichero)))));
 		Assert.False(File.Exists(fichero));
 		v.Cerrar();
 	}

@@ -39,26 +39,6 @@ public unsafe class FotosTests : IDisposable
 	private UltraGridRow Wp(int i) => Ruta(0).ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows[i];
 	private bool Anadir(string fichero) => Module1.AnadirFoto(v.dlg, v.Tabla, fichero);
 
-	// Runs the job accepting each message it shows; the messages' texts
-	private static List<string> Mensajes(Action trabajo)
-	{
-		List<string> vistos = new List<string>();
-		EventHandler aceptar = (s, e) =>
-		{
-			foreach (Form abierta in Application.OpenForms)
-				if (abierta is VentanaMensajes mensaje && mensaje.Visible)
-				{
-					vistos.Add(mensaje.textBoxMensaje.Text);
-					mensaje.buttonAceptar.PerformClick();
-					return;
-				}
-		};
-		Application.Idle += aceptar;
-		try { trabajo(); }
-		finally { Application.Idle -= aceptar; }
-		return vistos;
-	}
-
 	// The grid's DragDrop at the row's place on the screen
 	private void Soltar(UltraGridRow fila)
 	{
@@ -142,6 +122,10 @@ public unsafe class FotosTests : IDisposable
 		Ruta(1).Activated = true;
 		Assert.Equal("No photos", visor.labelNumero.Text);
 		Assert.Null(visor.pictureBoxFoto.Image);
+		// the active trail's row deleted
+		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1025, 2, 0);
+		Assert.True(Module1.dev(v.lib, 1) == null);
+		Assert.DoesNotContain("trail 2", visor.Text);
 		Module1.dqw(v.dlg, 9u, 0);
 		Assert.True(visor.IsDisposed && !v.Barra.buttonViewer.Checked);
 	}
@@ -163,7 +147,7 @@ public unsafe class FotosTests : IDisposable
 	public void SinRutaActivaSinImagenOConElCupoLlenoSeAvisaYNadaCambia()
 	{
 		string a = Imagen("a.png", Color.Red);
-		List<string> vistos = Mensajes(() =>
+		List<string> vistos = Ventana.Mensajes(() =>
 		{
 			Assert.False(Anadir(a));
 			Assert.Null(Module1.CapturarMapa(v.dlg, carpeta));
@@ -173,18 +157,18 @@ public unsafe class FotosTests : IDisposable
 		Assert.Single(Directory.GetFiles(carpeta));
 
 		Wp(0).Activated = true;
-		vistos = Mensajes(() => Assert.False(Anadir(Path.Combine(carpeta, "no.png"))));
+		vistos = Ventana.Mensajes(() => Assert.False(Anadir(Path.Combine(carpeta, "no.png"))));
 		Assert.Contains("does not exist", vistos[0]);
 		for (int i = 0; i < 10; i++)
 			Assert.True(Anadir(a));
-		vistos = Mensajes(() => Assert.False(Anadir(a)));
+		vistos = Ventana.Mensajes(() => Assert.False(Anadir(a)));
 		Assert.Contains("10 photos", vistos[0]);
 		Assert.Equal(10m, (decimal)Wp(0).Cells["Photos count"].Value);
 
 		Ruta(0).Activated = true;
 		Anadir(a);
 		v.Tabla.dragRuta = v.ruta1;
-		vistos = Mensajes(() => Soltar(Wp(0)));
+		vistos = Ventana.Mensajes(() => Soltar(Wp(0)));
 		Assert.Contains("do not fit", vistos[0]);
 		Assert.Equal(1, Module1.dfg(v.lib, v.ruta1, null));
 	}

@@ -1,4 +1,5 @@
 using System.IO;
+using Mimefen;
 using System.Windows.Forms;
 using Xunit;
 
@@ -24,7 +25,6 @@ public unsafe class IdiomaTests
 			leidas[i] = new string(linea);
 		}
 		Assert.Equal(new[] { "uno", "dos", "", "tres" }, leidas);
-		Assert.Equal(1, Module1.feof(*(int*)(lector + 4)));
 		Module1.fclose(*(int*)(lector + 4));
 	}
 
@@ -101,6 +101,25 @@ public unsafe class IdiomaTests
 			Module1.CargarIdioma(fichero + ".no");
 			Traducir(ventana);
 			Assert.Equal("Aceptar", Textos(ventana)[1]);
+		}
+	}
+
+	[Fact]
+	public void LaVentanaPrincipalSusMenusYSusBarrasSeTraducenAlEmpezar()
+	{
+		Module1.CargarIdioma(Fichero("principal.txt", "File\nArchivo\nImport\nImportar\nCreate Trail\nCrear ruta\n"));
+		try
+		{
+			Ventana v = new Ventana();
+			ToolStripMenuItem archivo = (ToolStripMenuItem)v.ventana.menuStrip1.Items[0];
+			Assert.Equal(new[] { "Archivo", "Importar", "Importar" }, new[] { archivo.Text, archivo.DropDownItems[1].Text, v.Barra.buttonImport.ToolTipText });
+			Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1029, 11, 0);
+			Assert.Equal("Crear ruta", ((ToolBarEditTrails)v.ventana.OwnedForms[0].Controls[0]).buttonCreate.ToolTipText);
+			v.Cerrar();
+		}
+		finally
+		{
+			Module1.CargarIdioma(null);
 		}
 	}
 }

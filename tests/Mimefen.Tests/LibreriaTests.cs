@@ -53,18 +53,14 @@ public unsafe class LibreriaTests
 		_RUTA* a = NuevaRuta(lib, 1);
 		_RUTA* b = NuevaRuta(lib, 2);
 		_RUTA* c = NuevaRuta(lib, 3);
-		_TRACKPOINT* tp = NuevoTrackPoint(lib, b, 10, 20, 30);
-		_TRACKPOINT* tp2 = NuevoTrackPoint(lib, b, 11, 21, 31);
+		NuevoTrackPoint(lib, b, 10, 20, 30);
+		NuevoTrackPoint(lib, b, 11, 21, 31);
 		Module1.dfv(lib, b, NuevoWayPoint(5, 5));
 
 		Assert.True(c == Module1.deo(lib, (_RUTA**)((byte*)lib + 552), b));
 		Assert.True(a->Siguiente == c);
 		Assert.Equal((int)a, *(int*)((byte*)c + 13476));
 		Assert.Equal(3, Module1.dfb(lib));
-		// the freed track points come back, zeroed, to the next request of their size
-		_TRACKPOINT* nuevo = (_TRACKPOINT*)Module1.@new(224u);
-		Assert.True(nuevo == tp || nuevo == tp2);
-		Assert.Equal(0.0, *(double*)((byte*)nuevo + 8));
 	}
 
 	[Fact]

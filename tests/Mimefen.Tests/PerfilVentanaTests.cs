@@ -76,6 +76,9 @@ public unsafe class PerfilVentanaTests
 		Assert.Equal(new[] { 600.0, 650, 620 }, Nodos(perfil).ConvertAll(n => n[2]));
 		Assert.Equal(new[] { 600.0, 620 }, new[] { perfil.waypoints[0].cota, perfil.waypoints[1].cota });
 		Assert.Contains("GPS", perfil.Text);
+		// an elevation edited in the table
+		v.Tabla.ultraGrid1.Rows[0].ChildBands["TrackPoints"].Rows[0].ChildBands["tps"].Rows[1].Cells["Elevation GPS"].Value = 700.0;
+		Assert.Equal(700.0, Nodos(perfil)[1][2]);
 		perfil.Close();
 		v.Cerrar();
 	}
@@ -114,6 +117,10 @@ public unsafe class PerfilVentanaTests
 		Assert.Equal(100.0, nodos[1][3]);
 		Assert.Empty(perfil.waypoints);
 		Assert.Contains("trail 2", perfil.Text);
+		// the active trail's row deleted
+		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1025, 2, 0);
+		Assert.True(perfil.Visible && Module1.dev(v.lib, 1) == null);
+		Assert.DoesNotContain("trail 2", perfil.Text);
 		perfil.Close();
 		v.Cerrar();
 	}
@@ -125,22 +132,7 @@ public unsafe class PerfilVentanaTests
 		_RUTA* ruta3 = LibreriaTests.NuevaRuta(v.lib, 3);
 		LibreriaTests.NuevoTrackPoint(v.lib, ruta3, 0, 0, 0);
 		Module1.dqf(v.dlg, true, (int)ruta3);
-		string visto = null;
-		EventHandler alAbrirse = null;
-		alAbrirse = (s, e) =>
-		{
-			foreach (Form abierta in Application.OpenForms)
-				if (abierta is VentanaMensajes && abierta.Visible)
-				{
-					Application.Idle -= alAbrirse;
-					visto = ((VentanaMensajes)abierta).textBoxMensaje.Text;
-					((VentanaMensajes)abierta).buttonAceptar.PerformClick();
-					return;
-				}
-		};
-		Application.Idle += alAbrirse;
-		v.Barra.buttonProfile.PerformClick();
-		Assert.Contains("two track points", visto);
+		Assert.Contains("two track points", Assert.Single(Ventana.Mensajes(() => v.Barra.buttonProfile.PerformClick())));
 		Assert.True(Module1.DamePerfil(v.dlg) == null);
 		Assert.Equal(0, *((byte*)v.dlg + 28625));
 		Assert.False(v.Barra.buttonProfile.Checked);

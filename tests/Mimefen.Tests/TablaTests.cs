@@ -150,6 +150,12 @@ public unsafe class TablaTests
 
 		Module1.CambiarDato(v.Tabla, "Latitude", "7");
 		Assert.Equal(40.4, *(double*)((byte*)Module1.dey(v.lib, v.ruta1, 0) + 6192), 9);
+
+		// a value the column cannot take: refused with a message, no row changes
+		Module1.dnx(v.dlg);
+		Assert.Contains("\"abc\" is not a value of Number", Assert.Single(Ventana.Mensajes(() => Module1.CambiarDato(v.Tabla, "Number", "abc"))));
+		Assert.Single(Ventana.Mensajes(() => Module1.CambiarDato(v.Tabla, "Technical difficulty", "Hard")));
+		Assert.Equal(new[] { 1, 2, 0, 0 }, new[] { *(int*)v.ruta1, *(int*)v.ruta2, *(int*)((byte*)v.ruta1 + 3172), *(int*)((byte*)v.ruta2 + 3172) });
 		v.Cerrar();
 	}
 }

@@ -4,12 +4,11 @@ using static GeometriaTests;
 // Reference coordinates from Krüger's series to sixth order (Karney 2011), WGS84 unless said.
 public unsafe class UtmTests
 {
-	// as the code that creates a CGeoUTM does: the UTM scale and sin(1")
+	// as the code that creates a CGeoUTM does, on Hayford's ellipsoid if asked
 	private static CGeoUTM* NuevoUtm(bool hayford)
 	{
 		CGeoUTM* utm = (CGeoUTM*)Module1.@new((uint)sizeof(CGeoUTM));
-		utm->FE = 0.9996;
-		utm->e1 = System.Math.Sin(System.Math.PI / 648000);
+		Module1.IniciarGeoUTM(utm);
 		Module1.dts(utm, hayford);
 		return utm;
 	}

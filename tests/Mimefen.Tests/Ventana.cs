@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Windows.Forms;
 using Mimefen;
 
@@ -39,4 +42,29 @@ public unsafe class Ventana
 	public ToolBarMimefen Barra => Module1.dri((ig*)((byte*)dlg + 1380));
 
 	public void Cerrar() => ventana.Dispose();
+
+	// The map control's own On<evento> (MouseDown, MouseUp, MouseClick, MouseMove) at the pixel x, y
+	public void Raton(string evento, long x, long y, MouseButtons boton = MouseButtons.Left) =>
+		typeof(Control).GetMethod("On" + evento, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(MouseEventArgs) }, null)
+			.Invoke(Mapa.gMapControl1, new object[] { new MouseEventArgs(boton, 1, (int)x, (int)y, 0) });
+
+	// Runs the job accepting each message dialog it shows, as the user would; "title: text" of each
+	internal static List<string> Mensajes(Action trabajo)
+	{
+		List<string> vistos = new List<string>();
+		EventHandler aceptar = (s, e) =>
+		{
+			foreach (Form abierta in Application.OpenForms)
+				if (abierta is VentanaMensajes mensaje && mensaje.Visible)
+				{
+					vistos.Add(mensaje.labelTitulo.Text + ": " + mensaje.textBoxMensaje.Text);
+					mensaje.buttonAceptar.PerformClick();
+					return;
+				}
+		};
+		Application.Idle += aceptar;
+		try { trabajo(); }
+		finally { Application.Idle -= aceptar; }
+		return vistos;
+	}
 }

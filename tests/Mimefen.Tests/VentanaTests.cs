@@ -58,18 +58,6 @@ public unsafe class VentanaTests
 	}
 
 	[Fact]
-	public void CerrarElPerfilDesmarcaSuBoton()
-	{
-		Ventana v = new Ventana();
-		*((byte*)v.dlg + 28625) = 1;
-		v.Barra.buttonProfile.Checked = true;
-		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1026, 2, 0);
-		Assert.Equal(0, *((byte*)v.dlg + 28625));
-		Assert.False(v.Barra.buttonProfile.Checked);
-		v.Cerrar();
-	}
-
-	[Fact]
 	public void ElMenuSigueLasOpcionesDelDialogo()
 	{
 		Ventana v = new Ventana();
@@ -86,6 +74,15 @@ public unsafe class VentanaTests
 		Module1.dpa(v.dlg, v.ventana.popups[3], 3, 0);
 		Assert.Equal(0, *((byte*)v.dlg + 22200));
 		Assert.True(((ToolStripMenuItem)cota.DropDownItems[1]).Checked && !((ToolStripMenuItem)cota.DropDownItems[0]).Checked);
+
+		// View > Map: the providers by name, the current one checked
+		ToolStripMenuItem mapas = (ToolStripMenuItem)ver.DropDownItems[ver.DropDownItems.Count - 1];
+		Assert.Equal(17, mapas.DropDownItems.Count);
+		mapas.DropDownItems[7].PerformClick();
+		Assert.Same(v.Mapa.DameProveedor(7), v.Mapa.gMapControl1.MapProvider);
+		ver.ShowDropDown();
+		mapas.ShowDropDown();
+		Assert.True(((ToolStripMenuItem)mapas.DropDownItems[7]).Checked && !((ToolStripMenuItem)mapas.DropDownItems[10]).Checked);
 		v.Cerrar();
 	}
 
