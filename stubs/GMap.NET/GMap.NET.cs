@@ -37,7 +37,7 @@ namespace GMap.NET
 
 	public enum AccessMode { ServerOnly, ServerAndCache, CacheOnly }
 
-	public enum MouseWheelZoomType { MousePositionAndCenter, MousePositionWithoutCenter, ViewCenter }
+	public enum MouseWheelZoomType { MousePositionAndCenter, ViewCenter }
 
 	public delegate void MarkerClick(GMapMarker item, MouseEventArgs e);
 	public delegate void MapZoomChanged();
@@ -90,7 +90,6 @@ namespace GMap.NET.WindowsForms
 		public GMapOverlay(GMapControl control, string id)
 		{
 			Control = control;
-			Id = id;
 			Markers.CollectionChanged += (s, e) =>
 			{
 				if (e.NewItems != null)
@@ -101,7 +100,6 @@ namespace GMap.NET.WindowsForms
 		}
 
 		public GMapControl Control { get; private set; }
-		public string Id { get; private set; }
 		public ObservableCollection<GMapMarker> Markers { get; } = new ObservableCollection<GMapMarker>();
 		public ObservableCollection<GMapRoute> Routes { get; } = new ObservableCollection<GMapRoute>();
 

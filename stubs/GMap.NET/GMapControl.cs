@@ -357,13 +357,6 @@ namespace GMap.NET.WindowsForms
 			PointLatLng under = FromLocalToLatLng(e.X, e.Y);
 			if (MouseWheelZoomType == MouseWheelZoomType.MousePositionAndCenter)
 				center = under;
-			else if (MouseWheelZoomType == MouseWheelZoomType.MousePositionWithoutCenter)
-			{
-				// keep the point under the mouse where it is
-				double size = 256.0 * Math.Pow(2, newZoom), x, y;
-				ToWorld(under, size, out x, out y);
-				center = FromWorld(x - (e.X - Width / 2.0), y - (e.Y - Height / 2.0), size);
-			}
 			SetView(center, newZoom);
 		}
 	}

@@ -60,10 +60,8 @@ namespace Infragistics.Win
 		public string Name { get; set; }
 		public float SizeInPoints { get; set; }
 		public string BoldAsString { get; set; }
-		public string ItalicAsString { get; set; }
 		public string UnderlineAsString { get; set; }
 		public DefaultableBoolean Bold { get => Get(BoldAsString); set => BoldAsString = Set(value); }
-		public DefaultableBoolean Italic { get => Get(ItalicAsString); set => ItalicAsString = Set(value); }
 		public DefaultableBoolean Underline { get => Get(UnderlineAsString); set => UnderlineAsString = Set(value); }
 		static DefaultableBoolean Get(string s) => bool.TryParse(s, out bool b) ? (b ? DefaultableBoolean.True : DefaultableBoolean.False) : DefaultableBoolean.Default;
 		static string Set(DefaultableBoolean v) => v == DefaultableBoolean.Default ? null : (v == DefaultableBoolean.True).ToString();
@@ -129,8 +127,7 @@ namespace Infragistics.Win
 	// What an element looks like once a chain of appearances (the first wins) is laid over defaults.
 	internal sealed class Look
 	{
-		public Color Back, Back2, Fore;
-		public GradientStyle Grad;
+		public Color Back, Fore;
 		public Font Font;
 		public HAlign HA, IHA;
 		public VAlign VA;
@@ -147,12 +144,12 @@ namespace Infragistics.Win
 			{
 				var a = chain[i];
 				if (a == null) continue;
-				if (a.BackColor.A > 0) { l.Back = a.BackColor; l.Back2 = a.BackColor2; l.Grad = a.BackGradientStyle; }
+				if (a.BackColor.A > 0) l.Back = a.BackColor;
 				if (!a.ForeColor.IsEmpty) l.Fore = a.ForeColor;
 				var f = a.FontData;
 				name = f.Name ?? name;
 				if (f.SizeInPoints > 0) size = f.SizeInPoints;
-				st = Style(Style(Style(st, FontStyle.Bold, f.Bold), FontStyle.Italic, f.Italic), FontStyle.Underline, f.Underline);
+				st = Style(Style(st, FontStyle.Bold, f.Bold), FontStyle.Underline, f.Underline);
 				if (a.TextHAlign != HAlign.Default) l.HA = a.TextHAlign;
 				if (a.TextVAlign != VAlign.Default) l.VA = a.TextVAlign;
 				if (a.ImageHAlign != HAlign.Default) l.IHA = a.ImageHAlign;
@@ -172,12 +169,7 @@ namespace Infragistics.Win
 		public void Fill(Graphics g, Rectangle r)
 		{
 			if (r.Width <= 0 || r.Height <= 0) return;
-			if (Back2.IsEmpty || Grad <= GradientStyle.None)
-				using (var b = new SolidBrush(Back)) g.FillRectangle(b, r);
-			else
-				using (var b = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(r.X, r.Y, r.Width + 1, r.Height + 1), Back, Back2,
-					Grad == GradientStyle.Horizontal || Grad >= GradientStyle.GlassLeft50 ? 0f : 90f))
-					g.FillRectangle(b, r);
+			using (var b = new SolidBrush(Back)) g.FillRectangle(b, r);
 		}
 
 		public void Text(Graphics g, string s, Rectangle r, HAlign defH = HAlign.Left)

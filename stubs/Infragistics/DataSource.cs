@@ -17,8 +17,6 @@ namespace Infragistics.Win.UltraWinDataSource
 		public UltraDataColumn Column { get; }
 		// The cell's value, set by the handler.
 		public object Data { get; set; }
-		// Set to true to keep Data, so the event is not raised again for this cell.
-		public bool CacheData { get; set; }
 	}
 
 	public class CellDataUpdatedEventArgs : EventArgs
@@ -38,7 +36,6 @@ namespace Infragistics.Win.UltraWinDataSource
 		public UltraDataBand Band { get; }
 		public UltraDataRowsCollection Rows { get; }
 		public bool AllowAdd { get; set; } = true;
-		public bool AllowDelete { get; set; } = true;
 		public event CellDataRequestedEventHandler CellDataRequested;
 		public event CellDataUpdatedEventHandler CellDataUpdated;
 		// Raised when rows come or go or a value is written, so bound grids repaint.
@@ -49,18 +46,14 @@ namespace Infragistics.Win.UltraWinDataSource
 
 		internal object Get(UltraDataRow row, UltraDataColumn col)
 		{
-			if (row.cache != null && row.cache.TryGetValue(col, out object v)) return v;
 			if (CellDataRequested == null) return null;
 			var e = new CellDataRequestedEventArgs(row, col);
 			CellDataRequested(this, e);
-			if (e.CacheData) (row.cache ?? (row.cache = new Dictionary<UltraDataColumn, object>()))[col] = e.Data;
 			return e.Data;
 		}
 
 		internal void Set(UltraDataRow row, UltraDataColumn col, object value)
 		{
-			if (CellDataUpdated == null || row.cache != null && row.cache.ContainsKey(col))
-				(row.cache ?? (row.cache = new Dictionary<UltraDataColumn, object>()))[col] = value;
 			CellDataUpdated?.Invoke(this, new CellDataUpdatedEventArgs(row, col, value));
 			OnChanged();
 		}
@@ -124,14 +117,6 @@ namespace Infragistics.Win.UltraWinDataSource
 			Changed();
 		}
 		public UltraDataRow Add() { SetCount(Count + 1); return list[Count - 1]; }
-		public void Clear() => SetCount(0);
-		public void RemoveAt(int index)
-		{
-			list[index].Index = -1;
-			list.RemoveAt(index);
-			for (int i = index; i < list.Count; i++) list[i].Index = i;
-			Changed();
-		}
 		void Changed() { Version++; Source.OnChanged(); }
 		public IEnumerator<UltraDataRow> GetEnumerator() => list.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
@@ -141,13 +126,11 @@ namespace Infragistics.Win.UltraWinDataSource
 	{
 		readonly UltraDataRowsCollection owner;
 		Dictionary<UltraDataBand, UltraDataRowsCollection> children;
-		internal Dictionary<UltraDataColumn, object> cache;
 		internal UltraDataRow(UltraDataRowsCollection owner, int index) { this.owner = owner; Index = index; }
 		// Position among its siblings; -1 once removed.
 		public int Index { get; internal set; }
 		public UltraDataBand Band => owner.Band;
 		public UltraDataRow ParentRow => owner.ParentRow;
-		public object Tag { get; set; }
 
 		public UltraDataRowsCollection GetChildRows(string key) => GetChildRows(Band.ChildBands[key]);
 		public UltraDataRowsCollection GetChildRows(UltraDataBand band)
@@ -158,8 +141,5 @@ namespace Infragistics.Win.UltraWinDataSource
 		}
 
 		public object this[UltraDataColumn column] { get => owner.Source.Get(this, column); set => owner.Source.Set(this, column, value); }
-		public object this[string key] { get => this[Band.Columns[key]]; set => this[Band.Columns[key]] = value; }
-		public object this[int index] { get => this[Band.Columns[index]]; set => this[Band.Columns[index]] = value; }
-		internal void ClearCache() => cache = null;
 	}
 }

@@ -143,8 +143,6 @@ namespace Infragistics.Win.UltraWinGrid.ExcelExport
 
 namespace Infragistics.Win.UltraWinGrid.DocumentExport
 {
-	public enum GridExportFileFormat { PDF, XPS }
-
 	// Row is the exported row: setting its Hidden leaves it and its descendants out of the document.
 	public class DocumentExportInitializeRowEventArgs : EventArgs { public DocumentExportInitializeRowEventArgs(UltraGridRow row) { Row = row; } public UltraGridRow Row { get; } }
 	public class RowExportingEventArgs : CancelEventArgs { public RowExportingEventArgs(UltraGridRow row) { GridRow = row; } public UltraGridRow GridRow { get; } }
@@ -166,8 +164,7 @@ namespace Infragistics.Win.UltraWinGrid.DocumentExport
 		public event EventHandler<RowExportingEventArgs> RowExporting;
 		public event EventHandler<HeaderCellExportingEventArgs> HeaderCellExporting;
 
-		// Writes PDF whatever the format asked (this stand-in writes no XPS).
-		public void Export(UltraGrid grid, string fileName, GridExportFileFormat format = GridExportFileFormat.PDF)
+		public void Export(UltraGrid grid, string fileName)
 		{
 			var lines = GridExport.Walk(grid,
 				row => { InitializeRow?.Invoke(this, new DocumentExportInitializeRowEventArgs(row)); return row.Hidden; },

@@ -21,11 +21,7 @@ namespace Infragistics.Win.UltraWinGrid
 	public enum RowScrollAction { LineUp, LineDown, PageUp, PageDown, Top, Bottom }
 	public enum RowArea { Cell, RowSelector, RowSelectorHeader }
 	public enum RefreshRow { FireInitializeRow, RefreshDisplay, ReloadData }
-	public enum UltraGridAction
-	{
-		EnterEditMode, EnterEditModeAndDropdown, ExitEditMode, CommitRow, UndoCell, NextRow, PrevRow, AboveRow, BelowRow,
-		NextCell, PrevCell, ExpandRow, CollapseRow, ToggleRowExpansion
-	}
+	public enum UltraGridAction { EnterEditMode, CommitRow, NextRow }
 
 	public delegate void ClickCellEventHandler(object sender, ClickCellEventArgs e);
 	public delegate void DoubleClickCellEventHandler(object sender, DoubleClickCellEventArgs e);
@@ -259,7 +255,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public UltraGridRow GetRowWithListIndex(int listIndex) => listIndex >= 0 && listIndex < Count ? Items[listIndex] : null;
 		public void Refresh(RefreshRow action)
 		{
-			if (action == RefreshRow.ReloadData) foreach (var r in Items) r.Data.ClearCache();
+			if (action == RefreshRow.ReloadData) _ = Items; // brings the rows in step with the data rows now
 			Band.Layout.Grid.Relayout();
 		}
 		public IEnumerator<UltraGridRow> GetEnumerator() => Items.GetEnumerator();

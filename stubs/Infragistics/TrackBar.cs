@@ -1,4 +1,4 @@
-// Stand-in for Infragistics written for Mimefen: UltraTrackBar, a slider between MinValue and MaxValue.
+// Stand-in for Infragistics written for Mimefen: UltraTrackBar, a slider from 0 up to MaxValue.
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -19,7 +19,7 @@ namespace Infragistics.Win.UltraWinEditors
 		public DefaultableBoolean Visible { get; set; }
 	}
 
-	// A slider. Horizontal: MinValue at the left; vertical: MinValue at the top. Pressing or dragging on the
+	// A slider. Horizontal: 0 at the left; vertical: 0 at the top. Pressing or dragging on the
 	// track moves the thumb there; MouseUp is raised as for any control.
 	public class UltraTrackBar : Control, ISupportInitialize
 	{
@@ -41,10 +41,8 @@ namespace Infragistics.Win.UltraWinEditors
 		public TrackBarViewStyle ViewStyle { get; set; }
 		// Space kept free around the track (width, height).
 		public new Size Padding { get; set; }
-		public event EventHandler ValueChanged;
 
 		public Orientation Orientation { get => orientation; set { orientation = value; Invalidate(); } }
-		public int MinValue { get => min; set { min = value; if (max < min) max = min; Value = this.value; Invalidate(); } }
 		public int MaxValue { get => max; set { max = value; if (min > max) min = max; Value = this.value; Invalidate(); } }
 		public int Value
 		{
@@ -55,7 +53,6 @@ namespace Infragistics.Win.UltraWinEditors
 				if (v == this.value) return;
 				this.value = v;
 				Invalidate();
-				ValueChanged?.Invoke(this, EventArgs.Empty);
 			}
 		}
 

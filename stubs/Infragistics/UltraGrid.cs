@@ -343,7 +343,7 @@ namespace Infragistics.Win.UltraWinGrid
 				if (r.Right < 0 || r.Left > ViewRight) continue;
 				var cell = row.Cell(b.vcols[i]);
 				var l = Look.Of(Font, BackColor, ForeColor, selA, cell.appearance, cell.Column.CellAppearance, b.Override.cell, ov.cell, DisplayLayout.Appearance);
-				if (sel && selA == null) { l.Back = SystemColors.Highlight; l.Back2 = Color.Empty; l.Fore = SystemColors.HighlightText; }
+				if (sel && selA == null) { l.Back = SystemColors.Highlight; l.Fore = SystemColors.HighlightText; }
 				l.Fill(g, r);
 				if (cell != editCell) PaintValue(g, l, cell.Column, cell.Value, r);
 				g.DrawLine(Pens.Silver, r.Right - 1, r.Y, r.Right - 1, r.Bottom - 1);
@@ -562,23 +562,13 @@ namespace Infragistics.Win.UltraWinGrid
 			return true;
 		}
 
-		bool Expand(bool? on) { if (activeRow == null) return false; activeRow.Expanded = on ?? !activeRow.Expanded; return true; }
-
 		public bool PerformAction(UltraGridAction a)
 		{
 			switch (a)
 			{
 				case UltraGridAction.EnterEditMode: return EnterEditMode();
-				case UltraGridAction.EnterEditModeAndDropdown: if (!EnterEditMode()) return false; if (editor == cb) cb.DroppedDown = true; return true;
-				case UltraGridAction.ExitEditMode: case UltraGridAction.CommitRow: return ExitEditMode(true);
-				case UltraGridAction.UndoCell: return ExitEditMode(false);
-				case UltraGridAction.NextRow: case UltraGridAction.BelowRow: return MoveRow(1, false, false);
-				case UltraGridAction.PrevRow: case UltraGridAction.AboveRow: return MoveRow(-1, false, false);
-				case UltraGridAction.NextCell: return MoveCell(1);
-				case UltraGridAction.PrevCell: return MoveCell(-1);
-				case UltraGridAction.ExpandRow: return Expand(true);
-				case UltraGridAction.CollapseRow: return Expand(false);
-				case UltraGridAction.ToggleRowExpansion: return Expand(null);
+				case UltraGridAction.CommitRow: return ExitEditMode(true);
+				case UltraGridAction.NextRow: return MoveRow(1, false, false);
 			}
 			return false;
 		}
