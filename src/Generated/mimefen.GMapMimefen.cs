@@ -347,7 +347,6 @@ namespace Mimefen
 			gMapControl1.Overlays.Clear();
 			routeOverlay = new GMapOverlay(gMapControl1, "Rutas");
 			markOverlay = new GMapOverlay(gMapControl1, "WayPoints");
-			double minLat = 90.0, maxLat = -90.0, minLng = 180.0, maxLng = -180.0;
 			for (_RUTA* ruta = lib->Primera; ruta != null; ruta = ruta->Siguiente)
 			{
 				List<PointLatLng> puntos = new List<PointLatLng>();
@@ -355,10 +354,6 @@ namespace Mimefen
 				{
 					PointLatLng punto = new PointLatLng(*(double*)((nint)tp + 40), *(double*)((nint)tp + 32));
 					puntos.Add(punto);
-					minLat = Math.Min(minLat, punto.Lat);
-					maxLat = Math.Max(maxLat, punto.Lat);
-					minLng = Math.Min(minLng, punto.Lng);
-					maxLng = Math.Max(maxLng, punto.Lng);
 					if (*(byte*)((nint)Papa + 7716) != 0 && (tp->TP_Seleccionado != 0 || *(byte*)((nint)Papa + 7718) != 0))
 					{
 						GMapMarker marca = tp->TP_Seleccionado != 0 ? (GMapMarker)new GMapMarkerGoogleRed(punto) : new GMapMarkerGoogleGreen(punto);
@@ -385,9 +380,11 @@ namespace Mimefen
 			}
 			gMapControl1.Overlays.Add(routeOverlay);
 			gMapControl1.Overlays.Add(markOverlay);
-			if (ajustar && minLat <= maxLat)
+			if (ajustar)
 			{
-				gMapControl1.SetZoomToFitRect(new RectLatLng(maxLat, minLng, maxLng - minLng, maxLat - minLat));
+				RectLatLng area = Module1.RectanguloRutas(lib->Primera, null);
+				if (area.HeightLat >= 0)
+					gMapControl1.SetZoomToFitRect(area);
 			}
 			CalculaUnPixelGeograficas();
 			gMapControl1.Refresh();
