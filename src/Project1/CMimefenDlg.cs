@@ -164,6 +164,7 @@ internal partial class Module1
 		mapa.stringEstado = (ATL.CStringT*)((byte*)dlg + 28596);
 		mapa.gMapControl1.Position = new PointLatLng(40.4, -3.7);
 		mapa.gMapControl1.Zoom = 6;
+		// Ver > Mapa: los 17 proveedores de DameProveedor, marcado el del mapa
 		ToolStripMenuItem mapas = new ToolStripMenuItem("Map");
 		for (int i = 0; i < 17; i++)
 		{
@@ -172,7 +173,7 @@ internal partial class Module1
 		}
 		mapas.DropDownOpening += (s, e) =>
 		{
-			for (int i = 0; i < 17; i++)
+			for (int i = 0; i < mapas.DropDownItems.Count; i++)
 				((ToolStripMenuItem)mapas.DropDownItems[i]).Checked = mapa.gMapControl1.MapProvider == mapa.DameProveedor(i);
 		};
 		((ToolStripMenuItem)ventana.menuStrip1.Items[4]).DropDownItems.Add(mapas);
