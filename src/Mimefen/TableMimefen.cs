@@ -1277,6 +1277,8 @@ namespace Mimefen
             byte* bloque = (byte*)ruta;
             object valor = e.NewValue;
             string texto = valor == null || valor is DBNull ? "" : valor is DateTime ? ((DateTime)valor).ToString("yyyy-MM-dd") : Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture);
+            if (valor is DBNull && e.Column.DataType != typeof(DateTime) && e.Column.DataType != typeof(string))
+                return;
             if (e.Row.Band.Key == "tps")
                 bloque = (byte*)Module1.dew(this.lib, ruta, e.Row.Index);
             if (e.Row.Band.Key == "wps")

@@ -182,6 +182,9 @@ internal partial class Module1
 		visor.dlg = dlg;
 		visor.Owner = (Form)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
 		visor.Show();
+		CWnd ventanaVisor = default(CWnd);
+		ventanaVisor.m_hWnd = (HWND__*)visor.Handle;
+		LibTraducirVentana((CDialog*)&ventanaVisor);
 		dri((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = true;
 		MostrarVisor(dlg);
 	}

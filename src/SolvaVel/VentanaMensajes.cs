@@ -44,7 +44,7 @@ namespace Mimefen {
             this.buttonAceptar.Name = "buttonAceptar";
             this.buttonAceptar.Size = new System.Drawing.Size(75, 23);
             this.buttonAceptar.TabIndex = 2;
-            this.buttonAceptar.Text = "Aceptar";
+            this.buttonAceptar.Text = "OK";
             this.AcceptButton = this.buttonAceptar;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;

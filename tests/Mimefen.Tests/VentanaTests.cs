@@ -37,6 +37,21 @@ public unsafe class VentanaTests
 	}
 
 	[Fact]
+	public void VaciarUnaCeldaNumericaDejaSuValorYVaciarUnaFechaLaBorra()
+	{
+		Ventana v = new Ventana();
+		UltraGridRow ruta = v.Tabla.ultraGrid1.Rows[0];
+		ruta.Cells["Number"].Value = System.DBNull.Value;
+		FilaTps(v, 0, 0).Cells["Elevation GPS"].Value = System.DBNull.Value;
+		Assert.Equal(1, *(int*)v.ruta1);
+		Assert.Equal(600.0, *(double*)((byte*)v.ruta1->TrackPoints + 48));
+		ruta.Cells["Date recorded"].Value = new System.DateTime(2024, 5, 1);
+		ruta.Cells["Date recorded"].Value = System.DBNull.Value;
+		Assert.Equal("", Module1.LeerTexto(v.ruta1, 3052));
+		v.Cerrar();
+	}
+
+	[Fact]
 	public void MarcaDelMapaActivaSuFilaEnLaTabla()
 	{
 		Ventana v = new Ventana();
