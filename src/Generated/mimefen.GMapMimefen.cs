@@ -127,7 +127,7 @@ namespace Mimefen
 				{
 					double lng = gMapControl1.CurrentViewArea.LocationTopLeft.Lng;
 					PointLatLng rectLatLng = gMapControl1.CurrentViewArea.LocationRightBottom;
-					unPixelGeograficas = (lng - rectLatLng.Lng) / (gPoint2.X - gPoint.X);
+					unPixelGeograficas = (rectLatLng.Lng - lng) / (gPoint2.X - gPoint.X);
 				}
 				else
 				{
@@ -185,7 +185,7 @@ namespace Mimefen
 		{
 			nPuntoActivo = crearRuta.Points.Count - nPuntoActivo - 1;
 			crearRuta.Points.Reverse();
-			gMapControl1.UpdateRouteLocalPosition(crearRutaGoma);
+			gMapControl1.UpdateRouteLocalPosition(crearRuta);
 		}
 		
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -235,6 +235,8 @@ namespace Mimefen
 			gMapControl1.Overlays.Clear();
 			routeOverlay = new GMapOverlay(gMapControl1, "Rutas");
 			markOverlay = new GMapOverlay(gMapControl1, "WayPoints");
+			gMapControl1.Overlays.Add(routeOverlay);
+			gMapControl1.Overlays.Add(markOverlay);
 			gMapControl1.Refresh();
 		}
 		

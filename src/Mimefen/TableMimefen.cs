@@ -67,6 +67,8 @@ namespace Mimefen
         private void TableMimefen_Destructor()
         {
             if (components != null) components.Dispose();
+            foreach (Bitmap miniatura in this.miniaturas.Values)
+                if (miniatura != null) miniatura.Dispose();
         }
 
         public _RUTA *DameRutaSegunFila(UltraDataRow drow)
@@ -85,22 +87,14 @@ namespace Mimefen
         public bool LimpiaExportacion(UltraGridRow GridRow, int tipo)
         {
             UltraDataRow drow;
-            UltraGridRow grGridRoweOrigen;
-            UltraDataRow drowOrigen;
             _RUTA *rutaOrigen;
             drow = (UltraDataRow)GridRow.ListObject;
-            grGridRoweOrigen = GridRow;
 
-            if (GridRow.ParentRow != null)
-            {
-                do
-                {
-                    grGridRoweOrigen = grGridRoweOrigen.ParentRow;
-                } while (grGridRoweOrigen.ParentRow != null);
-            }
-
-            drowOrigen = (UltraDataRow)this.ultraGrid1.Rows[grGridRoweOrigen.Index].ListObject;
-            rutaOrigen = Module1.dev(this.lib, drowOrigen.Index);
+            // a group row (the grid grouped by a column) holds no data row and is exported as it is; a data
+            // row's trail is found through the data rows, where no group row stands between
+            if (drow == null)
+                return false;
+            rutaOrigen = this.DameRutaSegunFila(drow);
 
             if (rutaOrigen->RUTA_Seleccionada == 0)
             {
@@ -1149,8 +1143,15 @@ namespace Mimefen
                 return null;
             if (!this.miniaturas.TryGetValue(fichero, out miniatura))
             {
-                using (Image imagen = Image.FromFile(fichero))
-                    miniatura = new Bitmap(imagen, 64, Math.Max(1, 64 * imagen.Height / Math.Max(1, imagen.Width)));
+                try
+                {
+                    using (Image imagen = Image.FromFile(fichero))
+                        miniatura = new Bitmap(imagen, 64, Math.Max(1, 64 * imagen.Height / Math.Max(1, imagen.Width)));
+                }
+                catch (OutOfMemoryException)
+                {
+                    // the file is not an image: no thumbnail
+                }
                 this.miniaturas[fichero] = miniatura;
             }
             return miniatura;
@@ -1333,9 +1334,11 @@ namespace Mimefen
 
         public void ultraGrid1_ClickCell(object sender, ClickCellEventArgs e)
         {
-            if (e.Cell.Column.Key == "URL" && !e.Cell.IsInEditMode && e.Cell.Value is string && ((string)e.Cell.Value).Length != 0)
+            Uri url;
+            if (e.Cell.Column.Key == "URL" && !e.Cell.IsInEditMode && e.Cell.Value is string && ((string)e.Cell.Value).Length != 0
+                && Uri.TryCreate((string)e.Cell.Value, UriKind.Absolute, out url) && (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps))
             {
-                Process.Start((string)e.Cell.Value);
+                Process.Start(url.AbsoluteUri);
             }
         }
 

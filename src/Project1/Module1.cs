@@ -384,7 +384,7 @@ internal partial class Module1
     else
     {
       double cosine = (toSecond * toSecond + toFirst * toFirst - opposite * opposite) / (2.0 * toSecond * toFirst);
-      angle = Math.Acos(cosine) * 200.0 / (Math.Acos(0.0) * 2.0);
+      angle = Math.Acos(Math.Max(-1.0, Math.Min(1.0, cosine))) * 200.0 / (Math.Acos(0.0) * 2.0);
     }
     return angle;
   }

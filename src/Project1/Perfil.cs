@@ -127,6 +127,8 @@ namespace Mimefen
 			if (pkMarcado >= 0.0)
 				using (Pen marca = new Pen(Color.Red, 2f))
 					g.DrawLine(marca, X(pkMarcado), area.Top, X(pkMarcado), area.Bottom);
+			derecha.Dispose();
+			centro.Dispose();
 		}
 
 		internal void VentanaPerfil_MouseClick(object sender, MouseEventArgs e)

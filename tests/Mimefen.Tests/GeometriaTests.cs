@@ -34,6 +34,8 @@ public unsafe class GeometriaTests
 		Cerca(r, 1 + 5 * System.Math.Sqrt(2), 2 + 5 * System.Math.Sqrt(2));
 		Cerca(100, Module1.dsp(geo, o, P(10, 0), P(0, 10)));
 		Assert.Equal(0.0, Module1.dsp(geo, o, o, P(0, 10)));
+		// collinear points whose cosine rounds past 1 or -1
+		Assert.Equal(new[] { 0.0, 200 }, new[] { Module1.dsp(geo, o, P(11, 1), P(22, 2)), Module1.dsp(geo, P(16, 18), o, P(64, 72)) });
 	}
 
 	[Fact]
@@ -162,6 +164,12 @@ public unsafe class GeometriaTests
 			Assert.True(Module1.dtj(geo, p[0], p[1], p[2], p[3], min, max, n));
 			Assert.Equal(extremos[n - 2], new[] { min[0], min[1], max[0], max[1] });
 		}
+		// the two first points tie for the largest x and y
+		p = new[] { P(5, 2), P(5, 2), P(1, 0), P(0, 1) };
+		Assert.True(Module1.dtj(geo, p[0], p[1], p[2], p[3], min, max, 3));
+		Assert.Equal(new[] { 1.0, 0, 5, 2 }, new[] { min[0], min[1], max[0], max[1] });
+		Assert.True(Module1.dtj(geo, p[0], p[1], p[2], p[3], min, max, 4));
+		Assert.Equal(new[] { 0.0, 0, 5, 2 }, new[] { min[0], min[1], max[0], max[1] });
 	}
 
 	// ebc: an angle in degrees counterclockwise from +x that grows like the true one

@@ -33,7 +33,18 @@ public unsafe class MapaTests
 	{
 		Ventana v = new Ventana();
 		v.Mapa.gMapControl1.Zoom = 10;
-		Assert.Equal(-360.0 / (256 * 1024), v.Mapa.unPixelGeograficas, 9);
+		Assert.Equal(360.0 / (256 * 1024), v.Mapa.unPixelGeograficas, 9);
+		v.Cerrar();
+	}
+
+	[Fact]
+	public void SoloElMapaMuestraElWaypointCreado()
+	{
+		Ventana v = new Ventana();
+		v.Mapa.DibujarSoloMapa();
+		v.Mapa.CrearWayPoint();
+		Assert.Contains(v.Mapa.markOverlay, v.Mapa.gMapControl1.Overlays);
+		Assert.Single(v.Mapa.markOverlay.Markers);
 		v.Cerrar();
 	}
 }

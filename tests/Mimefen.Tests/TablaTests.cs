@@ -91,6 +91,17 @@ public unsafe class TablaTests
 		v.Cerrar();
 	}
 
+	// a text from an imported file that is no web address is not handed to the system
+	[Fact]
+	public void ClicEnLaUrlSoloAbreDireccionesWeb()
+	{
+		Ventana v = new Ventana();
+		UltraGridCell url = v.Tabla.ultraGrid1.Rows[0].Cells["URL"];
+		url.Value = "ruta.gpx";
+		v.Tabla.ultraGrid1_ClickCell(v.Tabla.ultraGrid1, new ClickCellEventArgs(url));
+		v.Cerrar();
+	}
+
 	[Fact]
 	public void ElegirColumnasOcultaLasDesmarcadas()
 	{
