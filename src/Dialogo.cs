@@ -8,9 +8,9 @@ using Mimefen;
 
 internal partial class Module1
 {
-  internal static unsafe void dpa(CMimefenDlg* dlg, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
+  internal static unsafe void OnInitMenuPopup(CMimefenDlg* dlg, CMenu* pPopupMenu, uint nIndex, int bSysMenu)
   {
-    Module1.ehm((CWnd*) dlg);
+    Module1.Default((CWnd*) dlg);
     if ((int) nIndex == 3)
     {
       int check1 = *((byte*) dlg + 22200) != 0 ? 8 : 0;
@@ -65,42 +65,42 @@ internal partial class Module1
           return;
         int check1 = *((byte*) dlg + 28625) != 0 ? 8 : 0;
         uint flags1 = (uint) check1;
-        Module1.dmj(pPopupMenu, 32819U, flags1);
+        Module1.CheckMenuItem(pPopupMenu, 32819U, flags1);
         int check2 = *((byte*) dlg + 28632) != 0 ? 8 : 0;
         uint nIDCheck = 32827;
         uint flags2 = (uint) check2;
-        Module1.dmj(pPopupMenu, nIDCheck, flags2);
+        Module1.CheckMenuItem(pPopupMenu, nIDCheck, flags2);
       }
     }
   }
 
-  internal static unsafe void dpc(CMimefenDlg* dlg) => Module1.dpb(dlg, true);
+  internal static unsafe void CotaUTM(CMimefenDlg* dlg) => Module1.ElegirCota(dlg, true);
 
-  internal static unsafe void dpd(CMimefenDlg* dlg) => Module1.dpb(dlg, false);
+  internal static unsafe void CotaGPS(CMimefenDlg* dlg) => Module1.ElegirCota(dlg, false);
 
-  internal static unsafe void dpf(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool borrar)
+  internal static unsafe void ActualizarEstado(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool borrar)
   {
     if (borrar)
     {
-      Module1.ekp((ATL.bm*) ((byte*) dlg + 28596));
+      Module1.Empty((ATL.bm*) ((byte*) dlg + 28596));
     }
     else
     {
       CMimefenDlg* texto = (CMimefenDlg*) ((byte*) dlg + 28596);
       Module1.LeeString((ATL.bj*) texto, uint.MaxValue);
-      CWnd* control = Module1.eea((CWnd*) dlg, 18300);
-      Module1.eeb(control, Module1.edq((ATL.bm*) texto));
+      CWnd* control = Module1.GetDlgItem((CWnd*) dlg, 18300);
+      Module1.SetWindowText(control, Module1.GetString((ATL.bm*) texto));
     }
   }
 
-  internal static unsafe void dpp(CMimefenDlg* dlg, uint nID, int lParam)
+  internal static unsafe void OnSysCommand(CMimefenDlg* dlg, uint nID, int lParam)
   {
     if ((int) nID == 61536)
       *((sbyte*) dlg + 28641) = (sbyte) 1;
-    Module1.ehm((CWnd*) dlg);
+    Module1.Default((CWnd*) dlg);
   }
 
-  internal static unsafe int dpw(CMimefenDlg* dlg, _DEFECTODATOSTOPOGRAFICOS* ddt)
+  internal static unsafe int NumeroCeldas(CMimefenDlg* dlg, _DEFECTODATOSTOPOGRAFICOS* ddt)
   {
     double width = *((double*) ddt + 3) - *((double*) ddt + 1);
     if (width <= 0.0)
@@ -122,46 +122,46 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void dqa(CMimefenDlg* dlg)
+  internal static unsafe void VerRutas(CMimefenDlg* dlg)
   {
-    Module1.dpf(dlg, true);
+    Module1.ActualizarEstado(dlg, true);
     int visible = *((byte*) dlg + 7716) == 0 ? 1 : 0;
     *((sbyte*) dlg + 7716) = (sbyte) visible;
-    Module1.dqf(dlg, true, *(int*) ((byte*) dlg + 28064));
+    Module1.LlenarTabla(dlg, true, *(int*) ((byte*) dlg + 28064));
     if (*((byte*) dlg + 7716) == 0)
-      Module1.dvc((CMDTVar*) ((byte*) dlg + 27304));
+      Module1.BorrarMDT((CMDTVar*) ((byte*) dlg + 27304));
     CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
     Control map = null;
     if (mapSite != null)
-      map = Module1.dcm(mapSite);
+      map = Module1.GetControl(mapSite);
     ((GMapMimefen) map).DibujarGMapRutas(false);
   }
 
-  internal static unsafe void dqb(CMimefenDlg* dlg)
+  internal static unsafe void VerWayPoints(CMimefenDlg* dlg)
   {
-    Module1.dpf(dlg, true);
+    Module1.ActualizarEstado(dlg, true);
     int visible = *((byte*) dlg + 7717) == 0 ? 1 : 0;
     *((sbyte*) dlg + 7717) = (sbyte) visible;
     CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
     Control map = null;
     if (mapSite != null)
-      map = Module1.dcm(mapSite);
+      map = Module1.GetControl(mapSite);
     ((GMapMimefen) map).DibujarGMapRutas(false);
   }
 
-  internal static unsafe void dqc(CMimefenDlg* dlg)
+  internal static unsafe void VerTrackPoints(CMimefenDlg* dlg)
   {
-    Module1.dpf(dlg, true);
+    Module1.ActualizarEstado(dlg, true);
     int visible = *((byte*) dlg + 7718) == 0 ? 1 : 0;
     *((sbyte*) dlg + 7718) = (sbyte) visible;
     CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
     Control map = null;
     if (mapSite != null)
-      map = Module1.dcm(mapSite);
+      map = Module1.GetControl(mapSite);
     ((GMapMimefen) map).DibujarGMapRutas(false);
   }
 
-  internal static unsafe int dqu(CMimefenDlg* dlg, uint wParam, int lParam)
+  internal static unsafe int MensajeMapa(CMimefenDlg* dlg, uint wParam, int lParam)
   {
     switch (wParam)
     {
@@ -170,15 +170,15 @@ internal partial class Module1
         CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
         Control map = null;
         if (mapSite != null)
-          map = Module1.dcm(mapSite);
+          map = Module1.GetControl(mapSite);
         if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0)
         {
           ib* tableSite = (ib*) ((byte*) dlg + 116);
-          Module1.drd(tableSite).ActualizarGMapMimefen = false;
-          Module1.drd(tableSite).ultraGrid1.Selected.Rows.Clear();
+          Module1.GetControl(tableSite).ActualizarGMapMimefen = false;
+          Module1.GetControl(tableSite).ultraGrid1.Selected.Rows.Clear();
           CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
-          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064)));
-          row = row.ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows.GetRowWithListIndex(Module1.dez(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064), (_WAYPOINT*) lParam));
+          UltraGridRow row = Module1.GetControl(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.IndiceRuta(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064)));
+          row = row.ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows.GetRowWithListIndex(Module1.IndiceWayPoint(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064), (_WAYPOINT*) lParam));
           row.Activated = true;
           row.Selected = true;
         }
@@ -189,16 +189,16 @@ internal partial class Module1
         CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
         Control map = null;
         if (mapSite != null)
-          map = Module1.dcm(mapSite);
+          map = Module1.GetControl(mapSite);
         if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0
-          && Module1.dex((CLibreriaMimefen*) ((byte*) dlg + 26744), (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam) >= 0)
+          && Module1.IndiceTrackPoint((CLibreriaMimefen*) ((byte*) dlg + 26744), (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam) >= 0)
         {
           ib* tableSite = (ib*) ((byte*) dlg + 116);
-          Module1.drd(tableSite).ActualizarGMapMimefen = false;
-          Module1.drd(tableSite).ultraGrid1.Selected.Rows.Clear();
+          Module1.GetControl(tableSite).ActualizarGMapMimefen = false;
+          Module1.GetControl(tableSite).ultraGrid1.Selected.Rows.Clear();
           CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
-          UltraGridRow row = Module1.drd(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.deu(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064)));
-          row = row.ChildBands["Trackpoints"].Rows[0].ChildBands["tps"].Rows.GetRowWithListIndex(Module1.dex(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam));
+          UltraGridRow row = Module1.GetControl(tableSite).ultraGrid1.Rows.GetRowWithListIndex(Module1.IndiceRuta(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064)));
+          row = row.ChildBands["Trackpoints"].Rows[0].ChildBands["tps"].Rows.GetRowWithListIndex(Module1.IndiceTrackPoint(libreria, (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam));
           row.Activated = true;
           row.Selected = true;
         }
@@ -211,7 +211,7 @@ internal partial class Module1
         CWinFormsControlSite* toolBarSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1460);
         Control toolBar = null;
         if (toolBarSite != null)
-          toolBar = Module1.dcm(toolBarSite);
+          toolBar = Module1.GetControl(toolBarSite);
         ((ToolBarMimefen) toolBar).buttonProfile.Checked = false;
         break;
       }
@@ -219,163 +219,163 @@ internal partial class Module1
     return 0;
   }
 
-  internal static unsafe int dqw(CMimefenDlg* dlg, uint wParam, int lParam)
+  internal static unsafe int MensajeBarra(CMimefenDlg* dlg, uint wParam, int lParam)
   {
     CWinFormsControlSite* mapSite = (CWinFormsControlSite*) *(int*) ((byte*) dlg + 1056);
     Control map = null;
     if (mapSite != null)
-      map = Module1.dcm(mapSite);
+      map = Module1.GetControl(mapSite);
     if (((GMapMimefen) map).modoEdicion != 0 && wParam != 11U)
       return 0;
     switch (wParam - 1U)
     {
       case 0:
-        Module1.dne(dlg);
+        Module1.GuardarRutas(dlg);
         break;
       case 1:
-        Module1.dpg(dlg);
+        Module1.ImportarRutas(dlg);
         break;
       case 2:
-        Module1.dqx(dlg);
+        Module1.ExportarRutas(dlg);
         break;
       case 3:
-        Module1.dof(dlg);
+        Module1.CambiarDatos(dlg);
         break;
       case 4:
-        Module1.dnx(dlg);
+        Module1.SeleccionarRutas(dlg);
         break;
       case 5:
-        Module1.dnz(dlg);
+        Module1.SeleccionarTrackPoints(dlg);
         break;
       case 6:
-        Module1.dny(dlg);
+        Module1.SeleccionarWayPoints(dlg);
         break;
       case 7:
-        Module1.dps(dlg);
+        Module1.CapturarGrafico(dlg);
         break;
       case 8:
-        Module1.dnw(dlg);
+        Module1.AbrirCerrarVisor(dlg);
         break;
       case 9:
-        Module1.dph(dlg);
+        Module1.AbrirCerrarPerfil(dlg);
         break;
       case 10:
-        Module1.dpo(dlg);
+        Module1.AbrirCerrarEdicion(dlg);
         break;
     }
     return 0;
   }
 
-  internal static unsafe void dqz(CMimefenDlg* dlg) => Module1.dqy(dlg, 0U);
+  internal static unsafe void ExportarTodo(CMimefenDlg* dlg) => Module1.ExportarComo(dlg, 0U);
 
-  internal static unsafe void dra(CMimefenDlg* dlg) => Module1.dqy(dlg, 1U);
+  internal static unsafe void ExportarTrackPoints(CMimefenDlg* dlg) => Module1.ExportarComo(dlg, 1U);
 
-  internal static unsafe void drb(CMimefenDlg* dlg) => Module1.dqy(dlg, 2U);
+  internal static unsafe void ExportarWayPoints(CMimefenDlg* dlg) => Module1.ExportarComo(dlg, 2U);
 
-  internal static unsafe TableMimefen drd(ib* site)
+  internal static unsafe TableMimefen GetControl(ib* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (TableMimefen) control;
   }
 
-  internal static unsafe GMapMimefen drg(ie* site)
+  internal static unsafe GMapMimefen GetControl(ie* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (GMapMimefen) control;
   }
 
-  internal static unsafe ToolBarMimefen dri(ig* site)
+  internal static unsafe ToolBarMimefen GetControl(ig* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (ToolBarMimefen) control;
   }
 
-  internal static unsafe void drj(
+  internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
     ib* control)
   {
-    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.drr(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
   }
 
-  internal static unsafe void drk(
+  internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
     ic* control)
   {
-    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.drs(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
   }
 
-  internal static unsafe void drl(
+  internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
     ie* control)
   {
-    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.drt(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
   }
 
-  internal static unsafe void drm(
+  internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
     ig* control)
   {
-    if (*(int*) ((byte*) control + 32) == 0 && Module1.ejv((CWnd*) control) == null && Module1.dru(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
+    if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
   }
 
-  internal static unsafe HWND__* drv(ib* site)
+  internal static unsafe HWND__* GetControlHandle(ib* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe HWND__* drw(ic* site)
+  internal static unsafe HWND__* GetControlHandle(ic* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe HWND__* drx(ie* site)
+  internal static unsafe HWND__* GetControlHandle(ie* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe HWND__* dry(ig* site)
+  internal static unsafe HWND__* GetControlHandle(ig* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
     if (formsControlSitePtr != null)
-      control = Module1.dcm(formsControlSitePtr);
+      control = Module1.GetControl(formsControlSitePtr);
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe double dsp(CGeometria* geometria, double* vertex, double* first, double* second)
+  internal static unsafe double Angulo(CGeometria* geometria, double* vertex, double* first, double* second)
   {
-    double opposite = Module1.dss(geometria, first, second);
-    double toSecond = Module1.dss(geometria, vertex, second);
-    double toFirst = Module1.dss(geometria, vertex, first);
+    double opposite = Module1.Distancia(geometria, first, second);
+    double toSecond = Module1.Distancia(geometria, vertex, second);
+    double toFirst = Module1.Distancia(geometria, vertex, first);
     double angle;
     if (opposite < 0.001 || toSecond < 0.001 || toFirst < 0.001)
     {
@@ -389,7 +389,7 @@ internal partial class Module1
     return angle;
   }
 
-  internal static unsafe double dsq(CGeometria* geometria, double* from, double* to)
+  internal static unsafe double Acimut(CGeometria* geometria, double* from, double* to)
   {
     double bearing;
     if (*((double*) to + 1) != *((double*) from + 1))
@@ -418,7 +418,7 @@ internal partial class Module1
     return bearing;
   }
 
-  internal static unsafe void dsr(
+  internal static unsafe void Radiar(
     CGeometria* geometria,
     double* result,
     double* origin,
@@ -431,19 +431,19 @@ internal partial class Module1
     *(result + 1) = *(origin + 1) + offsetY;
   }
 
-  internal static unsafe double dss(CGeometria* geometria, double* from, double* to)
+  internal static unsafe double Distancia(CGeometria* geometria, double* from, double* to)
   {
     double squared = (*to - *from) * (*to - *from) + (*(to + 1) - *(from + 1)) * (*(to + 1) - *(from + 1));
     return Math.Sqrt(squared);
   }
 
-  internal static unsafe double dst(CGeometria* geometria, double* from, double* to)
+  internal static unsafe double Distancia3D(CGeometria* geometria, double* from, double* to)
   {
     double squared = (*to - *from) * (*to - *from) + (*(to + 1) - *(from + 1)) * (*(to + 1) - *(from + 1)) + (*(to + 2) - *(from + 2)) * (*(to + 2) - *(from + 2));
     return Math.Sqrt(squared);
   }
 
-  internal static unsafe double dsu(
+  internal static unsafe double DistanciaRecta(
     CGeometria* geometria,
     double* lineStart,
     double* lineEnd,
@@ -461,14 +461,14 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool dsw(
+  internal static unsafe bool EnCirculo(
     CGeometria* geometria,
     double* center,
     double radius,
     double* point,
     double precision)
   {
-    double distance = Module1.dss(geometria, center, point);
+    double distance = Module1.Distancia(geometria, center, point);
     int onCircle;
     if (distance + precision > Math.Abs(radius) && distance - precision < Math.Abs(radius))
       onCircle = 1;
@@ -478,22 +478,22 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool dsx(
+  internal static unsafe bool EnSegmento(
     CGeometria* geometria,
     double* start,
     double* end,
     double* point,
     double precision)
   {
-    if ((int) Module1.dsy(geometria, start, end, point, precision) == 0)
+    if ((int) Module1.EnRecta(geometria, start, end, point, precision) == 0)
       return false;
-    double toStart = Module1.dss(geometria, point, start);
-    double toEnd = Module1.dss(geometria, point, end);
-    double length = Module1.dss(geometria, start, end);
+    double toStart = Module1.Distancia(geometria, point, start);
+    double toEnd = Module1.Distancia(geometria, point, end);
+    double length = Module1.Distancia(geometria, start, end);
     return toStart + toEnd + precision > length && toStart + toEnd - precision < length;
   }
 
-  internal static unsafe sbyte dsy(
+  internal static unsafe sbyte EnRecta(
     CGeometria* geometria,
     double* start,
     double* end,
@@ -507,7 +507,7 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool dsz(
+  internal static unsafe bool InterseccionRectas(
     CGeometria* geometria,
     double* start1,
     double* end1,

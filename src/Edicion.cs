@@ -22,7 +22,7 @@ internal partial class Module1
 
 	// El botón Edition de ToolBarMimefen: muestra la barra de edición (la ruta activa pasa a editarse) o la
 	// oculta, y entonces la edición acaba sin guardar
-	internal static unsafe void dpo(CMimefenDlg* dlg)
+	internal static unsafe void AbrirCerrarEdicion(CMimefenDlg* dlg)
 	{
 		Form ventana = (Form)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
 		ToolBarEditTrails barra = BarraEdicion(ventana);
@@ -38,7 +38,7 @@ internal partial class Module1
 				if (e.CloseReason == CloseReason.UserClosing)
 				{
 					e.Cancel = true;
-					dpo((CMimefenDlg*)dialogo);
+					AbrirCerrarEdicion((CMimefenDlg*)dialogo);
 				}
 			};
 			barra.Papa = (CWnd*)@new(84u);
@@ -68,7 +68,7 @@ internal partial class Module1
 	// El mapa pasa a edición con todas las rutas y waypoints de la librería; la ruta activa es la editada
 	internal static unsafe void IniciarEdicion(CMimefenDlg* dlg)
 	{
-		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
 		GMapControl control = mapa.gMapControl1;
 		CLibreriaMimefen* lib = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		control.Overlays.Clear();
@@ -193,7 +193,7 @@ internal partial class Module1
 	// 1028: los botones de ToolBarEditTrails
 	internal static unsafe int MensajeEdicion(CMimefenDlg* dlg, uint wParam, int lParam)
 	{
-		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
 		if (mapa.modoEdicion == 0)
 			return 0;
 		GMapRoute ruta = mapa.crearRuta;
@@ -272,12 +272,12 @@ internal partial class Module1
 	// Acaba la edición: guardando (las rutas del mapa vuelven a la librería, la tabla se rellena) o no
 	internal static unsafe void TerminarEdicion(CMimefenDlg* dlg, bool guardar)
 	{
-		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
 		VentanaMimefen ventana = (VentanaMimefen)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
 		if (guardar)
 		{
 			*(int*)((byte*)dlg + 28064) = (int)GuardarEdicion(dlg, mapa);
-			TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+			TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 			tabla.rutaActiva = null;
 			tabla.tpActivo = null;
 			tabla.wpActivo = null;
@@ -291,7 +291,7 @@ internal partial class Module1
 		mapa.gMapControl1.CanDragMap = true;
 		ventana.menuStrip1.Enabled = true;
 		BarraEdicion(ventana).FindForm().Hide();
-		dqf(dlg, true, *(int*)((byte*)dlg + 28064));
+		LlenarTabla(dlg, true, *(int*)((byte*)dlg + 28064));
 		mapa.DibujarGMapRutas(false);
 		Estado(dlg, guardar ? "Edition saved" : "Edition cancelled");
 	}
@@ -314,13 +314,13 @@ internal partial class Module1
 		GMapOverlay lineas = mapa.routeOverlay;
 		if (lineas.Routes.Count == 0 && mapa.markOverlay.Markers.Count > 0)
 			lineas.Routes.Add(new GMapRoute(null, "Waypoints"));
-		int n = lineas.Routes.Count, numero = dfb(lib);
+		int n = lineas.Routes.Count, numero = MaximoNumeroRuta(lib);
 		int[] rutas = new int[n];
 		List<int>[] tps = new List<int>[n], wps = new List<int>[n];
 		for (int i = 0; i < n; i++)
 		{
 			GMapRoute linea = lineas.Routes[i];
-			_RUTA* ruta = linea.Tag is int && deu(lib, (_RUTA*)(int)linea.Tag) >= 0 ? (_RUTA*)(int)linea.Tag : null;
+			_RUTA* ruta = linea.Tag is int && IndiceRuta(lib, (_RUTA*)(int)linea.Tag) >= 0 ? (_RUTA*)(int)linea.Tag : null;
 			if (ruta == null)
 			{
 				ruta = (_RUTA*)@new(13480u);
@@ -345,7 +345,7 @@ internal partial class Module1
 				{
 					*(double*)((byte*)tp + 32) = p.Lng;
 					*(double*)((byte*)tp + 40) = p.Lat;
-					dtw(utm, p.Lat, p.Lng, (double*)((byte*)tp + 8), (double*)((byte*)tp + 16), &huso, huso != 0);
+					GeograficasAUTM(utm, p.Lat, p.Lng, (double*)((byte*)tp + 8), (double*)((byte*)tp + 16), &huso, huso != 0);
 				}
 				tp->TP_Seleccionado = 0;
 				*(int*)((byte*)tp + 180) = tps[i].Count + 1;
@@ -356,7 +356,7 @@ internal partial class Module1
 		foreach (GMapMarker marca in mapa.markOverlay.Markers)
 		{
 			int viejo = marca.Tag is int ? (int)marca.Tag : 0;
-			int i = viejo != 0 ? Array.IndexOf(rutas, (int)dfr(lib, (_WAYPOINT*)viejo)) : -1;
+			int i = viejo != 0 ? Array.IndexOf(rutas, (int)RutaDeWayPoint(lib, (_WAYPOINT*)viejo)) : -1;
 			if (i < 0)
 				i = Math.Max(0, lineas.Routes.IndexOf(RutaCercana(lineas, marca.Position, null, double.MaxValue)));
 			_WAYPOINT* wp = (_WAYPOINT*)@new(6888u);
@@ -373,7 +373,7 @@ internal partial class Module1
 				*(double*)((byte*)wp + 6184) = p.Lng;
 				*(double*)((byte*)wp + 6192) = p.Lat;
 				short huso = *(short*)(rutas[i] + 13424);
-				dtw(utm, p.Lat, p.Lng, (double*)((byte*)wp + 6160), (double*)((byte*)wp + 6168), &huso, huso != 0);
+				GeograficasAUTM(utm, p.Lat, p.Lng, (double*)((byte*)wp + 6160), (double*)((byte*)wp + 6168), &huso, huso != 0);
 			}
 			wp->WP_Seleccionado = 0;
 			wps[i].Add((int)wp);
@@ -381,8 +381,8 @@ internal partial class Module1
 		for (_RUTA* r = lib->Primera, siguiente = null; r != null; r = siguiente)
 		{
 			siguiente = r->Siguiente;
-			del(lib, (_TRACKPOINT**)((byte*)r + 13464));
-			del(lib, (_WAYPOINT**)((byte*)r + 13468));
+			BorrarLista(lib, (_TRACKPOINT**)((byte*)r + 13464));
+			BorrarLista(lib, (_WAYPOINT**)((byte*)r + 13468));
 			if (Array.IndexOf(rutas, (int)r) < 0)
 				free(r);
 		}

@@ -7,15 +7,15 @@ using System.Xml;
 using GMap.NET;
 using Mimefen;
 
-// Files: import GPX 1.1 trails (dpg), save every trail to GPX 1.1 (dne; what GPX has no element for goes in
-// <extensions>), export the selected trails' rows to Excel or PDF (dqx, dqy).
+// Files: import GPX 1.1 trails (ImportarRutas), save every trail to GPX 1.1 (GuardarRutas; what GPX has no element for goes in
+// <extensions>), export the selected trails' rows to Excel or PDF (ExportarRutas, ExportarComo).
 internal partial class Module1
 {
 	private const string Gpx = "http://www.topografix.com/GPX/1/1", Mf = "urn:mimefen:gpx:1";
 	internal static readonly string[] Actividades = { "Hiking", "Walking", "Running", "Mountain biking", "Cycling", "Horseback riding", "Skiing", "Kayaking", "Motorcycle", "Car", "Other" };
 	internal static readonly string[] Pictogramas = { "Waypoint", "Summit", "Viewpoint", "Photo", "Water", "Shelter", "Parking", "Bridge", "Danger", "Information" };
 
-	internal static unsafe void dpg(CMimefenDlg* dlg)
+	internal static unsafe void ImportarRutas(CMimefenDlg* dlg)
 	{
 		using (OpenFileDialog dialogo = new OpenFileDialog())
 		{
@@ -32,7 +32,7 @@ internal partial class Module1
 	internal static unsafe bool ImportarGpx(CMimefenDlg* dlg, string[] ficheros)
 	{
 		CLibreriaMimefen* lib = (CLibreriaMimefen*)((byte*)dlg + 26744);
-		int primera = 0, numero = dfb(lib);
+		int primera = 0, numero = MaximoNumeroRuta(lib);
 		string actual = "";
 		try
 		{
@@ -42,20 +42,20 @@ internal partial class Module1
 		catch (Exception e) when (ErrorDeFichero(e))
 		{
 			while (primera != 0)
-				deo(lib, (_RUTA**)&primera, (_RUTA*)primera);
+				BorrarNodo(lib, (_RUTA**)&primera, (_RUTA*)primera);
 			MostrarMensaje(Path.GetFileName(actual) + ": " + (e is XmlException ? "this is not a trail file (GPX 1.1)." : e.Message), "Import");
 			return false;
 		}
 		if (primera == 0)
 			return false;
 		Enlazar((int*)((byte*)lib + 552), null, (byte*)primera, 13472);
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		*tabla.modificado = true;
-		dqf(dlg, true, primera);
-		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
+		LlenarTabla(dlg, true, primera);
+		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
 		mapa.gMapControl1.SetZoomToFitRect(RectanguloRutas((_RUTA*)primera, null));
 		mapa.DibujarGMapRutas(false);
-		Estado(dlg, "Imported " + (dfb(lib) - *(int*)primera + 1) + " trails");
+		Estado(dlg, "Imported " + (MaximoNumeroRuta(lib) - *(int*)primera + 1) + " trails");
 		return true;
 	}
 
@@ -112,7 +112,7 @@ internal partial class Module1
 			int k = Indice(null, Texto(punto, "g:extensions/m:trail", ns), 1) - 1;
 			byte* r = (byte*)rutas[k >= 0 && k < rutas.Length ? k : 0];
 			byte* wp = (byte*)@new(6888u);
-			*(int*)wp = dfa(lib, (_RUTA*)r) + 1;
+			*(int*)wp = MaximoNumeroWayPoint(lib, (_RUTA*)r) + 1;
 			Enlazar((int*)(r + 13468), null, wp, 6880);
 			EscribirTexto(wp, 4, Texto(punto, "g:name", ns), 256);
 			EscribirTexto(wp, 516, Texto(punto, "g:desc", ns), 256);
@@ -133,7 +133,7 @@ internal partial class Module1
 			throw new InvalidDataException("a point is off the globe.");
 		string texto = Texto(punto, "g:ele", ns);
 		xyz[5] = texto.Length == 0 ? 0.0 : XmlConvert.ToDouble(texto);
-		dtw(geo, xyz[4], xyz[3], xyz, xyz + 1, huso, *huso != 0);
+		GeograficasAUTM(geo, xyz[4], xyz[3], xyz, xyz + 1, huso, *huso != 0);
 		xyz[2] = xyz[5];
 		texto = Texto(punto, "g:time", ns);
 		if (texto.Length != 0)
@@ -178,7 +178,7 @@ internal partial class Module1
 			EscribirTexto(destino, i * 512, fotos[i].InnerText, 256);
 	}
 
-	internal static unsafe void dne(CMimefenDlg* dlg)
+	internal static unsafe void GuardarRutas(CMimefenDlg* dlg)
 	{
 		using (SaveFileDialog dialogo = new SaveFileDialog())
 		{
@@ -261,7 +261,7 @@ internal partial class Module1
 			MostrarMensaje(e.Message, "Save trail file");
 			return false;
 		}
-		*drd((ib*)((byte*)dlg + 116)).modificado = false;
+		*GetControl((ib*)((byte*)dlg + 116)).modificado = false;
 		Estado(dlg, "Saved " + numero + " trails to " + fichero);
 		return true;
 	}
@@ -298,10 +298,10 @@ internal partial class Module1
 	}
 
 	// The toolbar's Export: all the rows of the selected trails
-	internal static unsafe void dqx(CMimefenDlg* dlg) => dqy(dlg, 0u);
+	internal static unsafe void ExportarRutas(CMimefenDlg* dlg) => ExportarComo(dlg, 0u);
 
 	// tipo 0: all, 1: track points, 2: waypoints
-	internal static unsafe void dqy(CMimefenDlg* dlg, uint tipo)
+	internal static unsafe void ExportarComo(CMimefenDlg* dlg, uint tipo)
 	{
 		if (!HayRutasSeleccionadas(dlg))
 			return;
@@ -318,7 +318,7 @@ internal partial class Module1
 	{
 		if (!HayRutasSeleccionadas(dlg))
 			return false;
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		string extension = Path.GetExtension(fichero).ToLowerInvariant();
 		// LimpiaExportacion leaves out the band tipoExportacion names (1 track points, 2 waypoints), so exporting
 		// the track points leaves out the waypoints and the other way round

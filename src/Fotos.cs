@@ -55,9 +55,9 @@ internal partial class Module1
 	{
 		if (ruta == null)
 			return "There is no active trail: choose a trail or waypoint row first.";
-		if (wp == null && dfg(null, ruta, null) == 20)
+		if (wp == null && ContarFotos(null, ruta, null) == 20)
 			return "Trail " + *(int*)ruta + " already has 20 photos, the most it can hold.";
-		if (wp != null && dfg(null, ruta, wp) == 10)
+		if (wp != null && ContarFotos(null, ruta, wp) == 10)
 			return "Waypoint " + *(int*)wp + " already has 10 photos, the most it can hold.";
 		return null;
 	}
@@ -66,7 +66,7 @@ internal partial class Module1
 	internal static unsafe void PonerFoto(CMimefenDlg* dlg, _RUTA* ruta, _WAYPOINT* wp, string fichero)
 	{
 		byte* bloque = wp == null ? (byte*)ruta : (byte*)wp;
-		int hueco = dfg(null, ruta, wp);
+		int hueco = ContarFotos(null, ruta, wp);
 		EscribirTexto(bloque, (wp == null ? 3180 : 1032) + hueco * 512, fichero, 256);
 		*(int*)(bloque + (wp == null ? 13420 : 6152)) = hueco;
 		RefrescarFotos(dlg, ruta);
@@ -76,9 +76,9 @@ internal partial class Module1
 	// La tabla y el visor vuelven a leer las fotos de la ruta y sus waypoints; el diálogo queda modificado si se dice
 	internal static unsafe void RefrescarFotos(CMimefenDlg* dlg, _RUTA* ruta, bool modificado = true)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		tabla.ultraGrid1.Rows.Refresh(RefreshRow.ReloadData);
-		UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(deu((CLibreriaMimefen*)((byte*)dlg + 26744), ruta));
+		UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(IndiceRuta((CLibreriaMimefen*)((byte*)dlg + 26744), ruta));
 		if (fila != null)
 			fila.ChildBands["Waypoints"].Rows[0].ChildBands["wps"].Rows.Refresh(RefreshRow.ReloadData);
 		if (modificado)
@@ -99,7 +99,7 @@ internal partial class Module1
 		byte* hacia = wp == null ? (byte*)ruta : (byte*)wp;
 		int inicioDesde = wpOrigen == null ? 3180 : 1032, inicioHacia = wp == null ? 3180 : 1032;
 		int activaDesde = wpOrigen == null ? 13420 : 6152, activaHacia = wp == null ? 13420 : 6152;
-		int cuantas = dfg(null, origen, wpOrigen), hay = dfg(null, ruta, wp);
+		int cuantas = ContarFotos(null, origen, wpOrigen), hay = ContarFotos(null, ruta, wp);
 		string destino = wp == null ? "trail " + *(int*)ruta : "waypoint " + *(int*)wp;
 		if (hay + cuantas > (wp == null ? 20 : 10))
 		{
@@ -120,8 +120,8 @@ internal partial class Module1
 		return true;
 	}
 
-	// dps: el mapa tal como se ve se guarda como imagen en la carpeta que elija el usuario y pasa a ser foto de la ruta activa
-	internal static unsafe void dps(CMimefenDlg* dlg)
+	// CapturarGrafico: el mapa tal como se ve se guarda como imagen en la carpeta que elija el usuario y pasa a ser foto de la ruta activa
+	internal static unsafe void CapturarGrafico(CMimefenDlg* dlg)
 	{
 		string error = FaltaParaFoto((_RUTA*)*(int*)((byte*)dlg + 28064), null);
 		if (error != null)
@@ -152,7 +152,7 @@ internal partial class Module1
 		{
 			try
 			{
-				using (Bitmap imagen = drg((ie*)((byte*)dlg + 976)).gMapControl1.ToImage())
+				using (Bitmap imagen = GetControl((ie*)((byte*)dlg + 976)).gMapControl1.ToImage())
 					imagen.Save(fichero, ImageFormat.Png);
 			}
 			catch (Exception e)
@@ -169,8 +169,8 @@ internal partial class Module1
 		return fichero;
 	}
 
-	// dnw: abre el visor de imágenes o, si está abierto, lo cierra; el botón Viewer queda marcado mientras está abierto
-	internal static unsafe void dnw(CMimefenDlg* dlg)
+	// AbrirCerrarVisor: abre el visor de imágenes o, si está abierto, lo cierra; el botón Viewer queda marcado mientras está abierto
+	internal static unsafe void AbrirCerrarVisor(CMimefenDlg* dlg)
 	{
 		VisorImagenes visor = DameVisor(dlg);
 		if (visor != null)
@@ -185,7 +185,7 @@ internal partial class Module1
 		CWnd ventanaVisor = default(CWnd);
 		ventanaVisor.m_hWnd = (HWND__*)visor.Handle;
 		LibTraducirVentana((CDialog*)&ventanaVisor);
-		dri((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = true;
+		GetControl((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = true;
 		MostrarVisor(dlg);
 	}
 
@@ -205,10 +205,10 @@ internal partial class Module1
 		VisorImagenes visor = DameVisor(dlg);
 		if (visor == null)
 			return;
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		_RUTA* ruta = tabla.rutaActiva;
 		_WAYPOINT* wp = tabla.wpActivo;
-		int cuantas = ruta == null ? 0 : dfg(null, ruta, wp);
+		int cuantas = ruta == null ? 0 : ContarFotos(null, ruta, wp);
 		Image imagen = null;
 		string texto = ruta == null ? "No active trail" : "No photos";
 		visor.Text = "Images viewer" + (ruta == null ? "" : wp == null ? " - trail " + *(int*)ruta : " - waypoint " + *(int*)wp);
@@ -225,7 +225,7 @@ internal partial class Module1
 			catch (Exception)
 			{
 			}
-			texto = dfh(null, ruta, wp, activa) + " of " + dff(null, ruta) + (imagen == null ? "   cannot be read: " : "   ") + Path.GetFileName(fichero);
+			texto = NumeroFoto(null, ruta, wp, activa) + " of " + ContarFotosRuta(null, ruta) + (imagen == null ? "   cannot be read: " : "   ") + Path.GetFileName(fichero);
 		}
 		if (visor.pictureBoxFoto.Image != null)
 			visor.pictureBoxFoto.Image.Dispose();
@@ -235,18 +235,18 @@ internal partial class Module1
 		visor.buttonBorrar.Enabled = cuantas > 0;
 	}
 
-	// Botones del visor: siguiente o anterior (dfe) y borrar la foto activa de la lista (dfi, el fichero queda)
+	// Botones del visor: siguiente o anterior (CambiarFotoActiva) y borrar la foto activa de la lista (BorrarFotoActiva, el fichero queda)
 	internal static unsafe void PasarFoto(CMimefenDlg* dlg, bool siguiente)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
-		if (tabla.rutaActiva != null && dfe(null, tabla.wpActivo == null ? tabla.rutaActiva : null, tabla.wpActivo, siguiente))
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		if (tabla.rutaActiva != null && CambiarFotoActiva(null, tabla.wpActivo == null ? tabla.rutaActiva : null, tabla.wpActivo, siguiente))
 			RefrescarFotos(dlg, tabla.rutaActiva, false);
 	}
 
 	internal static unsafe void BorrarFoto(CMimefenDlg* dlg)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
-		if (tabla.rutaActiva != null && dfg(null, tabla.rutaActiva, tabla.wpActivo) != 0 && dfi(null, tabla.wpActivo == null ? tabla.rutaActiva : null, tabla.wpActivo))
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		if (tabla.rutaActiva != null && ContarFotos(null, tabla.rutaActiva, tabla.wpActivo) != 0 && BorrarFotoActiva(null, tabla.wpActivo == null ? tabla.rutaActiva : null, tabla.wpActivo))
 			RefrescarFotos(dlg, tabla.rutaActiva);
 	}
 }

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1 {
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool dta(CGeometria* geo, double* rec1, double* rec2, double* seg1, double* seg2, double* result, sbyte recMode, sbyte segMode, double precision) {
+	internal static unsafe bool Interseccion(CGeometria* geo, double* rec1, double* rec2, double* seg1, double* seg2, double* result, sbyte recMode, sbyte segMode, double precision) {
 		*result = (double) 0;
 		*(result + 1) = (double) 0;
 		*(result + 2) = (double) 0;
@@ -170,7 +170,7 @@ internal partial class Module1 {
 				double detAB = *seg1 * (*(seg2 + 1) - *(seg1 + 1)) - *(seg1 + 1) * (*seg2 - *seg1);
 				double parcial = baserec * normalseg - normalrec * baseseg;
 				if (parcial < 0.0000001 & parcial > -.0000001) {
-					parcial = Math.Abs(dsu(geo, rec1, rec2, *seg1, *(seg1 + 1)));
+					parcial = Math.Abs(DistanciaRecta(geo, rec1, rec2, *seg1, *(seg1 + 1)));
 					if (parcial > precision) {
 						return false;
 					} else {
@@ -192,15 +192,15 @@ internal partial class Module1 {
 								}
 								return true;
 							} else {
-								baserec = dss(geo, rec1, seg1);
-								normalrec = dss(geo, rec2, seg1);
-								detRC = dss(geo, rec1, rec2);
-								baseseg = dss(geo, rec2, seg2);
-								normalseg = dss(geo, seg1, seg2);
+								baserec = Distancia(geo, rec1, seg1);
+								normalrec = Distancia(geo, rec2, seg1);
+								detRC = Distancia(geo, rec1, rec2);
+								baseseg = Distancia(geo, rec2, seg2);
+								normalseg = Distancia(geo, seg1, seg2);
 								if (baserec < precision & baserec > -precision & normalrec < detRC + precision & normalrec > detRC - precision & baseseg < detRC + normalseg + precision & baseseg > detRC + normalseg - precision) {
 									return false;
 								} else {
-									baseseg = dss(geo, rec1, seg2);
+									baseseg = Distancia(geo, rec1, seg2);
 									if (normalrec < precision & normalrec > -precision & baserec < detRC + precision & baserec > detRC - precision & baseseg < detRC + normalseg + precision & baseseg > detRC + normalseg - precision) {
 										return false;
 									} else if (baserec + normalrec < detRC + precision & baserec + normalrec > detRC - precision) {
@@ -209,14 +209,14 @@ internal partial class Module1 {
 										*(result + 2) = *(seg1 + 2);
 										return true;
 									} else {
-										baserec = dss(geo, rec1, seg2);
-										normalrec = dss(geo, rec2, seg2);
-										baseseg = dss(geo, rec2, seg1);
-										normalseg = dss(geo, seg1, seg2);
+										baserec = Distancia(geo, rec1, seg2);
+										normalrec = Distancia(geo, rec2, seg2);
+										baseseg = Distancia(geo, rec2, seg1);
+										normalseg = Distancia(geo, seg1, seg2);
 										if (baserec < precision & baserec > -precision & normalrec < detRC + precision & normalrec > detRC - precision & baseseg < detRC + normalseg + precision & baseseg > detRC + normalseg - precision) {
 											return false;
 										} else {
-											baseseg = dss(geo, rec1, seg1);
+											baseseg = Distancia(geo, rec1, seg1);
 											if (normalrec < precision & normalrec > -precision & baserec < detRC + precision & baserec > detRC - precision & baseseg < detRC + normalseg + precision & baseseg > detRC + normalseg - precision) {
 												return false;
 											} else if (baserec + normalrec < detRC + precision & baserec + normalrec > detRC - precision) {
@@ -258,9 +258,9 @@ internal partial class Module1 {
 						}
 					}
 					if (recMode != 4) {
-						normalrec = dss(geo, rec1, rec2);
-						normalseg = dss(geo, rec1, result);
-						detRC = dss(geo, rec2, result);
+						normalrec = Distancia(geo, rec1, rec2);
+						normalseg = Distancia(geo, rec1, result);
+						detRC = Distancia(geo, rec2, result);
 						if (normalseg > normalrec | detRC > normalrec) {
 							if (normalseg > normalrec & normalseg > normalrec + precision) {
 								return false;
@@ -272,9 +272,9 @@ internal partial class Module1 {
 						}
 					}
 					if (segMode != 4) {
-						baseseg = dss(geo, seg1, seg2);
-						detRC = dss(geo, seg1, result);
-						detAB = dss(geo, seg2, result);
+						baseseg = Distancia(geo, seg1, seg2);
+						detRC = Distancia(geo, seg1, result);
+						detAB = Distancia(geo, seg2, result);
 						if (detRC > baseseg | detAB > baseseg) {
 							if (detRC > baseseg & detRC > baseseg + precision) {
 								return false;
@@ -292,7 +292,7 @@ internal partial class Module1 {
 		return false;
 	}
 
-	internal static unsafe sbyte dtb(CGeometria* geo, double* rec, double* seg, double rs, double* center, double* p1, double* p2, [MarshalAs(UnmanagedType.U1)] bool recta, sbyte v1) {
+	internal static unsafe sbyte InterseccionCirculo(CGeometria* geo, double* rec, double* seg, double rs, double* center, double* p1, double* p2, [MarshalAs(UnmanagedType.U1)] bool recta, sbyte v1) {
 		*(p1 + 2) = (double) 0;
 		*(p1 + 1) = (double) 0;
 		*p1 = (double) 0;
@@ -340,12 +340,12 @@ internal partial class Module1 {
 					aux5 = -(normalrec * *(p1 + 1) + detRC) / baserec;
 				}
 				*p1 = aux5;
-				dsr(geo, p1, center, Math.Abs(rs), dsq(geo, center, p1));
+				Radiar(geo, p1, center, Math.Abs(rs), Acimut(geo, center, p1));
 				bool c1 = true;
 				if (!recta) {
-					e = dss(geo, rec, p1);
-					aux5 = dss(geo, seg, p1);
-					d = dss(geo, rec, seg);
+					e = Distancia(geo, rec, p1);
+					aux5 = Distancia(geo, seg, p1);
+					d = Distancia(geo, rec, seg);
 					if (e < 0.001 | aux5 < 0.001) {
 						if (v1 == 2 | v1 == 0) {
 							if (e < 0.001) {
@@ -391,11 +391,11 @@ internal partial class Module1 {
 						aux5 = -(normalrec * *(p2 + 1) + detRC) / baserec;
 					}
 					*p2 = aux5;
-					dsr(geo, p2, center, Math.Abs(rs), dsq(geo, center, p2));
+					Radiar(geo, p2, center, Math.Abs(rs), Acimut(geo, center, p2));
 					bool c2 = true;
 					if (!recta) {
-						e = dss(geo, rec, p2);
-						aux5 = dss(geo, seg, p2);
+						e = Distancia(geo, rec, p2);
+						aux5 = Distancia(geo, seg, p2);
 						if (e < 0.001 | aux5 < 0.001) {
 							if (v1 == 2 | v1 == 0) {
 								if (e < 0.001) {
@@ -439,8 +439,8 @@ internal partial class Module1 {
 		}
 	}
 
-	internal static unsafe sbyte dtc(CGeometria* geo, double* center, double r, double rs, double* ps, double* pa, double* pb, double* pe, double* p1, double* p2, sbyte v1, sbyte v2) {
-		sbyte state = dtb(geo, pb, pe, Math.Abs(r), center, p1, p2, false, v2);
+	internal static unsafe sbyte InterseccionArco(CGeometria* geo, double* center, double r, double rs, double* ps, double* pa, double* pb, double* pe, double* p1, double* p2, sbyte v1, sbyte v2) {
+		sbyte state = InterseccionCirculo(geo, pb, pe, Math.Abs(r), center, p1, p2, false, v2);
 		if (state == 0) {
 			return 0;
 		} else {
@@ -480,7 +480,7 @@ internal partial class Module1 {
 					}
 				}
 			}
-			double aux = dsu(geo, ps, pa, *p1, *(p1 + 1));
+			double aux = DistanciaRecta(geo, ps, pa, *p1, *(p1 + 1));
 			if (Math.Abs(aux) > 0.001) {
 				if (r < 0 & aux < 0 | r > 0 & aux > 0) {
 					if (state == 1) {
@@ -490,7 +490,7 @@ internal partial class Module1 {
 						*(p1 + 1) = *(p2 + 1);
 						*(p1 + 2) = *(p2 + 2);
 						state = 1;
-						aux = dsu(geo, ps, pa, *p1, *(p1 + 1));
+						aux = DistanciaRecta(geo, ps, pa, *p1, *(p1 + 1));
 						if (Math.Abs(aux) > 0.001) {
 							if (r < 0 & aux < 0 | r > 0 & aux > 0) {
 								return 0;
@@ -503,7 +503,7 @@ internal partial class Module1 {
 			if (state == 1) {
 				return state;
 			} else {
-				aux = dsu(geo, ps, pa, *p2, *(p2 + 1));
+				aux = DistanciaRecta(geo, ps, pa, *p2, *(p2 + 1));
 				if (Math.Abs(aux) > 0.001) {
 					if (r < 0 & aux < 0 | r > 0 & aux > 0) {
 						state = 1;
@@ -515,7 +515,7 @@ internal partial class Module1 {
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool dtd(CGeometria* geo, double* p, sbyte* g, int size, int size2) {
+	internal static unsafe bool PuntoEnPoligono(CGeometria* geo, double* p, sbyte* g, int size, int size2) {
 		d.fm* aux;
 		d.fm* aux2;
 		double aux3;
@@ -565,7 +565,7 @@ internal partial class Module1 {
 		}
 	}
 
-	internal static unsafe short dtf(CGeometria* geo, double r, double* ca, double aux, double* c1) {
+	internal static unsafe short CentroCurva(CGeometria* geo, double r, double* ca, double aux, double* c1) {
 		if (r == 0) {
 			return -5001;
 		} else {
@@ -582,12 +582,12 @@ internal partial class Module1 {
 					aux1 = aux1 - 400;
 				}
 			}
-			dsr(geo, c1, ca, r, aux1);
+			Radiar(geo, c1, ca, r, aux1);
 			return 5100;
 		}
 	}
 
-	internal static unsafe short dtg(CGeometria* geo, double r, double r2, double* c1, double* c2, double* c3) {
+	internal static unsafe short CentroArco(CGeometria* geo, double r, double r2, double* c1, double* c2, double* c3) {
 		if (r == 0) {
 			return -5001;
 		} else {
@@ -598,7 +598,7 @@ internal partial class Module1 {
 			if (r2 < 0) {
 				aux2 = aux2 * -1;
 			}
-			double aux3 = dss(geo, c1, c2);
+			double aux3 = Distancia(geo, c1, c2);
 			double aux;
 			if (aux3 < 0.001) {
 				return -5001;
@@ -606,15 +606,15 @@ internal partial class Module1 {
 				aux = Math.Acos(aux3 / (2 * aux1)) * 200 / (Math.Acos((double) 0) * 2);
 				if (aux2 / aux1 > Math.Acos((double) 0) * 2) {
 					if (r > 0) {
-						aux0 = dsq(geo, c1, c2) - aux;
+						aux0 = Acimut(geo, c1, c2) - aux;
 					} else {
-						aux0 = dsq(geo, c1, c2) + aux;
+						aux0 = Acimut(geo, c1, c2) + aux;
 					}
 				} else {
 					if (r > 0) {
-						aux0 = dsq(geo, c1, c2) + aux;
+						aux0 = Acimut(geo, c1, c2) + aux;
 					} else {
-						aux0 = dsq(geo, c1, c2) - aux;
+						aux0 = Acimut(geo, c1, c2) - aux;
 					}
 				}
 				if (aux0 < 0) {
@@ -623,13 +623,13 @@ internal partial class Module1 {
 				if (aux0 >= 400) {
 					aux0 = aux0 - 400;
 				}
-				dsr(geo, c3, c1, aux1, aux0);
+				Radiar(geo, c3, c1, aux1, aux0);
 				return 5100;
 			}
 		}
 	}
 
-	internal static unsafe short dth(CGeometria* geo, double* c1, double r, double* c2, double* angle) {
+	internal static unsafe short AcimutTangente(CGeometria* geo, double* c1, double r, double* c2, double* angle) {
 		if (r == 0) {
 			return -5001;
 		} else {
@@ -639,7 +639,7 @@ internal partial class Module1 {
 			} else {
 				aux0 = -100;
 			}
-			*angle = dsq(geo, c1, c2) + aux0;
+			*angle = Acimut(geo, c1, c2) + aux0;
 			if (*angle < 0) {
 				*angle = *angle + 400;
 			}

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	internal static unsafe _RUTA* den(CLibreriaMimefen* library, _RUTA* first)
+	internal static unsafe _RUTA* Ultimo(CLibreriaMimefen* library, _RUTA* first)
 	{
 		if (first == null)
 		{
@@ -18,7 +18,7 @@ internal partial class Module1
 		return last;
 	}
 
-	internal static unsafe _WAYPOINT* den(CLibreriaMimefen* library, _WAYPOINT* first)
+	internal static unsafe _WAYPOINT* Ultimo(CLibreriaMimefen* library, _WAYPOINT* first)
 	{
 		if (first == null)
 		{
@@ -34,7 +34,7 @@ internal partial class Module1
 		return last;
 	}
 
-	internal static unsafe _TRACKPOINT* den(CLibreriaMimefen* library, _TRACKPOINT* first)
+	internal static unsafe _TRACKPOINT* Ultimo(CLibreriaMimefen* library, _TRACKPOINT* first)
 	{
 		if (first == null)
 		{
@@ -51,7 +51,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool del(CLibreriaMimefen* library, _TRACKPOINT** head)
+	internal static unsafe bool BorrarLista(CLibreriaMimefen* library, _TRACKPOINT** head)
 	{
 		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)head;
 		while (point != null)
@@ -65,7 +65,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool del(CLibreriaMimefen* library, _WAYPOINT** head)
+	internal static unsafe bool BorrarLista(CLibreriaMimefen* library, _WAYPOINT** head)
 	{
 		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)head;
 		while (waypoint != null)
@@ -78,7 +78,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe _WAYPOINT* dep(CLibreriaMimefen* library, _WAYPOINT** head, _WAYPOINT* referencia, [MarshalAs(UnmanagedType.U1)] bool insertar, [MarshalAs(UnmanagedType.U1)] bool seleccionado, _WAYPOINT* origen)
+	internal static unsafe _WAYPOINT* InsertarWayPoint(CLibreriaMimefen* library, _WAYPOINT** head, _WAYPOINT* referencia, [MarshalAs(UnmanagedType.U1)] bool insertar, [MarshalAs(UnmanagedType.U1)] bool seleccionado, _WAYPOINT* origen)
 	{
 		_WAYPOINT* nuevo = (_WAYPOINT*)@new(6888u);
 		if (nuevo == null)
@@ -100,7 +100,7 @@ internal partial class Module1
 		}
 		if (referencia == null)
 		{
-			referencia = den(library, (_WAYPOINT*)*(int*)head);
+			referencia = Ultimo(library, (_WAYPOINT*)*(int*)head);
 		}
 		_WAYPOINT* next = (_WAYPOINT*)*(int*)((byte*)referencia + 6880);
 		if (insertar)
@@ -129,7 +129,7 @@ internal partial class Module1
 		return nuevo;
 	}
 
-	internal static unsafe int dfn(CLibreriaMimefen* library, double lng, double lat, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	internal static unsafe int TrackPointCercano(CLibreriaMimefen* library, double lng, double lat, [MarshalAs(UnmanagedType.U1)] bool XYZ)
 	{
 		double minimum = 1E+08;
 		_TRACKPOINT* nearest = null;
@@ -146,7 +146,7 @@ internal partial class Module1
 				while (point != null)
 				{
 					double* coordinates = XYZ ? (double*)((byte*)point + 8) : (double*)((byte*)point + 32);
-					double distance = dss(geometry, coordinates, punto);
+					double distance = Distancia(geometry, coordinates, punto);
 					if (distance < minimum)
 					{
 						nearest = point;
@@ -160,7 +160,7 @@ internal partial class Module1
 		return (int)nearest;
 	}
 
-	internal static unsafe _RUTA* deo(CLibreriaMimefen* library, _RUTA** head, _RUTA* route)
+	internal static unsafe _RUTA* BorrarNodo(CLibreriaMimefen* library, _RUTA** head, _RUTA* route)
 	{
 		if (*(int*)head != 0 && route != null)
 		{
@@ -182,15 +182,15 @@ internal partial class Module1
 					*(int*)((byte*)next + 13476) = (int)previous;
 				}
 			}
-			del(library, (_TRACKPOINT**)((byte*)route + 13464));
-			del(library, (_WAYPOINT**)((byte*)route + 13468));
+			BorrarLista(library, (_TRACKPOINT**)((byte*)route + 13464));
+			BorrarLista(library, (_WAYPOINT**)((byte*)route + 13468));
 			free(route);
 			return next;
 		}
 		return null;
 	}
 
-	internal static unsafe _WAYPOINT* deo(CLibreriaMimefen* library, _WAYPOINT** head, _WAYPOINT* waypoint)
+	internal static unsafe _WAYPOINT* BorrarNodo(CLibreriaMimefen* library, _WAYPOINT** head, _WAYPOINT* waypoint)
 	{
 		if (*(int*)head != 0 && waypoint != null)
 		{
@@ -218,7 +218,7 @@ internal partial class Module1
 		return null;
 	}
 
-	internal static unsafe _TRACKPOINT* deo(CLibreriaMimefen* library, _TRACKPOINT** head, _TRACKPOINT* point)
+	internal static unsafe _TRACKPOINT* BorrarNodo(CLibreriaMimefen* library, _TRACKPOINT** head, _TRACKPOINT* point)
 	{
 		if (*(int*)head != 0 && point != null)
 		{
@@ -247,7 +247,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool des(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	internal static unsafe bool CopiarFechaCercana(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
 	{
 		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
 		_TRACKPOINT* closest = null;
@@ -256,7 +256,7 @@ internal partial class Module1
 		double* position = (double*)((byte*)Wtr + 6160);
 		while (point != null)
 		{
-			double distance = dss(geometry, position, (double*)((byte*)point + 8));
+			double distance = Distancia(geometry, position, (double*)((byte*)point + 8));
 			if (distance < minimum)
 			{
 				minimum = distance;
@@ -288,7 +288,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe int deu(CLibreriaMimefen* library, _RUTA* _Ltr)
+	internal static unsafe int IndiceRuta(CLibreriaMimefen* library, _RUTA* _Ltr)
 	{
 		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
 		int index = 0;
@@ -304,7 +304,7 @@ internal partial class Module1
 		return -1;
 	}
 
-	internal static unsafe _RUTA* dev(CLibreriaMimefen* library, int _indice)
+	internal static unsafe _RUTA* DameRuta(CLibreriaMimefen* library, int _indice)
 	{
 		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
 		int index = 0;
@@ -323,7 +323,7 @@ internal partial class Module1
 		return route;
 	}
 
-	internal static unsafe _TRACKPOINT* dew(CLibreriaMimefen* library, _RUTA* route, int indice)
+	internal static unsafe _TRACKPOINT* DameTrackPoint(CLibreriaMimefen* library, _RUTA* route, int indice)
 	{
 		if (route == null)
 		{
@@ -346,7 +346,7 @@ internal partial class Module1
 		return point;
 	}
 
-	internal static unsafe int dex(CLibreriaMimefen* library, _RUTA* Ltr, _TRACKPOINT* _Mtr)
+	internal static unsafe int IndiceTrackPoint(CLibreriaMimefen* library, _RUTA* Ltr, _TRACKPOINT* _Mtr)
 	{
 		if (_Mtr == null)
 		{
@@ -366,7 +366,7 @@ internal partial class Module1
 		return -1;
 	}
 
-	internal static unsafe _WAYPOINT* dey(CLibreriaMimefen* library, _RUTA* route, int indice)
+	internal static unsafe _WAYPOINT* DameWayPoint(CLibreriaMimefen* library, _RUTA* route, int indice)
 	{
 		if (route == null)
 		{
@@ -389,7 +389,7 @@ internal partial class Module1
 		return waypoint;
 	}
 
-	internal static unsafe int dez(CLibreriaMimefen* library, _RUTA* Ltr, _WAYPOINT* _Mtr)
+	internal static unsafe int IndiceWayPoint(CLibreriaMimefen* library, _RUTA* Ltr, _WAYPOINT* _Mtr)
 	{
 		if (_Mtr == null)
 		{
@@ -409,7 +409,7 @@ internal partial class Module1
 		return -1;
 	}
 
-	internal static unsafe int dfa(CLibreriaMimefen* library, _RUTA* Rtr)
+	internal static unsafe int MaximoNumeroWayPoint(CLibreriaMimefen* library, _RUTA* Rtr)
 	{
 		int maximum = -10000000;
 		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
@@ -429,7 +429,7 @@ internal partial class Module1
 		return maximum;
 	}
 
-	internal static unsafe int dfb(CLibreriaMimefen* library)
+	internal static unsafe int MaximoNumeroRuta(CLibreriaMimefen* library)
 	{
 		int maximum = -10000000;
 		_RUTA* route = (_RUTA*)*(int*)((byte*)library + 552);
@@ -450,7 +450,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool dfe(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr, [MarshalAs(UnmanagedType.U1)] bool siguiente)
+	internal static unsafe bool CambiarFotoActiva(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr, [MarshalAs(UnmanagedType.U1)] bool siguiente)
 	{
 		if (Rtr != null && Wtr == null)
 		{
@@ -555,7 +555,7 @@ internal partial class Module1
 		return false;
 	}
 
-	internal static unsafe int dff(CLibreriaMimefen* library, _RUTA* Rtr)
+	internal static unsafe int ContarFotosRuta(CLibreriaMimefen* library, _RUTA* Rtr)
 	{
 		int count = 0;
 		while (count < 20 && *(ushort*)((byte*)Rtr + 3180 + count * 512) != 0)
@@ -577,7 +577,7 @@ internal partial class Module1
 		return total;
 	}
 
-	internal static unsafe int dfg(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	internal static unsafe int ContarFotos(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
 	{
 		int count = 0;
 		if (Wtr == null)
@@ -595,19 +595,19 @@ internal partial class Module1
 		return count;
 	}
 
-	internal static unsafe int dfh(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* _Wtr, int fotoActiva)
+	internal static unsafe int NumeroFoto(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* _Wtr, int fotoActiva)
 	{
 		if (_Wtr == null)
 		{
 			return fotoActiva + 1;
 		}
-		int count = dfg(library, Rtr, null);
+		int count = ContarFotos(library, Rtr, null);
 		_WAYPOINT* waypoint = (_WAYPOINT*)*(int*)((byte*)Rtr + 13468);
 		if (waypoint != null)
 		{
 			while (waypoint != _Wtr)
 			{
-				count = dfg(library, Rtr, waypoint) + count;
+				count = ContarFotos(library, Rtr, waypoint) + count;
 				waypoint = (_WAYPOINT*)*(int*)((byte*)waypoint + 6880);
 				if (waypoint == null)
 				{
@@ -619,7 +619,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool dfi(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	internal static unsafe bool BorrarFotoActiva(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
 	{
 		if (Rtr != null)
 		{
@@ -695,7 +695,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool dfj(CLibreriaMimefen* library, _RUTA* Rtr, double* min, double* max)
+	internal static unsafe bool LimitesRuta(CLibreriaMimefen* library, _RUTA* Rtr, double* min, double* max)
 	{
 		if (Rtr == null)
 		{
@@ -774,7 +774,7 @@ internal partial class Module1
 		return min[0] != 1E+11;
 	}
 
-	internal static unsafe _TRACKPOINT* dfk(CLibreriaMimefen* library, _RUTA* Rtr, double dist)
+	internal static unsafe _TRACKPOINT* TrackPointEnPk(CLibreriaMimefen* library, _RUTA* Rtr, double dist)
 	{
 		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
 		double previousDistance = 0.0;
@@ -795,14 +795,14 @@ internal partial class Module1
 			if (next != null)
 			{
 				previousDistance = distance;
-				distance = dss(geometry, (double*)((byte*)point + 8), (double*)((byte*)next + 8)) + distance;
+				distance = Distancia(geometry, (double*)((byte*)point + 8), (double*)((byte*)next + 8)) + distance;
 			}
 			point = next;
 		}
-		return den(library, (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464));
+		return Ultimo(library, (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464));
 	}
 
-	internal static unsafe double dfm(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr, double* cota, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	internal static unsafe double PkWayPoint(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr, double* cota, [MarshalAs(UnmanagedType.U1)] bool XYZ)
 	{
 		_TRACKPOINT* point = (_TRACKPOINT*)*(int*)((byte*)Rtr + 13464);
 		double minimum = 1E+11;
@@ -813,7 +813,7 @@ internal partial class Module1
 		double* position = (double*)((byte*)Wtr + 6160);
 		while (point != null)
 		{
-			double separation = dss(geometry, (double*)((byte*)point + 8), position);
+			double separation = Distancia(geometry, (double*)((byte*)point + 8), position);
 			if (separation < minimum)
 			{
 				minimum = separation;
@@ -832,7 +832,7 @@ internal partial class Module1
 			_TRACKPOINT* next = (_TRACKPOINT*)*(int*)((byte*)point + 216);
 			if (next != null)
 			{
-				distance = dss(geometry, (double*)((byte*)point + 8), (double*)((byte*)next + 8)) + distance;
+				distance = Distancia(geometry, (double*)((byte*)point + 8), (double*)((byte*)next + 8)) + distance;
 			}
 			point = next;
 		}
@@ -859,7 +859,7 @@ internal partial class Module1
 		return maximum;
 	}
 
-	internal static unsafe int dfp(CLibreriaMimefen* library, _TRACKPOINT* first)
+	internal static unsafe int MaximoNumeroTrackPoint(CLibreriaMimefen* library, _TRACKPOINT* first)
 	{
 		int maximum = -100000000;
 		if (first == null)
@@ -909,7 +909,7 @@ internal partial class Module1
 		return maximum;
 	}
 
-	internal static unsafe _RUTA* dfr(CLibreriaMimefen* library, _WAYPOINT* target)
+	internal static unsafe _RUTA* RutaDeWayPoint(CLibreriaMimefen* library, _WAYPOINT* target)
 	{
 		if (target == null)
 		{
@@ -933,7 +933,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool dfv(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* _Wtr)
+	internal static unsafe bool CopiarWayPoints(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* _Wtr)
 	{
 		if (Rtr == null || _Wtr == null)
 		{
@@ -961,7 +961,7 @@ internal partial class Module1
 			}
 			if (!duplicate)
 			{
-				added = dep(library, (_WAYPOINT**)((byte*)Rtr + 13468), added, false, false, candidate);
+				added = InsertarWayPoint(library, (_WAYPOINT**)((byte*)Rtr + 13468), added, false, false, candidate);
 				*(int*)added = identifier;
 				identifier++;
 			}
@@ -971,7 +971,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static unsafe double dfw(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
+	internal static unsafe double ElevacionWayPoint(CLibreriaMimefen* library, _RUTA* Rtr, _WAYPOINT* Wtr)
 	{
 		double minimum = 1E+12;
 		_TRACKPOINT* closest = null;
@@ -980,7 +980,7 @@ internal partial class Module1
 		double* position = (double*)((byte*)Wtr + 6160);
 		while (point != null)
 		{
-			double distance = dss(geometry, (double*)((byte*)point + 8), position);
+			double distance = Distancia(geometry, (double*)((byte*)point + 8), position);
 			if (distance < minimum)
 			{
 				minimum = distance;
@@ -995,7 +995,7 @@ internal partial class Module1
 		return *(double*)((byte*)closest + 48);
 	}
 
-	internal static unsafe _RUTA* dga(CLibreriaMimefen* library, _RUTA* inicio, double* punto, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	internal static unsafe _RUTA* RutaMasCercana(CLibreriaMimefen* library, _RUTA* inicio, double* punto, [MarshalAs(UnmanagedType.U1)] bool XYZ)
 	{
 		double minimum = 1E+08;
 		_RUTA* nearest = null;
@@ -1017,7 +1017,7 @@ internal partial class Module1
 					{
 						coordinates = (double*)((byte*)point + 32);
 					}
-					double distance = dss(geometry, coordinates, punto);
+					double distance = Distancia(geometry, coordinates, punto);
 					if (distance < minimum)
 					{
 						nearest = route;
@@ -1031,14 +1031,14 @@ internal partial class Module1
 		return nearest;
 	}
 
-	internal static unsafe ATL.fz* dge(ATL.fz* converter, sbyte* psz, uint nCodePage)
+	internal static unsafe ATL.fz* ConstruirCA2WEX(ATL.fz* converter, sbyte* psz, uint nCodePage)
 	{
 		*(int*)converter = (int)((byte*)converter + 4);
-		dgk(converter, psz, nCodePage);
+		IniciarCA2WEX(converter, psz, nCodePage);
 		return converter;
 	}
 
-	internal static unsafe void dgf(ATL.fz* converter)
+	internal static unsafe void DestruirCA2WEX(ATL.fz* converter)
 	{
 		char* buffer = (char*)*(int*)converter;
 		if ((byte*)buffer != (byte*)converter + 4)
@@ -1047,19 +1047,19 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe char* dgg(ATL.fz* converter)
+	internal static unsafe char* TextoCA2WEX(ATL.fz* converter)
 	{
 		return (char*)*(int*)converter;
 	}
 
-	internal static unsafe ATL.ga* dgh(ATL.ga* converter, char* psz, uint nCodePage)
+	internal static unsafe ATL.ga* ConstruirCW2AEX(ATL.ga* converter, char* psz, uint nCodePage)
 	{
 		*(int*)converter = (int)((byte*)converter + 4);
-		dgl(converter, psz, nCodePage);
+		IniciarCW2AEX(converter, psz, nCodePage);
 		return converter;
 	}
 
-	internal static unsafe void dgi(ATL.ga* converter)
+	internal static unsafe void DestruirCW2AEX(ATL.ga* converter)
 	{
 		sbyte* buffer = (sbyte*)*(int*)converter;
 		if ((byte*)buffer != (byte*)converter + 4)
@@ -1068,12 +1068,12 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe sbyte* dgj(ATL.ga* converter)
+	internal static unsafe sbyte* TextoCW2AEX(ATL.ga* converter)
 	{
 		return (sbyte*)*(int*)converter;
 	}
 
-	internal static unsafe void dgk(ATL.fz* converter, sbyte* psz, uint nCodePage)
+	internal static unsafe void IniciarCA2WEX(ATL.fz* converter, sbyte* psz, uint nCodePage)
 	{
 		if (psz == null)
 		{
@@ -1081,23 +1081,23 @@ internal partial class Module1
 			return;
 		}
 		int length = lstrlenA(psz) + 1;
-		dgm((char**)converter, length, (char*)((byte*)converter + 4), 128);
+		AtlConvAllocMemory((char**)converter, length, (char*)((byte*)converter + 4), 128);
 		if (MultiByteToWideChar(nCodePage, 0u, psz, length, (char*)*(int*)converter, length) == 0)
 		{
 			if (GetLastError() == 122u)
 			{
 				int required = MultiByteToWideChar(nCodePage, 0u, psz, length, null, 0);
-				dgm((char**)converter, required, (char*)((byte*)converter + 4), 128);
+				AtlConvAllocMemory((char**)converter, required, (char*)((byte*)converter + 4), 128);
 				if (MultiByteToWideChar(nCodePage, 0u, psz, length, (char*)*(int*)converter, required) != 0)
 				{
 					return;
 				}
 			}
-			ddq();
+			AtlThrowLastWin32();
 		}
 	}
 
-	internal static unsafe void dgl(ATL.ga* converter, char* psz, uint nConvertCodePage)
+	internal static unsafe void IniciarCW2AEX(ATL.ga* converter, char* psz, uint nConvertCodePage)
 	{
 		if (psz == null)
 		{
@@ -1106,19 +1106,19 @@ internal partial class Module1
 		}
 		int length = lstrlenW(psz) + 1;
 		int size = length << 2;
-		dgn((sbyte**)converter, size, (sbyte*)((byte*)converter + 4), 128);
+		AtlConvAllocMemory((sbyte**)converter, size, (sbyte*)((byte*)converter + 4), 128);
 		if (WideCharToMultiByte(nConvertCodePage, 0u, psz, length, (sbyte*)*(int*)converter, size, null, null) == 0)
 		{
 			if (GetLastError() == 122u)
 			{
 				size = WideCharToMultiByte(nConvertCodePage, 0u, psz, length, null, 0, null, null);
-				dgn((sbyte**)converter, size, (sbyte*)((byte*)converter + 4), 128);
+				AtlConvAllocMemory((sbyte**)converter, size, (sbyte*)((byte*)converter + 4), 128);
 				if (WideCharToMultiByte(nConvertCodePage, 0u, psz, length, (sbyte*)*(int*)converter, size, null, null) != 0)
 				{
 					return;
 				}
 			}
-			ddq();
+			AtlThrowLastWin32();
 		}
 	}
 

@@ -2,7 +2,7 @@ using System;
 
 internal partial class Module1 {
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _LINEAS** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _LINEAS** line) {
         _LINEAS* actual = (_LINEAS*)*(int*)line;
         bool result;
         while (actual != null) {
@@ -15,7 +15,7 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _TRIANGULOS** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _TRIANGULOS** line) {
         _TRIANGULOS* actual = (_TRIANGULOS*)*(int*)line;
         bool result;
         while (actual != null) {
@@ -28,7 +28,7 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _HAZ** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _HAZ** line) {
         _HAZ* actual = (_HAZ*)*(int*)line;
         bool result;
         while (actual != null) {
@@ -41,12 +41,12 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _HAZPUNTOS** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _HAZPUNTOS** line) {
         _HAZPUNTOS* actual = (_HAZPUNTOS*)*(int*)line;
         bool result;
         while (actual != null) {
             _HAZPUNTOS* siguiente = (_HAZPUNTOS*)*(int*)((IntPtr)actual + 4);
-            dvd(mdt, (_HAZ**)actual);
+            BorrarLista(mdt, (_HAZ**)actual);
             free((void*)actual);
             actual = siguiente;
         }
@@ -55,12 +55,12 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _LINEASROTURA** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _LINEASROTURA** line) {
         _LINEASROTURA* actual = (_LINEASROTURA*)*(int*)line;
         bool result;
         while (actual != null) {
             _LINEASROTURA* siguiente = (_LINEASROTURA*)*(int*)((IntPtr)actual + 264);
-            dvd(mdt, (_LINEAS**)((IntPtr)actual + 260));
+            BorrarLista(mdt, (_LINEAS**)((IntPtr)actual + 260));
             free((void*)actual);
             actual = siguiente;
         }
@@ -69,12 +69,12 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _CONTORNOS** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _CONTORNOS** line) {
         _CONTORNOS* actual = (_CONTORNOS*)*(int*)line;
         bool result;
         while (actual != null) {
             _CONTORNOS* siguiente = (_CONTORNOS*)*(int*)((IntPtr)actual + 264);
-            dvd(mdt, (_PUNTOS**)((IntPtr)actual + 260), true);
+            BorrarLista(mdt, (_PUNTOS**)((IntPtr)actual + 260), true);
             free((void*)actual);
             actual = siguiente;
         }
@@ -83,12 +83,12 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _CURVASNIVEL** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _CURVASNIVEL** line) {
         _CURVASNIVEL* actual = (_CURVASNIVEL*)*(int*)line;
         bool result;
         while (actual != null) {
             _CURVASNIVEL* siguiente = (_CURVASNIVEL*)*(int*)((IntPtr)actual + 16);
-            dvd(mdt, (_PUNTOS**)((IntPtr)actual + 12), true);
+            BorrarLista(mdt, (_PUNTOS**)((IntPtr)actual + 12), true);
             free((void*)actual);
             actual = siguiente;
         }
@@ -97,7 +97,7 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvd(CMDTVar* mdt, _TRIANGULOSROTURA** line) {
+    internal static unsafe bool BorrarLista(CMDTVar* mdt, _TRIANGULOSROTURA** line) {
         _TRIANGULOSROTURA* actual = (_TRIANGULOSROTURA*)*(int*)line;
         bool result;
         while (actual != null) {
@@ -109,43 +109,43 @@ internal partial class Module1 {
         result = true;
         return result;
     }
-    internal static unsafe int dve(CMDTVar* mdt, _PUNTOS* head) {
+    internal static unsafe int Contar(CMDTVar* mdt, _PUNTOS* head) {
         int count = 0;
         for (; head != null; head = (_PUNTOS*)*(int*)((IntPtr)head + 32), count++) ;
         int result = count;
         return result;
     }
-    internal static unsafe int dve(CMDTVar* mdt, _LINEAS* head) {
+    internal static unsafe int Contar(CMDTVar* mdt, _LINEAS* head) {
         int count = 0;
         for (; head != null; head = (_LINEAS*)*(int*)((IntPtr)head + 24), count++) ;
         int result = count;
         return result;
     }
-    internal static unsafe int dve(CMDTVar* mdt, _TRIANGULOS* head) {
+    internal static unsafe int Contar(CMDTVar* mdt, _TRIANGULOS* head) {
         int count = 0;
         for (; head != null; head = (_TRIANGULOS*)*(int*)((IntPtr)head + 28), count++) ;
         int result = count;
         return result;
     }
-    internal static unsafe int dve(CMDTVar* mdt, _LINEASROTURA* head) {
+    internal static unsafe int Contar(CMDTVar* mdt, _LINEASROTURA* head) {
         int count = 0;
         for (; head != null; head = (_LINEASROTURA*)*(int*)((IntPtr)head + 264), count++) ;
         int result = count;
         return result;
     }
-    internal static unsafe int dve(CMDTVar* mdt, _CONTORNOS* head) {
+    internal static unsafe int Contar(CMDTVar* mdt, _CONTORNOS* head) {
         int count = 0;
         for (; head != null; head = (_CONTORNOS*)*(int*)((IntPtr)head + 264), count++) ;
         int result = count;
         return result;
     }
-    internal static unsafe int dve(CMDTVar* mdt, _CURVASNIVEL* head) {
+    internal static unsafe int Contar(CMDTVar* mdt, _CURVASNIVEL* head) {
         int count = 0;
         for (; head != null; head = (_CURVASNIVEL*)*(int*)((IntPtr)head + 16), count++) ;
         int result = count;
         return result;
     }
-    internal static unsafe _HAZ* dvg(CMDTVar* mdt, _HAZ* grid) {
+    internal static unsafe _HAZ* OrdenarHaz(CMDTVar* mdt, _HAZ* grid) {
         _HAZ* hazActual;
         _HAZ* hazSiguiente;
         _HAZ* haz2;
@@ -197,7 +197,7 @@ internal partial class Module1 {
 
         return result;
     }
-    internal static unsafe _PUNTOS* dvj(CMDTVar* mdt, _PUNTOS* head) {
+    internal static unsafe _PUNTOS* Ultimo(CMDTVar* mdt, _PUNTOS* head) {
         _PUNTOS* lineaActual, result;
 
         if (head == null) {
@@ -212,7 +212,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe _LINEAS* dvj(CMDTVar* mdt, _LINEAS* head) {
+    internal static unsafe _LINEAS* Ultimo(CMDTVar* mdt, _LINEAS* head) {
         _LINEAS* lineaActual, result;
 
         if (head == null) {
@@ -227,7 +227,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe _TRIANGULOS* dvj(CMDTVar* mdt, _TRIANGULOS* head) {
+    internal static unsafe _TRIANGULOS* Ultimo(CMDTVar* mdt, _TRIANGULOS* head) {
         _TRIANGULOS* lineaActual, result;
 
         if (head == null) {
@@ -242,7 +242,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe _CURVASNIVEL* dvj(CMDTVar* mdt, _CURVASNIVEL* head) {
+    internal static unsafe _CURVASNIVEL* Ultimo(CMDTVar* mdt, _CURVASNIVEL* head) {
         _CURVASNIVEL* indiceActual, result;
 
         if (head == null) {
@@ -258,8 +258,8 @@ internal partial class Module1 {
         return result;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dvk(CMDTVar* mdt, _PUNTOS** head) {
-        _PUNTOS* l_pPunto = dvj(mdt, (_PUNTOS*)*(int*)head);
+    internal static unsafe bool InvertirLista(CMDTVar* mdt, _PUNTOS** head) {
+        _PUNTOS* l_pPunto = Ultimo(mdt, (_PUNTOS*)*(int*)head);
         *(int*)head = (int)l_pPunto;
         while (l_pPunto != null) {
             _PUNTOS* l_pPuntoDelete;
@@ -272,7 +272,7 @@ internal partial class Module1 {
 
         return true;
     }
-    internal static unsafe _PUNTOS* dvl(CMDTVar* mdt, _PUNTOS** head, _PUNTOS* punto) {
+    internal static unsafe _PUNTOS* BorrarNodo(CMDTVar* mdt, _PUNTOS** head, _PUNTOS* punto) {
         _PUNTOS* anterior, siguiente, result;
 
         if (*(int*)head == 0 || punto == null) {
@@ -299,7 +299,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe _LINEAS* dvl(CMDTVar* mdt, _LINEAS** head, _LINEAS* line) {
+    internal static unsafe _LINEAS* BorrarNodo(CMDTVar* mdt, _LINEAS** head, _LINEAS* line) {
         _LINEAS* anterior, siguiente, result;
 
         if (*(int*)head == 0 || line == null) {
@@ -326,7 +326,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe _TRIANGULOS* dvl(CMDTVar* mdt, _TRIANGULOS** head, _TRIANGULOS* triangulo) {
+    internal static unsafe _TRIANGULOS* BorrarNodo(CMDTVar* mdt, _TRIANGULOS** head, _TRIANGULOS* triangulo) {
         _TRIANGULOS* anterior, siguiente, result;
 
         if (*(int*)head == 0 || triangulo == null) {
@@ -353,7 +353,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe _CONTORNOS* dvl(CMDTVar* mdt, _CONTORNOS** head, _CONTORNOS* contorno) {
+    internal static unsafe _CONTORNOS* BorrarNodo(CMDTVar* mdt, _CONTORNOS** head, _CONTORNOS* contorno) {
         _CONTORNOS* anterior, siguiente, result;
 
         if (*(int*)head == 0 || contorno == null) {
@@ -380,13 +380,13 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe CFechaHora* dvu(CFechaHora* fecha) {
+    internal static unsafe CFechaHora* ConstruirFechaHora(CFechaHora* fecha) {
         return fecha;
     }
 
-    internal static unsafe void dvv(CFechaHora* fecha) {
+    internal static unsafe void DestruirFechaHora(CFechaHora* fecha) {
     }
-    internal static unsafe int dwc(libreria* lib, Planta** planta) {
+    internal static unsafe int BorrarLista(libreria* lib, Planta** planta) {
         Planta* l_pPlantaActual = (Planta*)*(int*)planta;
         while (l_pPlantaActual != null) {
             Planta* l_pPlantaSiguiente;
@@ -401,7 +401,7 @@ internal partial class Module1 {
         return 5100;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dwk(CLeerLineaFichero* reader, sbyte* line) {
+    internal static unsafe bool LeerLinea(CLeerLineaFichero* reader, sbyte* line) {
         sbyte c = 0;
         sbyte* p = line;
         bool result;
@@ -429,12 +429,12 @@ internal partial class Module1 {
         result = true;
         return result;
     }
-    internal static unsafe void dwl(void* p) {
+    internal static unsafe void Liberar(void* p) {
         if (p != null) {
-            emm(p);
+            delete(p);
         }
     }
-    internal static unsafe _CADENA* dwr(_CADENA* cadena) {
+    internal static unsafe _CADENA* ConstruirCadena(_CADENA* cadena) {
         *(int*)cadena = 0;
         *(int*)((IntPtr)cadena + 4) = 0;
         *(int*)((IntPtr)cadena + 8) = 0;
@@ -442,7 +442,7 @@ internal partial class Module1 {
         return cadena;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool dwv(CFicheroIdioma* idioma) {
+    internal static unsafe bool BorrarCadenas(CFicheroIdioma* idioma) {
         // Remove everything
         _CADENA* p = (_CADENA*)*(int*)((IntPtr)idioma + 8);
         bool result;
@@ -456,7 +456,7 @@ internal partial class Module1 {
         result = true;
         return result;
     }
-    internal static unsafe _CADENA* dwx(CFicheroIdioma* idioma, _CADENA* inicio) {
+    internal static unsafe _CADENA* Ultimo(CFicheroIdioma* idioma, _CADENA* inicio) {
         _CADENA* cadenaActual, result;
 
         if (inicio == null) {
@@ -471,7 +471,7 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe char* dwy(CFicheroIdioma* idioma, char* p, char* st) {
+    internal static unsafe char* LeerLinea(CFicheroIdioma* idioma, char* p, char* st) {
         char* destino = st;
         while (*p != '\r' && *p != '\n'
             && ((int)p - *(int*)((IntPtr)idioma + 4) >> 1) < *(int*)((IntPtr)idioma + 12)
@@ -498,13 +498,13 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe void dxe(AcRxObject* obj) {
+    internal static unsafe void DestruirObjeto(AcRxObject* obj) {
     }
-    internal static unsafe void dxg(AcRxEventReactor* reactor) {
+    internal static unsafe void DestruirReactor(AcRxEventReactor* reactor) {
     }
-    internal static unsafe void dxh(AcEditorReactor* reactor) {
+    internal static unsafe void DestruirReactorEditor(AcEditorReactor* reactor) {
     }
-    internal static unsafe _DEFECTOCREARKMLPUNTOS* dxq(_DEFECTOCREARKMLPUNTOS* destino, _DEFECTOCREARKMLPUNTOS* origen) {
+    internal static unsafe _DEFECTOCREARKMLPUNTOS* CopiarDefecto(_DEFECTOCREARKMLPUNTOS* destino, _DEFECTOCREARKMLPUNTOS* origen) {
         *(int*)((IntPtr)destino + 1544) = *(int*)((IntPtr)origen + 1544);
         *(int*)((IntPtr)destino + 1548) = *(int*)((IntPtr)origen + 1548);
         *(int*)((IntPtr)destino + 1536) = *(int*)((IntPtr)origen + 1536);
@@ -542,7 +542,7 @@ internal partial class Module1 {
         *(double*)((IntPtr)destino + 1584) = *(double*)((IntPtr)origen + 1584);
         return destino;
     }
-    internal static unsafe _DEFECTOCREARKMLTRIANGULACION* dxr(_DEFECTOCREARKMLTRIANGULACION* destino, _DEFECTOCREARKMLTRIANGULACION* origen) {
+    internal static unsafe _DEFECTOCREARKMLTRIANGULACION* CopiarDefecto(_DEFECTOCREARKMLTRIANGULACION* destino, _DEFECTOCREARKMLTRIANGULACION* origen) {
         *(int*)((IntPtr)destino + 512) = *(int*)((IntPtr)origen + 512);
         *(int*)((IntPtr)destino + 516) = *(int*)((IntPtr)origen + 516);
         *(int*)((IntPtr)destino + 520) = *(int*)((IntPtr)origen + 520);
@@ -563,7 +563,7 @@ internal partial class Module1 {
         *(byte*)((IntPtr)destino + 568) = *(byte*)((IntPtr)origen + 568);
         return destino;
     }
-    internal static unsafe _DEFECTOCREARKMLCURVADO* dxs(_DEFECTOCREARKMLCURVADO* destino, _DEFECTOCREARKMLCURVADO* origen) {
+    internal static unsafe _DEFECTOCREARKMLCURVADO* CopiarDefecto(_DEFECTOCREARKMLCURVADO* destino, _DEFECTOCREARKMLCURVADO* origen) {
         *(int*)((IntPtr)destino + 512) = *(int*)((IntPtr)origen + 512);
         *(int*)((IntPtr)destino + 516) = *(int*)((IntPtr)origen + 516);
         *(int*)((IntPtr)destino + 520) = *(int*)((IntPtr)origen + 520);
@@ -587,18 +587,18 @@ internal partial class Module1 {
         *(byte*)((IntPtr)destino + 584) = *(byte*)((IntPtr)origen + 584);
         return destino;
     }
-    internal static unsafe void dyh(jo* array) {
-        dyv((js*)array);
+    internal static unsafe void DestruirArray(jo* array) {
+        DestruirArray((js*)array);
     }
-    internal static unsafe void dyi(jp* array) {
-        dyy((jt*)array);
+    internal static unsafe void DestruirArray(jp* array) {
+        DestruirArray((jt*)array);
     }
-    internal static unsafe void dyl(jq* array) {
+    internal static unsafe void DestruirArray(jq* array) {
         if (*(int*)array != 0) {
-            egp(*(int*)array);
+            free(*(int*)array);
         }
     }
-    internal static unsafe jq* dym(jq* array, int newSize) {
+    internal static unsafe jq* SetSize(jq* array, int newSize) {
         if (newSize > *(int*)((IntPtr)array + 4)) {
             int growBy;
             if ((uint)(*(int*)((IntPtr)array + 4) * 16) < 65536u) {
@@ -613,17 +613,17 @@ internal partial class Module1 {
             if (newSize > newCapacity) {
                 newCapacity = newSize;
             }
-            dyn(array, newCapacity);
+            AmpliarArray(array, newCapacity);
         }
         *(int*)((IntPtr)array + 8) = newSize >= 0 ? newSize : 0;
         return array;
     }
-    internal static unsafe void dyp(dj* array) {
+    internal static unsafe void DestruirArray(dj* array) {
         if (*(int*)array != 0) {
-            egp(*(int*)array);
+            free(*(int*)array);
         }
     }
-    internal static unsafe dj* dyq(dj* array, int newSize) {
+    internal static unsafe dj* SetSize(dj* array, int newSize) {
         if (newSize > *(int*)((IntPtr)array + 4)) {
             int growBy;
             if ((uint)(*(int*)((IntPtr)array + 4) * 24) < 65536u) {
@@ -638,12 +638,12 @@ internal partial class Module1 {
             if (newSize > newCapacity) {
                 newCapacity = newSize;
             }
-            dzd(array, newCapacity);
+            AmpliarArray(array, newCapacity);
         }
         *(int*)((IntPtr)array + 8) = newSize >= 0 ? newSize : 0;
         return array;
     }
-    internal static unsafe jr* dyr(jr* array, int initPhysicalLength, int initGrowLength) {
+    internal static unsafe jr* ConstruirArray(jr* array, int initPhysicalLength, int initGrowLength) {
         *(int*)array = 0;
         *(int*)((IntPtr)array + 4) = initPhysicalLength;
         *(int*)((IntPtr)array + 8) = 0;
@@ -656,7 +656,7 @@ internal partial class Module1 {
             } else {
                 bytes = uint.MaxValue;
             }
-            double* data = (double*)ets(bytes);
+            double* data = (double*)malloc(bytes);
             *(int*)array = (int)data;
             if (*(int*)array == 0) {
                 *(int*)((IntPtr)array + 4) = 0;
@@ -664,12 +664,12 @@ internal partial class Module1 {
         }
         return array;
     }
-    internal static unsafe void dys(jr* array) {
+    internal static unsafe void DestruirArray(jr* array) {
         if (*(int*)array != 0) {
-            egp(*(int*)array);
+            free(*(int*)array);
         }
     }
-    internal static unsafe jr* dyt(jr* array, int newSize) {
+    internal static unsafe jr* SetSize(jr* array, int newSize) {
         if (newSize > *(int*)((IntPtr)array + 4)) {
             int growBy;
             if ((uint)(*(int*)((IntPtr)array + 4) * 8) < 65536u) {
@@ -684,23 +684,23 @@ internal partial class Module1 {
             if (newSize > newCapacity) {
                 newCapacity = newSize;
             }
-            dyu(array, newCapacity);
+            AmpliarArray(array, newCapacity);
         }
         *(int*)((IntPtr)array + 8) = newSize >= 0 ? newSize : 0;
         return array;
     }
-    internal static unsafe CRuntimeClass* dzo() {
-        return efz();
+    internal static unsafe CRuntimeClass* ClaseBaseMensajes() {
+        return ClaseDialogo();
     }
-    internal static unsafe void dzt(CLibMensajes* dialog, CDataExchange* pDX) {
-        cnw((CWnd*)dialog, pDX);
+    internal static unsafe void DoDataExchange(CLibMensajes* dialog, CDataExchange* pDX) {
+        DoDataExchange((CWnd*)dialog, pDX);
         DDX_Text(pDX, 51300, (ATL.bj*)((IntPtr)dialog + 116));
         DDV_MaxChars(pDX, (ATL.bj*)((IntPtr)dialog + 116), 500);
         DDX_Text(pDX, 51301, (ATL.bj*)((IntPtr)dialog + 120));
         DDV_MaxChars(pDX, (ATL.bj*)((IntPtr)dialog + 120), 100);
     }
-    internal static unsafe AFX_MSGMAP* dzu(CLibMensajes* dialog) {
-        return dzv();
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CLibMensajes* dialog) {
+        return MapaMensajesDialogo();
     }
     // the program's language file (a CFicheroIdioma*), read the first time a window is translated
     private static int ficheroIdioma;
@@ -721,11 +721,11 @@ internal partial class Module1 {
         char* texto = stackalloc char[500];
         char* traduccion = stackalloc char[500];
         char* p = buffer;
-        while ((p = dwy(idioma, p, texto)) != null && (p = dwy(idioma, p, traduccion)) != null) {
-            _CADENA* cadena = dwr((_CADENA*)@new(16u));
+        while ((p = LeerLinea(idioma, p, texto)) != null && (p = LeerLinea(idioma, p, traduccion)) != null) {
+            _CADENA* cadena = ConstruirCadena((_CADENA*)@new(16u));
             AsignarString((ATL.bm*)cadena, new string(texto));
             AsignarString((ATL.bm*)((IntPtr)cadena + 4), new string(traduccion));
-            _CADENA* ultima = dwx(idioma, (_CADENA*)*(int*)((IntPtr)idioma + 8));
+            _CADENA* ultima = Ultimo(idioma, (_CADENA*)*(int*)((IntPtr)idioma + 8));
             if (ultima == null) {
                 *(int*)((IntPtr)idioma + 8) = (int)cadena;
             } else {
@@ -736,18 +736,18 @@ internal partial class Module1 {
     }
     internal static unsafe void BorrarFicheroIdioma(CFicheroIdioma* idioma) {
         for (_CADENA* cadena = (_CADENA*)*(int*)((IntPtr)idioma + 8); cadena != null; cadena = (_CADENA*)*(int*)((IntPtr)cadena + 8)) {
-            ekp((ATL.bm*)cadena);
-            ekp((ATL.bm*)((IntPtr)cadena + 4));
+            Empty((ATL.bm*)cadena);
+            Empty((ATL.bm*)((IntPtr)cadena + 4));
         }
-        dwv(idioma);
+        BorrarCadenas(idioma);
         free((void*)*(int*)((IntPtr)idioma + 4));
         free((void*)idioma);
     }
     // the translation of a text, null when the language file does not hold it
     internal static unsafe string TraducirTexto(CFicheroIdioma* idioma, string texto) {
         for (_CADENA* cadena = (_CADENA*)*(int*)((IntPtr)idioma + 8); cadena != null; cadena = (_CADENA*)*(int*)((IntPtr)cadena + 8)) {
-            if (new string(edq((ATL.bm*)cadena)) == texto) {
-                return new string(edq((ATL.bm*)((IntPtr)cadena + 4)));
+            if (new string(GetString((ATL.bm*)cadena)) == texto) {
+                return new string(GetString((ATL.bm*)((IntPtr)cadena + 4)));
             }
         }
         return null;
@@ -799,8 +799,8 @@ internal partial class Module1 {
             TraducirControl((CFicheroIdioma*)ficheroIdioma, ventana);
         }
     }
-    internal static unsafe int dzy(CLibMensajes* dialog) {
-        egd((CDialog*)dialog);
+    internal static unsafe int OnInitDialog(CLibMensajes* dialog) {
+        OnInitDialog((CDialog*)dialog);
         LibTraducirVentana((CDialog*)dialog);
         return 1;
     }
@@ -815,17 +815,17 @@ internal partial class Module1 {
             // +0 0: from the CStrings to the window; +4 the window
             CDataExchange* pDX = (CDataExchange*)@new(8u);
             *(int*)((IntPtr)pDX + 4) = (int)ventana.Handle;
-            dzt(dialogo, pDX);
-            dzy(dialogo);
+            DoDataExchange(dialogo, pDX);
+            OnInitDialog(dialogo);
             ventana.ShowDialog();
             free((void*)pDX);
         }
-        ekp((ATL.bm*)((IntPtr)dialogo + 116));
-        ekp((ATL.bm*)((IntPtr)dialogo + 120));
+        Empty((ATL.bm*)((IntPtr)dialogo + 116));
+        Empty((ATL.bm*)((IntPtr)dialogo + 120));
         free((void*)dialogo);
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool eas(CMalla* malla, double xMin, double yMin, double xMax, double yMax) {
+    internal static unsafe bool ExisteMalla(CMalla* malla, double xMin, double yMin, double xMax, double yMax) {
         _MGRID* l_pGrid;
         int l_nNumGrids = *(int*)((IntPtr)malla + 8);
         if (l_nNumGrids > 0) {
@@ -845,14 +845,14 @@ internal partial class Module1 {
 
         return false;
     }
-    internal static unsafe _MGRID* eat(CMalla* malla, _MGRID* pGrid) {
+    internal static unsafe _MGRID* Ultimo(CMalla* malla, _MGRID* pGrid) {
         _MGRID* l_pGrid = pGrid;
         while (l_pGrid != null && *(int*)((IntPtr)l_pGrid + 1084) != 0) {
             l_pGrid = (_MGRID*)*(int*)((IntPtr)l_pGrid + 1084); // pGrid->siguiente
         }
         return l_pGrid;
     }
-    internal static unsafe int eau(CMalla* malla) {
+    internal static unsafe int Contar(CMalla* malla) {
         int l_Count = 0;
         _MGRID* l_pGrid = (_MGRID*)*(int*)((IntPtr)malla + 12);
         while (l_pGrid != null) {
@@ -861,7 +861,7 @@ internal partial class Module1 {
         }
         return l_Count;
     }
-    internal static unsafe int eav(CMalla* malla) {
+    internal static unsafe int ContarNodos(CMalla* malla) {
         int l_Count = 0;
         _MGRID* l_pGrid = (_MGRID*)*(int*)((IntPtr)malla + 12);
         while (l_pGrid != null) {
@@ -870,7 +870,7 @@ internal partial class Module1 {
         }
         return l_Count;
     }
-    internal static unsafe double ebc(CPMath* math, double* p1, double* p2) {
+    internal static unsafe double PseudoAcimut(CPMath* math, double* p1, double* p2) {
         double dAzimuth, dDeltaX, dDeltaY, dAbsX, dAbsY, dTg;
         dDeltaX = *p2 - *p1;
         dAbsX = Math.Abs(dDeltaX);
@@ -892,7 +892,7 @@ internal partial class Module1 {
         return dAzimuth * 90;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ebd(CPMath* math, d.iq* pgon, int numverts, double vX, double vY) {
+    internal static unsafe bool PuntoEnPoligono(CPMath* math, d.iq* pgon, int numverts, double vX, double vY) {
         d.iq* p;
         d.iq* q;
         double v;
@@ -938,13 +938,13 @@ internal partial class Module1 {
         return oddNodes;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ebh(CPuntoProp* puntoProp) {
+    internal static unsafe bool BorrarPuntos(CPuntoProp* puntoProp) {
         _PUNTOPROP* siguente;
         _PUNTOPROP* l_pPuntoProp = (_PUNTOPROP*)*(int*)((IntPtr)puntoProp + 4); // m_pPuntos
         bool result;
         while (l_pPuntoProp != null) {
             siguente = (_PUNTOPROP*)*(int*)((IntPtr)l_pPuntoProp + 296); // siguiente
-            ecn((CPunto*)((IntPtr)l_pPuntoProp + 24));
+            DestruirPunto((CPunto*)((IntPtr)l_pPuntoProp + 24));
             delete((void*)l_pPuntoProp);
 
             l_pPuntoProp = siguente;
@@ -954,7 +954,7 @@ internal partial class Module1 {
         result = true;
         return result;
     }
-    internal static unsafe _PUNTOPROP* ebi(CPuntoProp* puntoProp, _PUNTOPROP* p) {
+    internal static unsafe _PUNTOPROP* Ultimo(CPuntoProp* puntoProp, _PUNTOPROP* p) {
         _PUNTOPROP* l_pPunto = p;
         while (l_pPunto != null && *(int*)((IntPtr)l_pPunto + 296) != 0) {
             l_pPunto = (_PUNTOPROP*)*(int*)((IntPtr)l_pPunto + 296); // l_pPunto->siguiente

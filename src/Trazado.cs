@@ -277,7 +277,7 @@ internal partial class Module1
 		}
 	}
 	
-	internal static unsafe void ecn(CPunto* punto)
+	internal static unsafe void DestruirPunto(CPunto* punto)
 	{
 		Clear_Punto(punto);
 	}
@@ -330,12 +330,12 @@ internal partial class Module1
 	
 	internal static unsafe CRuntimeClass* GetThisClass()
 	{
-		return evl();
+		return ClaseBase();
 	}
 	
 	internal static unsafe AFX_MSGMAP* GetMessageMap(CInternet* internet)
 	{
-		return edj();
+		return MapaMensajesBase();
 	}
 }
 namespace ATL
@@ -349,13 +349,13 @@ namespace ATL
 		[SpecialName]
 		public unsafe static void MarshalCopy(CStringT* destino, CStringT* origen)
 		{
-			Module1.edr(destino, origen);
+			Module1.CopiarString(destino, origen);
 		}
 	
 		[SpecialName]
 		public unsafe static void MarshalDestroy(CStringT* cadena)
 		{
-			Module1.eds(cadena);
+			Module1.DestruirString(cadena);
 		}
 	}
 }

@@ -5,7 +5,7 @@ using System.Security;
     internal partial class Module1
     {
 
-        internal static unsafe short dti(CGeometria* a, double* b, double c, double e, double* l, double* n)
+        internal static unsafe short PuntoEnArco(CGeometria* a, double* b, double c, double e, double* l, double* n)
         {
             double o;
             double p;
@@ -23,7 +23,7 @@ using System.Security;
             double s = r / p;
             if (e > 0)
             {
-                o = dsq(a, l, b) + s * 200 / (Math.Acos(0) * 2);
+                o = Acimut(a, l, b) + s * 200 / (Math.Acos(0) * 2);
                 if (o >= 400)
                 {
                     o = o - 400;
@@ -31,18 +31,18 @@ using System.Security;
             }
             else
             {
-                o = dsq(a, l, b) - s * 200 / (Math.Acos(0) * 2);
+                o = Acimut(a, l, b) - s * 200 / (Math.Acos(0) * 2);
                 if (o < 0)
                 {
                     o = 400 + o;
                 }
             }
-            dsr(a, n, l, p, o);
+            Radiar(a, n, l, p, o);
             short t = 5100;
             return t;
         }
 
-        internal static unsafe bool dtj(CGeometria* a, double* p1, double* p2, double* p3, double* p4, double* min, double* max, int cuantos)
+        internal static unsafe bool Extremos(CGeometria* a, double* p1, double* p2, double* p3, double* p4, double* min, double* max, int cuantos)
         {
             int b = cuantos;
             switch (b)
@@ -210,7 +210,7 @@ using System.Security;
             return o;
         }
 
-        internal static double dtk(double _X, int _Y)
+        internal static double Potencia(double _X, int _Y)
         {
             uint a;
             if (_Y >= 0)
@@ -248,7 +248,7 @@ using System.Security;
             }
         }
 
-        internal static unsafe void dts(CGeoUTM* a, bool b)
+        internal static unsafe void Elipsoide(CGeoUTM* a, bool b)
         {
             if (b)
             {
@@ -267,13 +267,13 @@ using System.Security;
             double e;
             double l;
             double n = a->e;
-            l = dtk(n, 2);
+            l = Potencia(n, 2);
             e = a->e;
-            c = dtk(e, 2);
+            c = Potencia(e, 2);
             a->OBC = Math.Sqrt(l / (1 - c));
         }
 
-        internal static unsafe double dtt(CGeoUTM* a, double b, double c)
+        internal static unsafe double ArcoMeridiano(CGeoUTM* a, double b, double c)
         {
             double e;
             double l;
@@ -308,41 +308,41 @@ using System.Security;
             double ry;
             double rz;
             rz = a->e;
-            ry = dtk(rz, 2);
+            ry = Potencia(rz, 2);
             rx = a->e;
-            pk = dtk(rx, 4);
+            pk = Potencia(rx, 4);
             @or = a->e;
-            on = 1 + 0.75 * ry + 0.703125 * pk + 0.68359375 * dtk(@or, 6);
+            on = 1 + 0.75 * ry + 0.703125 * pk + 0.68359375 * Potencia(@or, 6);
             ng = a->e;
-            @is = dtk(ng, 2);
+            @is = Potencia(ng, 2);
             @in = a->e;
-            @if = dtk(@in, 4);
+            @if = Potencia(@in, 4);
             id = a->e;
-            hr = 0.75 * @is + 0.9375 * @if + 1.025390625 * dtk(id, 6);
+            hr = 0.75 * @is + 0.9375 * @if + 1.025390625 * Potencia(id, 6);
             eq = a->e;
-            @do = dtk(eq, 4);
+            @do = Potencia(eq, 4);
             dc = a->e;
-            cy = 0.234375 * @do + 0.41015625 * dtk(dc, 6);
+            cy = 0.234375 * @do + 0.41015625 * Potencia(dc, 6);
             cx = a->e;
-            by = 0.068359375 * dtk(cx, 6);
+            by = 0.068359375 * Potencia(cx, 6);
             @as = a->e;
-            ar = dtk(@as, 2);
+            ar = Potencia(@as, 2);
             y = on * a->rho * (1 - ar);
             x = a->e;
-            v = dtk(x, 2);
+            v = Potencia(x, 2);
             u = hr / 2 * a->rho * (1 - v);
             t = a->e;
-            s = dtk(t, 2);
+            s = Potencia(t, 2);
             r = cy / 4 * a->rho * (1 - s);
             p = a->e;
-            o = dtk(p, 2);
+            o = Potencia(p, 2);
             n = by / 6 * a->rho * (1 - o);
             l = y * (b * (Math.Acos(0) * 2) / 180) - u * Math.Sin(2 * c) + r * Math.Sin(4 * c) - n * Math.Sin(6 * c);
             e = a->FE * l;
             return e;
         }
 
-        internal static unsafe short dtv(CGeoUTM* a, double M)
+        internal static unsafe short Huso(CGeoUTM* a, double M)
         {
             int c;
             if (M >= 0)
@@ -358,7 +358,7 @@ using System.Security;
         }
 
 
-        internal static unsafe void dtw(CGeoUTM* a, double latitud, double longitud, double* seX, double* seY, short* huso, bool forzar)
+        internal static unsafe void GeograficasAUTM(CGeoUTM* a, double latitud, double longitud, double* seX, double* seY, short* huso, bool forzar)
         {
             double b = latitud * (Math.Acos(0) * 2) / 180;
             double c;
@@ -436,65 +436,65 @@ using System.Security;
             e = longitud * 0.0001;
             c = a->OBC * Math.Cos(b);
             exp = a->e;
-            exo = dtk(exp, 2);
+            exo = Potencia(exp, 2);
             exn = Math.Sin(b);
-            exm = dtk(exn, 2);
+            exm = Potencia(exn, 2);
             l = a->rho / Math.Sqrt(1 - exo * exm);
-            exl = dtt(a, latitud, b);
+            exl = ArcoMeridiano(a, latitud, b);
             exk = Math.Cos(b);
-            exj = dtk(exk, 2);
+            exj = Potencia(exk, 2);
             exi = a->e1;
-            exh = dtk(exi, 2);
+            exh = Potencia(exi, 2);
             exg = 0.5 * l * exj * Math.Tan(b) * exh * a->FE * 100000000.0D;
             exf = Math.Tan(b);
-            exe = dtk(exf, 2);
-            exd = dtk(c, 2);
-            exc = dtk(c, 4);
+            exe = Potencia(exf, 2);
+            exd = Potencia(c, 2);
+            exc = Potencia(c, 4);
             exb = 0.041666666666666664 * l * Math.Pow(Math.Cos(b), 4) * Math.Tan(b) * Math.Pow(a->e1, 4) * (5 - exe + 9 * exd + 4 * exc) * a->FE * 10000000000000000.0D;
-            exa = dtk(e, 6);
+            exa = Potencia(e, 6);
             ewz = Math.Cos(b);
-            ewy = dtk(ewz, 6);
+            ewy = Potencia(ewz, 6);
             ewx = a->e1;
-            eww = dtk(ewx, 6);
+            eww = Potencia(ewx, 6);
             ewv = Math.Tan(b);
-            ewu = dtk(ewv, 2);
+            ewu = Potencia(ewv, 2);
             ewt = Math.Tan(b);
-            ews = dtk(ewt, 4);
-            ewr = dtk(c, 2);
+            ews = Potencia(ewt, 4);
+            ewr = Potencia(c, 2);
             ewq = Math.Tan(b);
-            ewp = dtk(ewq, 2);
-            ewo = dtk(c, 2);
+            ewp = Potencia(ewq, 2);
+            ewo = Potencia(c, 2);
             ewn = 0.001388888888888889 * exa * l * ewy * Math.Tan(b) * eww * (61 - 58 * ewu + ews + 270 * ewr - 330 * ewp * ewo) * a->FE * 1E+24;
             ewm = l * Math.Cos(b) * a->e1 * a->FE * 10000;
             ewl = Math.Cos(b);
-            ewk = dtk(ewl, 3);
+            ewk = Potencia(ewl, 3);
             ewj = a->e1;
-            ewi = dtk(ewj, 3);
+            ewi = Potencia(ewj, 3);
             ewh = Math.Tan(b);
-            ewg = dtk(ewh, 2);
-            ewf = dtk(c, 2);
+            ewg = Potencia(ewh, 2);
+            ewf = Potencia(c, 2);
             dir = 0.16666666666666666 * l * ewk * ewi * (1 - ewg + ewf) * a->FE * 1000000000000.0D;
-            dft = dtk(e, 5);
+            dft = Potencia(e, 5);
             ddt = Math.Cos(b);
-            con = dtk(ddt, 5);
+            con = Potencia(ddt, 5);
             ckv = a->e1;
-            @and = dtk(ckv, 5);
+            @and = Potencia(ckv, 5);
             @add = Math.Tan(b);
-            st = dtk(@add, 2);
+            st = Potencia(@add, 2);
             sp = Math.Tan(b);
-            rz = dtk(sp, 4);
-            ry = dtk(c, 2);
+            rz = Potencia(sp, 4);
+            ry = Potencia(c, 2);
             rx = Math.Tan(b);
-            pk = dtk(rx, 2);
-            @or = dtk(c, 2);
+            pk = Potencia(rx, 2);
+            @or = Potencia(c, 2);
             on = 0.008333333333333333 * dft * l * con * @and * (5 - 18 * st + rz + 14 * ry - 58 * pk * @or) * a->FE * 100000000000000000000.0D;
-            p = dtk(e, 2);
-            *seY = exl + exg * p + exb * dtk(e, 4) + ewn;
-            *seX = ewm * e + dir * dtk(e, 3) + on + 500000;
+            p = Potencia(e, 2);
+            *seY = exl + exg * p + exb * Potencia(e, 4) + ewn;
+            *seX = ewm * e + dir * Potencia(e, 3) + on + 500000;
         }
 
 
-        internal static unsafe void dty(CGeoUTM* a, double L, double M, double zeta, double* RX, double* RY, double* RZ)
+        internal static unsafe void Geocentricas(CGeoUTM* a, double L, double M, double zeta, double* RX, double* RY, double* RZ)
         {
             double b = L * (Math.Acos(0) * 2) / 180;
             double c;
@@ -507,7 +507,7 @@ using System.Security;
             *RY = c * Math.Cos(l);
         }
 
-        internal static unsafe void dty(CGeoUTM* a, double L, double M, double zeta, double* punto)
+        internal static unsafe void Geocentricas(CGeoUTM* a, double L, double M, double zeta, double* punto)
         {
             double xx;
             double yy;
@@ -529,7 +529,7 @@ using System.Security;
             punto[2] = zz;
         }
 
-        internal static unsafe bool due(CMDT* a, _PUNTOS* b)
+        internal static unsafe bool AmpliarLimites(CMDT* a, _PUNTOS* b)
         {
             bool c = false;
             if (b->x < a->Dato_min_X)
@@ -566,7 +566,7 @@ using System.Security;
             return e;
         }
 
-        internal static unsafe bool duh(CMDT* a, _PUNTOS* inicio, _CONTORNOS* cinicio, _CURVASNIVEL* ninicio)
+        internal static unsafe bool CalcularLimites(CMDT* a, _PUNTOS* inicio, _CONTORNOS* cinicio, _CURVASNIVEL* ninicio)
         {
             _PUNTOS* b;
             _CONTORNOS* c;
@@ -580,7 +580,7 @@ using System.Security;
             b = inicio;
             while (b != null)
             {
-                due(a, b);
+                AmpliarLimites(a, b);
                 b = b->next;
             }
             c = cinicio;
@@ -589,7 +589,7 @@ using System.Security;
                 b = c->primera_linea;
                 while (b != null)
                 {
-                    due(a, b);
+                    AmpliarLimites(a, b);
                     b = b->next;
                 }
                 c = c->next;
@@ -600,7 +600,7 @@ using System.Security;
                 b = e->cabeza;
                 while (b != null)
                 {
-                    due(a, b);
+                    AmpliarLimites(a, b);
                     b = b->next;
                 }
                 e = e->next;
@@ -623,7 +623,7 @@ using System.Security;
             return returnValue;
         }
 
-        internal static unsafe bool duj(CMDT* a, _PUNTOS* inicio, double precision)
+        internal static unsafe bool BorrarRepetidos(CMDT* a, _PUNTOS* inicio, double precision)
         {
             _PUNTOS* b;
             _PUNTOS* c;
@@ -656,7 +656,7 @@ using System.Security;
             return d;
         }
 
-        internal static unsafe int duq(CMDT* a, double* b, double* c, double* e)
+        internal static unsafe int Orientacion(CMDT* a, double* b, double* c, double* e)
         {
             int l;
             double n;
@@ -689,7 +689,7 @@ using System.Security;
             return l;
         }
 
-        internal static unsafe bool dui(CMDT* a, _TRIANGULOS** lista, void* progreso)
+        internal static unsafe bool OrdenarTriangulos(CMDT* a, _TRIANGULOS** lista, void* progreso)
         {
             _TRIANGULOS* actual;
             _TRIANGULOS* siguiente;
@@ -734,7 +734,7 @@ using System.Security;
             return true;
         }
 
-        // the order of dui: the two first vertices without their order, then the third
+        // the order of OrdenarTriangulos: the two first vertices without their order, then the third
         private static unsafe decimal ClaveTriangulo(_TRIANGULOS* t)
         {
             uint b = (uint)t->vertice1;
@@ -742,7 +742,7 @@ using System.Security;
             return (decimal)Math.Min(b, c) * 18446744073709551616m + (decimal)Math.Max(b, c) * 4294967296m + (uint)t->vertice3;
         }
 
-        internal static unsafe bool duu(CMDT* a)
+        internal static unsafe bool BorrarTriangulosRepetidos(CMDT* a)
         {
             _TRIANGULOS* b;
             _TRIANGULOS* c;
@@ -751,7 +751,7 @@ using System.Security;
             _TRIANGULOS* n;
             _TRIANGULOS* o;
             bool p;
-            if ((!dui(a, &a->MDT_Triangles, null)))
+            if ((!OrdenarTriangulos(a, &a->MDT_Triangles, null)))
             {
                 p = false;
             }
@@ -872,7 +872,7 @@ using System.Security;
                                 }
                             }
                         }
-                        dvl((CMDTVar*)a, &a->MDT_Triangles, e);
+                        BorrarNodo((CMDTVar*)a, &a->MDT_Triangles, e);
                     }
                     else
                     {
@@ -884,13 +884,13 @@ using System.Security;
             return p;
         }
 
-        internal static unsafe _MDTCONFIGURACION* duw(_MDTCONFIGURACION* a)
+        internal static unsafe _MDTCONFIGURACION* ConstruirConfiguracion(_MDTCONFIGURACION* a)
         {
-            dux(a);
+            IniciarConfiguracion(a);
             return a;
         }
 
-        internal static unsafe void dux(_MDTCONFIGURACION* a)
+        internal static unsafe void IniciarConfiguracion(_MDTCONFIGURACION* a)
         {
             a->ObraActiva[0] = 0;
             a->Directorio[0] = 0;
@@ -899,7 +899,7 @@ using System.Security;
             a->cota_boundary = 30;
         }
 
-        internal static unsafe void dvb(CMDTVar* a)
+        internal static unsafe void LimpiarLimites(CMDTVar* a)
         {
             a->CurVal = 0;
             a->CurArc = 0;
@@ -911,15 +911,15 @@ using System.Security;
             a->Dato_min_X = 0;
         }
 
-        internal static unsafe void dvc(CMDTVar* a)
+        internal static unsafe void BorrarMDT(CMDTVar* a)
         {
-            dvd(a, &a->MDT_Lines);
-            dvd(a, &a->MDT_Triangles);
-            dvd(a, &a->MDT_Points, true);
-            dvd(a, &a->MDT_HazPoints);
-            dvd(a, &a->MDT_Breaklines);
-            dvd(a, &a->MDT_Contours);
-            dvd(a, &a->MDT_Levels);
+            BorrarLista(a, &a->MDT_Lines);
+            BorrarLista(a, &a->MDT_Triangles);
+            BorrarLista(a, &a->MDT_Points, true);
+            BorrarLista(a, &a->MDT_HazPoints);
+            BorrarLista(a, &a->MDT_Breaklines);
+            BorrarLista(a, &a->MDT_Contours);
+            BorrarLista(a, &a->MDT_Levels);
             a->CurArc = 0;
             a->Dato_max_Z = 0;
             a->Dato_max_Y = 0;
@@ -927,10 +927,10 @@ using System.Security;
             a->Dato_min_Z = 0;
             a->Dato_min_Y = 0;
             a->Dato_min_X = 0;
-            dux(&a->config);
+            IniciarConfiguracion(&a->config);
         }
 
-        internal static unsafe bool dvd(CMDTVar* a, _PUNTOS** line, bool borrarrotura)
+        internal static unsafe bool BorrarLista(CMDTVar* a, _PUNTOS** line, bool borrarrotura)
         {
             _PUNTOS* b;
             _PUNTOS* c;
@@ -990,7 +990,7 @@ using System.Security;
             }
             if (*(int*)line != 0 && (_PUNTOS*)*(int*)line == a->MDT_Points)
             {
-                dvb(a);
+                LimpiarLimites(a);
             }
             b = (_PUNTOS*)*(int*)line;
             while (b != null)

@@ -89,11 +89,9 @@ internal partial class Module1
 
 	internal static unsafe void delete(void* p) => free(p);
 
-	internal static unsafe void* ets(uint size) => @new(size);
+	internal static unsafe void* malloc(uint size) => @new(size);
 
-	internal static unsafe void egp(int p) => free((void*)p);
-
-	internal static unsafe void emm(void* p) => free(p);
+	internal static unsafe void free(int p) => free((void*)p);
 
 	internal static unsafe int fopen(string nombre)
 	{

@@ -20,7 +20,7 @@ internal partial class Module1
 	private static int mapaMensajes;
 
 	// CString::operator LPCWSTR
-	internal static unsafe char* edq(ATL.bm* cadena)
+	internal static unsafe char* GetString(ATL.bm* cadena)
 	{
 		if (*(int*)cadena == 0)
 			return (char*)cadenaVaciaFija.AddrOfPinnedObject();
@@ -28,7 +28,7 @@ internal partial class Module1
 	}
 
 	// CString::Empty
-	internal static unsafe void ekp(ATL.bm* cadena)
+	internal static unsafe void Empty(ATL.bm* cadena)
 	{
 		if (*(int*)cadena != 0)
 			free((byte*)*(int*)cadena - 8);
@@ -57,7 +57,7 @@ internal partial class Module1
 			for (; texto[longitud] != 0 && longitud < minimo; longitud++)
 				nuevo[longitud] = texto[longitud];
 		*(int*)bloque = longitud;
-		ekp(cadena);
+		Empty(cadena);
 		*(int*)cadena = (int)nuevo;
 		return nuevo;
 	}
@@ -73,16 +73,16 @@ internal partial class Module1
 	}
 
 	// CString copy constructor
-	internal static unsafe void edr(ATL.CStringT* destino, ATL.CStringT* origen)
+	internal static unsafe void CopiarString(ATL.CStringT* destino, ATL.CStringT* origen)
 	{
 		*(int*)destino = 0;
-		AsignarString((ATL.bm*)destino, new string(edq((ATL.bm*)origen)));
+		AsignarString((ATL.bm*)destino, new string(GetString((ATL.bm*)origen)));
 	}
 
 	// CString destructor
-	internal static unsafe void eds(ATL.CStringT* cadena)
+	internal static unsafe void DestruirString(ATL.CStringT* cadena)
 	{
-		ekp((ATL.bm*)cadena);
+		Empty((ATL.bm*)cadena);
 	}
 
 	private static Control BuscarHijo(Control padre, int id)
@@ -99,7 +99,7 @@ internal partial class Module1
 	}
 
 	// CWnd::GetDlgItem: a temporary CWnd for the child whose control id (Tag) is nID
-	internal static unsafe CWnd* eea(CWnd* ventana, int nID)
+	internal static unsafe CWnd* GetDlgItem(CWnd* ventana, int nID)
 	{
 		Control padre = Control.FromHandle((IntPtr)ventana->m_hWnd);
 		Control hijo = padre == null ? null : BuscarHijo(padre, nID);
@@ -116,7 +116,7 @@ internal partial class Module1
 	}
 
 	// CWnd::SetWindowTextW
-	internal static unsafe void eeb(CWnd* ventana, char* texto)
+	internal static unsafe void SetWindowText(CWnd* ventana, char* texto)
 	{
 		Control control = Control.FromHandle((IntPtr)ventana->m_hWnd);
 		if (control != null)
@@ -124,10 +124,10 @@ internal partial class Module1
 	}
 
 	// CWnd::Default
-	internal static unsafe int ehm(CWnd* ventana) => 0;
+	internal static unsafe int Default(CWnd* ventana) => 0;
 
 	// CWnd::SetFocus
-	internal static unsafe void ehe(CWnd* ventana)
+	internal static unsafe void SetFocus(CWnd* ventana)
 	{
 		Control control = Control.FromHandle((IntPtr)ventana->m_hWnd);
 		if (control != null)
@@ -135,7 +135,7 @@ internal partial class Module1
 	}
 
 	// CWnd::GetControlUnknown: the site of a hosted control, null before it is created
-	internal static unsafe IUnknown* ejv(CWnd* ventana) => (IUnknown*)*(int*)((byte*)ventana + 80);
+	internal static unsafe IUnknown* GetControlUnknown(CWnd* ventana) => (IUnknown*)*(int*)((byte*)ventana + 80);
 
 	internal static void AfxThrowNotSupportedException()
 	{
@@ -157,22 +157,22 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int drr(ib* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new TableMimefen(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(ib* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new TableMimefen(), nID, parentHwnd);
 
-	internal static unsafe int drs(ic* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new DivisionBar(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(ic* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new DivisionBar(), nID, parentHwnd);
 
-	internal static unsafe int drt(ie* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new GMapMimefen(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(ie* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new GMapMimefen(), nID, parentHwnd);
 
-	internal static unsafe int dru(ig* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new ToolBarMimefen(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(ig* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new ToolBarMimefen(), nID, parentHwnd);
 
 	// CWinFormsControlSite -> the hosted control
-	internal static unsafe Control dcm(CWinFormsControlSite* sitio) => (Control)GCHandle.FromIntPtr((IntPtr)(*(long*)sitio)).Target;
+	internal static unsafe Control GetControl(CWinFormsControlSite* sitio) => (Control)GCHandle.FromIntPtr((IntPtr)(*(long*)sitio)).Target;
 
 	// CMenu::CheckMenuItem
-	internal static unsafe uint dmj(CMenu* menu, uint nIDCheckItem, uint nCheck) => CheckMenuItem((HMENU__*)*(int*)((byte*)menu + 4), nIDCheckItem, nCheck);
+	internal static unsafe uint CheckMenuItem(CMenu* menu, uint nIDCheckItem, uint nCheck) => CheckMenuItem((HMENU__*)*(int*)((byte*)menu + 4), nIDCheckItem, nCheck);
 
 	// CDialog::DoDataExchange
-	internal static unsafe void cnw(CWnd* ventana, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CWnd* ventana, CDataExchange* pDX)
 	{
 	}
 
@@ -183,59 +183,59 @@ internal partial class Module1
 		if (*(int*)pDX != 0)
 			AsignarString((ATL.bm*)valor, control.Text);
 		else
-			control.Text = new string(edq((ATL.bm*)valor));
+			control.Text = new string(GetString((ATL.bm*)valor));
 	}
 
 	internal static unsafe void DDV_MaxChars(CDataExchange* pDX, ATL.bj* valor, int nChars)
 	{
-		if (*(int*)pDX != 0 && lstrlenW(edq((ATL.bm*)valor)) > nChars)
+		if (*(int*)pDX != 0 && lstrlenW(GetString((ATL.bm*)valor)) > nChars)
 			throw new WarningException("Enter no more than " + nChars + " characters.");
 	}
 
 	// CDialog::OnInitDialog
-	internal static unsafe int egd(CDialog* dialogo) => 1;
+	internal static unsafe int OnInitDialog(CDialog* dialogo) => 1;
 
-	internal static unsafe CRuntimeClass* efz() => (CRuntimeClass*)(claseRuntime != 0 ? claseRuntime : claseRuntime = (int)@new(24u));
+	internal static unsafe CRuntimeClass* ClaseDialogo() => (CRuntimeClass*)(claseRuntime != 0 ? claseRuntime : claseRuntime = (int)@new(24u));
 
-	internal static unsafe CRuntimeClass* evl() => efz();
+	internal static unsafe CRuntimeClass* ClaseBase() => ClaseDialogo();
 
-	internal static unsafe AFX_MSGMAP* dzv() => (AFX_MSGMAP*)(mapaMensajes != 0 ? mapaMensajes : mapaMensajes = (int)@new(8u));
+	internal static unsafe AFX_MSGMAP* MapaMensajesDialogo() => (AFX_MSGMAP*)(mapaMensajes != 0 ? mapaMensajes : mapaMensajes = (int)@new(8u));
 
-	internal static unsafe AFX_MSGMAP* edj() => dzv();
+	internal static unsafe AFX_MSGMAP* MapaMensajesBase() => MapaMensajesDialogo();
 
 	// CArray::SetSize growth: data at +0, capacity at +4, size at +8
 	private static unsafe void CrecerArray(byte* array, int capacidad, int tamanoElemento)
 	{
-		byte* datos = (byte*)ets((uint)(capacidad * tamanoElemento));
+		byte* datos = (byte*)malloc((uint)(capacidad * tamanoElemento));
 		byte* anteriores = (byte*)*(int*)array;
 		for (int i = 0; i < *(int*)(array + 8) * tamanoElemento; i++)
 			datos[i] = anteriores[i];
 		if (anteriores != null)
-			egp((int)anteriores);
+			free((int)anteriores);
 		*(int*)array = (int)datos;
 		*(int*)(array + 4) = capacidad;
 	}
 
-	internal static unsafe void dyn(jq* array, int capacidad) => CrecerArray((byte*)array, capacidad, 16);
+	internal static unsafe void AmpliarArray(jq* array, int capacidad) => CrecerArray((byte*)array, capacidad, 16);
 
-	internal static unsafe void dyu(jr* array, int capacidad) => CrecerArray((byte*)array, capacidad, 8);
+	internal static unsafe void AmpliarArray(jr* array, int capacidad) => CrecerArray((byte*)array, capacidad, 8);
 
-	internal static unsafe void dzd(dj* array, int capacidad) => CrecerArray((byte*)array, capacidad, 24);
+	internal static unsafe void AmpliarArray(dj* array, int capacidad) => CrecerArray((byte*)array, capacidad, 24);
 
-	internal static unsafe void dyv(js* array)
+	internal static unsafe void DestruirArray(js* array)
 	{
 		if (*(int*)array != 0)
-			egp(*(int*)array);
+			free(*(int*)array);
 	}
 
-	internal static unsafe void dyy(jt* array)
+	internal static unsafe void DestruirArray(jt* array)
 	{
 		if (*(int*)array != 0)
-			egp(*(int*)array);
+			free(*(int*)array);
 	}
 
 	// ATL::AtlConvAllocMemory: the fixed buffer while it is enough, else a heap block
-	internal static unsafe void dgm(char** buffer, int longitud, char* fijo, int longitudFija)
+	internal static unsafe void AtlConvAllocMemory(char** buffer, int longitud, char* fijo, int longitudFija)
 	{
 		char* actual = (char*)*(int*)buffer;
 		if (actual != fijo && actual != null)
@@ -243,7 +243,7 @@ internal partial class Module1
 		*(int*)buffer = longitud > longitudFija ? (int)@new((uint)(longitud * 2)) : (int)fijo;
 	}
 
-	internal static unsafe void dgn(sbyte** buffer, int longitud, sbyte* fijo, int longitudFija)
+	internal static unsafe void AtlConvAllocMemory(sbyte** buffer, int longitud, sbyte* fijo, int longitudFija)
 	{
 		sbyte* actual = (sbyte*)*(int*)buffer;
 		if (actual != fijo && actual != null)
@@ -252,7 +252,7 @@ internal partial class Module1
 	}
 
 	// ATL::AtlThrowLastWin32
-	internal static void ddq()
+	internal static void AtlThrowLastWin32()
 	{
 		throw new Win32Exception((int)GetLastError());
 	}

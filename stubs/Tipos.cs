@@ -14,7 +14,7 @@ public unsafe struct _RUTA
 	public _TRACKPOINT* TrackPoints { get => (_TRACKPOINT*)trackPoints; set => trackPoints = (int)value; }
 	public _WAYPOINT* WayPoints { get => (_WAYPOINT*)wayPoints; set => wayPoints = (int)value; }
 	public _RUTA* Siguiente { get => (_RUTA*)siguiente; set => siguiente = (int)value; }
-	public int RUTA_FotosCount { get { fixed (_RUTA* r = &this) return Module1.dfg(null, r, null); } }
+	public int RUTA_FotosCount { get { fixed (_RUTA* r = &this) return Module1.ContarFotos(null, r, null); } }
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 224)]
@@ -31,7 +31,7 @@ public unsafe struct _WAYPOINT
 	[FieldOffset(6156)] public int WP_Seleccionado;
 	[FieldOffset(6880)] private int siguiente;
 	public _WAYPOINT* Siguiente { get => (_WAYPOINT*)siguiente; set => siguiente = (int)value; }
-	public int WP_FotosCount { get { fixed (_WAYPOINT* w = &this) return Module1.dfg(null, null, w); } }
+	public int WP_FotosCount { get { fixed (_WAYPOINT* w = &this) return Module1.ContarFotos(null, null, w); } }
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 560)]

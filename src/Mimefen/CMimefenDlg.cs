@@ -35,7 +35,7 @@ namespace Mimefen
 			return item;
 		}
 
-		private unsafe EventHandler BotonBarra(uint boton) => (s, e) => Module1.dqw(dlg, boton, 0);
+		private unsafe EventHandler BotonBarra(uint boton) => (s, e) => Module1.MensajeBarra(dlg, boton, 0);
 
 		private void InitializeComponent()
 		{
@@ -46,8 +46,8 @@ namespace Mimefen
 				new ToolStripMenuItem("Elevation"), new ToolStripMenuItem("View"), new ToolStripMenuItem("Profile") };
 			menus[0].DropDownItems.AddRange(new ToolStripItem[] {
 				Opcion("Save trail file", 0, BotonBarra(1)), Opcion("Import", 0, BotonBarra(2)),
-				Opcion("Export all", 0, (s, e) => Module1.dqz(dlg)), Opcion("Export track points", 0, (s, e) => Module1.dra(dlg)),
-				Opcion("Export waypoints", 0, (s, e) => Module1.drb(dlg)), Opcion("Exit", 0, (s, e) => Close()) });
+				Opcion("Export all", 0, (s, e) => Module1.ExportarTodo(dlg)), Opcion("Export track points", 0, (s, e) => Module1.ExportarTrackPoints(dlg)),
+				Opcion("Export waypoints", 0, (s, e) => Module1.ExportarWayPoints(dlg)), Opcion("Exit", 0, (s, e) => Close()) });
 			menus[1].DropDownItems.AddRange(new ToolStripItem[] {
 				Opcion("Change data in selected rows", 0, BotonBarra(4)), Opcion("Select all trails", 0, BotonBarra(5)),
 				Opcion("Select all track points", 0, BotonBarra(6)), Opcion("Select all waypoints", 0, BotonBarra(7)) });
@@ -55,10 +55,10 @@ namespace Mimefen
 				Opcion("Capture map graphic", 0, BotonBarra(8)), Opcion("Images viewer", 0, BotonBarra(9)),
 				Opcion("Edition toolbar", 0, BotonBarra(11)) });
 			menus[3].DropDownItems.AddRange(new ToolStripItem[] {
-				Opcion("UTM Z", 32811, (s, e) => Module1.dpc(dlg)), Opcion("GPS", 32812, (s, e) => Module1.dpd(dlg)) });
+				Opcion("UTM Z", 32811, (s, e) => Module1.CotaUTM(dlg)), Opcion("GPS", 32812, (s, e) => Module1.CotaGPS(dlg)) });
 			menus[4].DropDownItems.AddRange(new ToolStripItem[] {
-				Opcion("Trails", 32833, (s, e) => Module1.dqa(dlg)), Opcion("Waypoints", 32834, (s, e) => Module1.dqb(dlg)),
-				Opcion("Track points", 32836, (s, e) => Module1.dqc(dlg)), Opcion("Terrain points", 32835, null),
+				Opcion("Trails", 32833, (s, e) => Module1.VerRutas(dlg)), Opcion("Waypoints", 32834, (s, e) => Module1.VerWayPoints(dlg)),
+				Opcion("Track points", 32836, (s, e) => Module1.VerTrackPoints(dlg)), Opcion("Terrain points", 32835, null),
 				Opcion("Triangles", 32838, null), Opcion("Break lines", 32839, null), Opcion("Contours", 32840, null),
 				Opcion("Level curves", 32856, null) });
 			menus[5].DropDownItems.AddRange(new ToolStripItem[] {
@@ -68,7 +68,7 @@ namespace Mimefen
 				uint indice = (uint)i;
 				popups[i] = (CMenu*)Module1.@new(8u);
 				*(int*)((byte*)popups[i] + 4) = (int)Module1.RegistrarMenu(menus[i]);
-				menus[i].DropDownOpening += (s, e) => Module1.dpa(dlg, popups[indice], indice, 0);
+				menus[i].DropDownOpening += (s, e) => Module1.OnInitMenuPopup(dlg, popups[indice], indice, 0);
 			}
 			this.menuStrip1.Items.AddRange(menus);
 			this.labelEstado.Dock = DockStyle.Bottom;
@@ -93,13 +93,13 @@ namespace Mimefen
 						m.Result = (IntPtr)Module1.MensajeTabla(dlg, (uint)m.WParam, (int)m.LParam);
 						return;
 					case 1026:
-						m.Result = (IntPtr)Module1.dqu(dlg, (uint)m.WParam, (int)m.LParam);
+						m.Result = (IntPtr)Module1.MensajeMapa(dlg, (uint)m.WParam, (int)m.LParam);
 						return;
 					case 1028:
 						m.Result = (IntPtr)Module1.MensajeEdicion(dlg, (uint)m.WParam, (int)m.LParam);
 						return;
 					case 1029:
-						m.Result = (IntPtr)Module1.dqw(dlg, (uint)m.WParam, (int)m.LParam);
+						m.Result = (IntPtr)Module1.MensajeBarra(dlg, (uint)m.WParam, (int)m.LParam);
 						return;
 					case 1124:
 						Module1.ColocarControles(dlg);
@@ -118,7 +118,7 @@ namespace Mimefen
 
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
-			Module1.dpp(dlg, 61536, 0);
+			Module1.OnSysCommand(dlg, 61536, 0);
 			base.OnFormClosing(e);
 		}
 	}
@@ -151,13 +151,13 @@ internal partial class Module1
 		DoDataExchangeMimefen(dlg, pDX);
 		free(pDX);
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		tabla.Papa = (CWnd*)dlg;
 		tabla.lib = libreria;
 		tabla.dft = dft;
 		tabla.stringEstado = (ATL.bj*)((byte*)dlg + 28596);
 		tabla.modificado = (bool*)((byte*)dlg + 28640);
-		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
 		mapa.Papa = (CWnd*)dlg;
 		mapa.lib = libreria;
 		mapa.dft = dft;
@@ -177,24 +177,24 @@ internal partial class Module1
 				((ToolStripMenuItem)mapas.DropDownItems[i]).Checked = mapa.gMapControl1.MapProvider == mapa.DameProveedor(i);
 		};
 		((ToolStripMenuItem)ventana.menuStrip1.Items[4]).DropDownItems.Add(mapas);
-		DivisionBar division = (DivisionBar)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
+		DivisionBar division = (DivisionBar)GetControl((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
 		division.Papa = (CWnd*)dlg;
 		division.ultraTrackBar1.Value = 400;
-		dri((ig*)((byte*)dlg + 1380)).Papa = (CWnd*)dlg;
+		GetControl((ig*)((byte*)dlg + 1380)).Papa = (CWnd*)dlg;
 		ColocarControles(dlg);
 		LibTraducirVentana((CDialog*)dlg);
-		dqf(dlg, false, 0);
+		LlenarTabla(dlg, false, 0);
 		mapa.DibujarGMapRutas(true);
 	}
 
 	// CMimefenDlg::DoDataExchange: la tabla (ib +116), la barra de división (ic +560), el mapa (ie +976), la barra de herramientas (ig +1380)
 	internal static unsafe void DoDataExchangeMimefen(CMimefenDlg* dlg, CDataExchange* pDX)
 	{
-		cnw((CWnd*)dlg, pDX);
-		drj(pDX, 1001, (ib*)((byte*)dlg + 116));
-		drk(pDX, 1002, (ic*)((byte*)dlg + 560));
-		drl(pDX, 1003, (ie*)((byte*)dlg + 976));
-		drm(pDX, 1004, (ig*)((byte*)dlg + 1380));
+		DoDataExchange((CWnd*)dlg, pDX);
+		DDX_ManagedControl(pDX, 1001, (ib*)((byte*)dlg + 116));
+		DDX_ManagedControl(pDX, 1002, (ic*)((byte*)dlg + 560));
+		DDX_ManagedControl(pDX, 1003, (ie*)((byte*)dlg + 976));
+		DDX_ManagedControl(pDX, 1004, (ig*)((byte*)dlg + 1380));
 	}
 
 	// La barra de herramientas arriba, la línea de estado abajo; entre ellas la barra de división a la
@@ -202,10 +202,10 @@ internal partial class Module1
 	internal static unsafe void ColocarControles(CMimefenDlg* dlg)
 	{
 		Control ventana = Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
-		Control barra = dri((ig*)((byte*)dlg + 1380));
-		DivisionBar division = (DivisionBar)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
-		Control tabla = drd((ib*)((byte*)dlg + 116));
-		Control mapa = drg((ie*)((byte*)dlg + 976));
+		Control barra = GetControl((ig*)((byte*)dlg + 1380));
+		DivisionBar division = (DivisionBar)GetControl((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
+		Control tabla = GetControl((ib*)((byte*)dlg + 116));
+		Control mapa = GetControl((ie*)((byte*)dlg + 976));
 		Control estado = ((VentanaMimefen)ventana).labelEstado;
 		int arriba = ((VentanaMimefen)ventana).menuStrip1.Bottom;
 		barra.SetBounds(0, arriba, ventana.ClientSize.Width, 50);
@@ -218,27 +218,27 @@ internal partial class Module1
 		mapa.SetBounds(18, arriba + altoTabla, ancho, alto - altoTabla);
 	}
 
-	// UTM sobre WGS84: escala FE 0.9996 y e1 = sen(1"), como piden dtt y dtw
+	// UTM sobre WGS84: escala FE 0.9996 y e1 = sen(1"), como piden ArcoMeridiano y GeograficasAUTM
 	internal static unsafe void IniciarGeoUTM(CGeoUTM* geo)
 	{
 		geo->FE = 0.9996;
 		geo->e1 = Math.Sin(Math.PI / 648000.0);
-		dts(geo, false);
+		Elipsoide(geo, false);
 	}
 
 	// La línea de estado (control 18300) dice texto
 	internal static unsafe void Estado(CMimefenDlg* dlg, string texto)
 	{
 		AsignarString((ATL.bm*)((byte*)dlg + 28596), texto);
-		dpf(dlg, false);
+		ActualizarEstado(dlg, false);
 	}
 
 	// WM_USUARIO de TableMimefen: 1 y VWI_BORRAR 2 borrar, VWI_NUEVA 3, VWI_MOSTRAR 30, VWI_IMAGEN 43,
 	// VWI_ACTUALIZATR 44, VWI_SELECCIONARUTA 45, VWI_ACTUALIZAMAP 46, VWI_CHOOSECOLUMNS 50
 	internal static unsafe int MensajeTabla(CMimefenDlg* dlg, uint wParam, int lParam)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
-		GMapMimefen mapa = drg((ie*)((byte*)dlg + 976));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		if (mapa.modoEdicion != 0)
 			return 0;
@@ -251,10 +251,10 @@ internal partial class Module1
 			case 3:
 			{
 				_RUTA* nueva = (_RUTA*)@new(13480u);
-				*(int*)nueva = dfb(libreria) + 1;
+				*(int*)nueva = MaximoNumeroRuta(libreria) + 1;
 				Enlazar((int*)((byte*)libreria + 552), null, (byte*)nueva, 13472);
 				*tabla.modificado = true;
-				dqf(dlg, true, (int)nueva);
+				LlenarTabla(dlg, true, (int)nueva);
 				break;
 			}
 			case 30:
@@ -269,7 +269,7 @@ internal partial class Module1
 				break;
 			case 45:
 			{
-				UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(deu(libreria, (_RUTA*)lParam));
+				UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(IndiceRuta(libreria, (_RUTA*)lParam));
 				fila.Expanded = true;
 				fila.ChildBands["TrackPoints"].Rows[0].Expanded = true;
 				fila.ChildBands["Waypoints"].Rows[0].Expanded = true;
@@ -297,42 +297,42 @@ internal partial class Module1
 			if (fila.Band.Key == "Rutas")
 				rutas.Add((int)ruta);
 			else if (fila.Band.Key == "tps")
-				puntos.Add((int)dew(libreria, ruta, fila.Index));
+				puntos.Add((int)DameTrackPoint(libreria, ruta, fila.Index));
 			else if (fila.Band.Key == "wps")
-				puntos.Add(-(int)dey(libreria, ruta, fila.Index));
+				puntos.Add(-(int)DameWayPoint(libreria, ruta, fila.Index));
 		}
 		if (rutas.Count == 0 && puntos.Count == 0)
 			return;
 		tabla.ultraGrid1.Selected.Rows.Clear();
-		dpf(dlg, true);
-		dpf(dlg, false);
+		ActualizarEstado(dlg, true);
+		ActualizarEstado(dlg, false);
 		foreach (int punto in puntos)
 		{
 			if (punto > 0)
 			{
 				_RUTA* ruta = RutaDeTrackPoint(libreria, (_TRACKPOINT*)punto);
-				deo(libreria, (_TRACKPOINT**)((byte*)ruta + 13464), (_TRACKPOINT*)punto);
+				BorrarNodo(libreria, (_TRACKPOINT**)((byte*)ruta + 13464), (_TRACKPOINT*)punto);
 			}
 			else
 			{
-				_RUTA* ruta = dfr(libreria, (_WAYPOINT*)(-punto));
-				deo(libreria, (_WAYPOINT**)((byte*)ruta + 13468), (_WAYPOINT*)(-punto));
+				_RUTA* ruta = RutaDeWayPoint(libreria, (_WAYPOINT*)(-punto));
+				BorrarNodo(libreria, (_WAYPOINT**)((byte*)ruta + 13468), (_WAYPOINT*)(-punto));
 			}
 		}
 		foreach (int ruta in rutas)
-			deo(libreria, (_RUTA**)((byte*)libreria + 552), (_RUTA*)ruta);
+			BorrarNodo(libreria, (_RUTA**)((byte*)libreria + 552), (_RUTA*)ruta);
 		tabla.rutaActiva = null;
 		tabla.tpActivo = null;
 		tabla.wpActivo = null;
 		*tabla.modificado = true;
-		dqf(dlg, true, *(int*)((byte*)dlg + 28064));
-		drg((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
+		LlenarTabla(dlg, true, *(int*)((byte*)dlg + 28064));
+		GetControl((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
 	}
 
 	internal static unsafe _RUTA* RutaDeTrackPoint(CLibreriaMimefen* libreria, _TRACKPOINT* punto)
 	{
 		for (_RUTA* ruta = (_RUTA*)*(int*)((byte*)libreria + 552); ruta != null; ruta = (_RUTA*)*(int*)((byte*)ruta + 13472))
-			if (dex(libreria, ruta, punto) >= 0)
+			if (IndiceTrackPoint(libreria, ruta, punto) >= 0)
 				return ruta;
 		return null;
 	}
@@ -411,7 +411,7 @@ internal partial class Module1
 	// waypoints ("wps") de la ruta activa, con sus marcas de selección en la librería y el mapa
 	internal static unsafe void SeleccionarTodas(CMimefenDlg* dlg, string banda)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		_RUTA* activa = (_RUTA*)*(int*)((byte*)dlg + 28064);
 		RowsCollection filas = tabla.ultraGrid1.Rows;
@@ -422,7 +422,7 @@ internal partial class Module1
 				Estado(dlg, "No active trail");
 				return;
 			}
-			UltraGridRow fila = filas.GetRowWithListIndex(deu(libreria, activa));
+			UltraGridRow fila = filas.GetRowWithListIndex(IndiceRuta(libreria, activa));
 			fila = fila.ChildBands[banda == "tps" ? "TrackPoints" : "Waypoints"].Rows[0];
 			fila.Expanded = true;
 			filas = fila.ChildBands[banda].Rows;
@@ -440,19 +440,19 @@ internal partial class Module1
 			for (_WAYPOINT* wp = ruta->WayPoints; wp != null; wp = wp->Siguiente)
 				wp->WP_Seleccionado = banda == "wps" && ruta == activa ? 1 : 0;
 		}
-		drg((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
+		GetControl((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
 	}
 
-	internal static unsafe void dnx(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "Rutas");
+	internal static unsafe void SeleccionarRutas(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "Rutas");
 
-	internal static unsafe void dnz(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "tps");
+	internal static unsafe void SeleccionarTrackPoints(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "tps");
 
-	internal static unsafe void dny(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "wps");
+	internal static unsafe void SeleccionarWayPoints(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "wps");
 
 	// Cambia un dato en todas las filas seleccionadas: el usuario elige una columna (no de solo lectura) y un valor
-	internal static unsafe void dof(CMimefenDlg* dlg)
+	internal static unsafe void CambiarDatos(CMimefenDlg* dlg)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		if (tabla.ultraGrid1.Selected.Rows.Count == 0)
 		{
 			Estado(dlg, "No rows selected");
@@ -528,9 +528,9 @@ internal partial class Module1
 	}
 
 	// +22200: la cota de los perfiles y búsquedas sale de la Z UTM (true) o de la elevación GPS (false)
-	internal static unsafe void dpb(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool XYZ)
+	internal static unsafe void ElegirCota(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool XYZ)
 	{
-		dpf(dlg, true);
+		ActualizarEstado(dlg, true);
 		*((sbyte*)dlg + 22200) = XYZ ? (sbyte)1 : (sbyte)0;
 		RehacerPerfil(dlg, true);
 	}
@@ -538,9 +538,9 @@ internal partial class Module1
 	// Rellena la tabla con las rutas de la librería: una fila "Rutas" por ruta, bajo ella una fila
 	// "TrackPoints" con una "tps" por track point y una "Waypoints" con una "wps" por waypoint.
 	// activar: la fila de la ruta dada queda activa. El perfil y el visor siguen a la librería.
-	internal static unsafe void dqf(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool activar, int ruta)
+	internal static unsafe void LlenarTabla(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool activar, int ruta)
 	{
-		TableMimefen tabla = drd((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		tabla.inicializando = true;
 		UltraDataRowsCollection filas = tabla.ultraDataSource1.Rows;
@@ -563,13 +563,13 @@ internal partial class Module1
 		}
 		tabla.ultraGrid1.Rows.Refresh(RefreshRow.ReloadData);
 		tabla.inicializando = false;
-		if (deu(libreria, (_RUTA*)*(int*)((byte*)dlg + 28064)) < 0)
+		if (IndiceRuta(libreria, (_RUTA*)*(int*)((byte*)dlg + 28064)) < 0)
 			*(int*)((byte*)dlg + 28064) = 0;
 		RehacerPerfil(dlg, true);
 		MostrarVisor(dlg);
 		if (activar && ruta != 0)
 		{
-			UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(deu(libreria, (_RUTA*)ruta));
+			UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(IndiceRuta(libreria, (_RUTA*)ruta));
 			if (fila != null)
 				fila.Activated = true;
 		}

@@ -290,7 +290,7 @@ namespace Mimefen
 			{
 				cancelarBotonIzquierdo = true;
 				PointLatLng posicion = item.Position;
-				int punto = Module1.dfn(lib, posicion.Lng, posicion.Lat, false);
+				int punto = Module1.TrackPointCercano(lib, posicion.Lng, posicion.Lat, false);
 				Module1.SendMessageW(*(HWND__**)((nint)Papa + 32), 1026u, 1u, punto);
 				if (e.Button == MouseButtons.Right)
 				{
@@ -486,7 +486,7 @@ namespace Mimefen
 				if (Papa != null && stringEstado != null)
 				{
 					Module1.AsignarString((ATL.bm*)stringEstado, string.Format(System.Globalization.CultureInfo.InvariantCulture, "Lat {0:F6}  Lng {1:F6}", ry, rx));
-					Module1.dpf((CMimefenDlg*)Papa, false);
+					Module1.ActualizarEstado((CMimefenDlg*)Papa, false);
 				}
 				return;
 			}

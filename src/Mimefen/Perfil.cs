@@ -9,7 +9,7 @@ using Mimefen;
 namespace Mimefen
 {
 	// El perfil longitudinal: la cota frente a la distancia de la ruta activa, dibujado desde la lista
-	// _PERFILL (x, y, z, pk) que construye Module1.CrearPerfil, con los waypoints donde los pone dfm.
+	// _PERFILL (x, y, z, pk) que construye Module1.CrearPerfil, con los waypoints donde los pone PkWayPoint.
 	// Un clic busca el track point a esa distancia (ClicPerfil); al cerrarse, CerrarPerfil.
 	public unsafe class VentanaPerfil : Form
 	{
@@ -164,7 +164,7 @@ internal partial class Module1
 	}
 
 	// El perfil longitudinal de la ruta activa: lo muestra o, si ya está a la vista, lo cierra
-	internal static unsafe void dph(CMimefenDlg* dlg)
+	internal static unsafe void AbrirCerrarPerfil(CMimefenDlg* dlg)
 	{
 		VentanaPerfil ventana = DamePerfil(dlg);
 		if (ventana != null)
@@ -183,14 +183,14 @@ internal partial class Module1
 		CrearPerfil(ventana, ruta);
 		*((sbyte*)dlg + 28625) = 1;
 		*(int*)((byte*)dlg + 28628) = (int)ventana.Handle;
-		((ToolBarMimefen)dcm((CWinFormsControlSite*)*(int*)((byte*)dlg + 1460))).buttonProfile.Checked = true;
+		((ToolBarMimefen)GetControl((CWinFormsControlSite*)*(int*)((byte*)dlg + 1460))).buttonProfile.Checked = true;
 		Form principal = (Form)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
 		principal.Disposed += ventana.Principal_Disposed;
 		ventana.Show(principal);
 	}
 
 	// La lista _PERFILL de la ruta: un nodo por track point (x, y UTM, la cota que dice +22200 como el XYZ de
-	// dfm: Z UTM +24 o elevación GPS +48, y el pk acumulado en planta); los waypoints en el pk y la cota de dfm
+	// PkWayPoint: Z UTM +24 o elevación GPS +48, y el pk acumulado en planta); los waypoints en el pk y la cota de PkWayPoint
 	internal static unsafe int CrearPerfil(VentanaPerfil ventana, _RUTA* ruta)
 	{
 		CMimefenDlg* dlg = ventana.dlg;
@@ -210,7 +210,7 @@ internal partial class Module1
 			for (_TRACKPOINT* tp = ruta == null ? null : (_TRACKPOINT*)*(int*)((byte*)ruta + 13464); tp != null; tp = (_TRACKPOINT*)*(int*)((byte*)tp + 216))
 			{
 				if (anterior != null)
-					pk += dss((CGeometria*)((byte*)libreria + 1248), (double*)((byte*)anterior + 8), (double*)((byte*)tp + 8));
+					pk += Distancia((CGeometria*)((byte*)libreria + 1248), (double*)((byte*)anterior + 8), (double*)((byte*)tp + 8));
 				punto[0] = *(double*)((byte*)tp + 8);
 				punto[1] = *(double*)((byte*)tp + 16);
 				punto[2] = XYZ ? *(double*)((byte*)tp + 24) : *(double*)((byte*)tp + 48);
@@ -222,7 +222,7 @@ internal partial class Module1
 		for (_WAYPOINT* wp = ruta == null ? null : (_WAYPOINT*)*(int*)((byte*)ruta + 13468); wp != null && numero > 1; wp = (_WAYPOINT*)*(int*)((byte*)wp + 6880))
 		{
 			double cota;
-			double pkWp = dfm(libreria, ruta, wp, &cota, XYZ);
+			double pkWp = PkWayPoint(libreria, ruta, wp, &cota, XYZ);
 			string nombre = LeerTexto(wp, 4);
 			ventana.waypoints.Add((pkWp, cota, nombre.Length > 0 ? nombre : "WP " + *(int*)wp));
 		}
@@ -241,16 +241,16 @@ internal partial class Module1
 			CrearPerfil(ventana, ruta);
 	}
 
-	// Un clic en el perfil: el track point a esa distancia (dfk), por el camino del clic en su marca del mapa
-	// (dqu 1 activa y selecciona su fila, pero deja el mapa sin redibujar: aquí se redibuja con la marca roja)
+	// Un clic en el perfil: el track point a esa distancia (TrackPointEnPk), por el camino del clic en su marca del mapa
+	// (MensajeMapa 1 activa y selecciona su fila, pero deja el mapa sin redibujar: aquí se redibuja con la marca roja)
 	internal static unsafe _TRACKPOINT* ClicPerfil(VentanaPerfil ventana, double pk)
 	{
 		CMimefenDlg* dlg = ventana.dlg;
 		if (ventana.ruta == null || (int)ventana.ruta != *(int*)((byte*)dlg + 28064))
 			return null;
-		_TRACKPOINT* tp = dfk((CLibreriaMimefen*)((byte*)dlg + 26744), ventana.ruta, pk);
+		_TRACKPOINT* tp = TrackPointEnPk((CLibreriaMimefen*)((byte*)dlg + 26744), ventana.ruta, pk);
 		SendMessageW(*(int*)((byte*)dlg + 32), 1026, 1, (int)tp);
-		drg((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
+		GetControl((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
 		ventana.pkMarcado = -1.0;
 		for (_PERFILL* p = ventana.perfil; p != null; p = (_PERFILL*)*(int*)((byte*)p + 36))
 			if (*(double*)p == *(double*)((byte*)tp + 8) && *(double*)((byte*)p + 8) == *(double*)((byte*)tp + 16)
@@ -260,7 +260,7 @@ internal partial class Module1
 		return tp;
 	}
 
-	// Al cerrarse el perfil: libera su lista y se lo dice al diálogo (dqu 2 desmarca el botón)
+	// Al cerrarse el perfil: libera su lista y se lo dice al diálogo (MensajeMapa 2 desmarca el botón)
 	internal static unsafe void CerrarPerfil(VentanaPerfil ventana)
 	{
 		fixed (_PERFILL** inicio = &ventana.perfil)

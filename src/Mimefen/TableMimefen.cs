@@ -81,7 +81,7 @@ namespace Mimefen
                 } while (drow.ParentRow != null);
             }
 
-            return Module1.dev(this.lib, drow.Index);
+            return Module1.DameRuta(this.lib, drow.Index);
         }
 
         public bool LimpiaExportacion(UltraGridRow GridRow, int tipo)
@@ -773,7 +773,7 @@ namespace Mimefen
 
         public void ultraGrid1_DoubleClickCell(object sender, DoubleClickCellEventArgs e)
         {
-            Module1.ekp((ATL.bm*)this.stringEstado);
+            Module1.Empty((ATL.bm*)this.stringEstado);
 
             if (!botonSiguiente)
                 if (e.Cell.Row != null && e.Cell.Row.IsDataRow && (!e.Cell.IsInEditMode && !e.Cell.Column.IsReadOnly))
@@ -810,7 +810,7 @@ namespace Mimefen
 
                         if (this.ultraGrid1.ActiveCell.Band.Key == "wps")
                         {
-                            pDragWP = Module1.dey(this.lib, this.dragRuta, drow.Index);
+                            pDragWP = Module1.DameWayPoint(this.lib, this.dragRuta, drow.Index);
                             this.dragWayPoint = pDragWP;
 
                             if (pDragWP->WP_FotosCount == 0)
@@ -979,7 +979,7 @@ namespace Mimefen
                                     UltraDataRow drow3;
 
                                     drow3 = (UltraDataRow)this.ultraGrid1.Selected.Rows[i].ListObject;
-                                    Module1.dev(this.lib, drow3.Index)->RUTA_Seleccionada = 1;
+                                    Module1.DameRuta(this.lib, drow3.Index)->RUTA_Seleccionada = 1;
 
                                     i = i + 1;
                                 } while (i < sel);
@@ -994,7 +994,7 @@ namespace Mimefen
                                 do
                                 {
                                     drow2 = (UltraDataRow)this.ultraGrid1.Selected.Rows[i].ListObject;
-                                    pTP2 = Module1.dew(this.lib, this.rutaActiva, drow2.Index);
+                                    pTP2 = Module1.DameTrackPoint(this.lib, this.rutaActiva, drow2.Index);
                                     if (pTP2 != null)
                                     {
                                         pTP2->TP_Seleccionado = 1;
@@ -1013,7 +1013,7 @@ namespace Mimefen
                                 do
                                 {
                                     drow1 = (UltraDataRow)this.ultraGrid1.Selected.Rows[i].ListObject;
-                                    pWP2 = Module1.dey(this.lib, this.rutaActiva, drow1.Index);
+                                    pWP2 = Module1.DameWayPoint(this.lib, this.rutaActiva, drow1.Index);
                                     if (pWP2 != null)
                                     {
                                         pWP2->WP_Seleccionado = 1;
@@ -1051,12 +1051,12 @@ namespace Mimefen
                     this.wpActivo = null;
                     if (drow.Band.Key == "tps")
                     {
-                        this.tpActivo = Module1.dew(this.lib, this.rutaActiva, drow.Index);
+                        this.tpActivo = Module1.DameTrackPoint(this.lib, this.rutaActiva, drow.Index);
                     }
 
                     if (drow.Band.Key == "wps")
                     {
-                        this.wpActivo = Module1.dey(this.lib, this.rutaActiva, drow.Index);
+                        this.wpActivo = Module1.DameWayPoint(this.lib, this.rutaActiva, drow.Index);
                     }
 
                     Module1.SendMessageW(this.Papa->m_hWnd, WM_USUARIO, VWI_MOSTRAR, 0);
@@ -1185,10 +1185,10 @@ namespace Mimefen
                     case "Date recorded": e.Data = Fecha(Module1.LeerTexto(r, 3052), ""); break;
                     case "Date uploaded": e.Data = Fecha(Module1.LeerTexto(r, 3112), ""); break;
                     case "URL": e.Data = Module1.LeerTexto(r, 2540); break;
-                    case "Photos count": e.Data = (decimal)Module1.dff(this.lib, ruta); break;
+                    case "Photos count": e.Data = (decimal)Module1.ContarFotosRuta(this.lib, ruta); break;
                     case "Photos": e.Data = Miniatura(Module1.LeerTexto(r, 3180 + *(int*)(r + 13420) * 512)); break;
-                    case "Trackpoints number": e.Data = (decimal)(Module1.dex(this.lib, ruta, Module1.den(this.lib, ruta->TrackPoints)) + 1); break;
-                    case "Waypoints number": e.Data = (decimal)(Module1.dez(this.lib, ruta, Module1.den(this.lib, ruta->WayPoints)) + 1); break;
+                    case "Trackpoints number": e.Data = (decimal)(Module1.IndiceTrackPoint(this.lib, ruta, Module1.Ultimo(this.lib, ruta->TrackPoints)) + 1); break;
+                    case "Waypoints number": e.Data = (decimal)(Module1.IndiceWayPoint(this.lib, ruta, Module1.Ultimo(this.lib, ruta->WayPoints)) + 1); break;
                     case "UTM Zone": e.Data = *(short*)(r + 13424); break;
                     default: e.Data = DatoCalculado(ruta, e.Column.Key); break;
                 }
@@ -1199,7 +1199,7 @@ namespace Mimefen
                 e.Data = "Waypoints";
             else if (e.Row.Band.Key == "tps")
             {
-                byte* tp = (byte*)Module1.dew(this.lib, ruta, e.Row.Index);
+                byte* tp = (byte*)Module1.DameTrackPoint(this.lib, ruta, e.Row.Index);
                 switch (e.Column.Key)
                 {
                     case "Number": e.Data = (decimal)*(int*)(tp + 180); break;
@@ -1215,14 +1215,14 @@ namespace Mimefen
             }
             else if (e.Row.Band.Key == "wps")
             {
-                byte* wp = (byte*)Module1.dey(this.lib, ruta, e.Row.Index);
+                byte* wp = (byte*)Module1.DameWayPoint(this.lib, ruta, e.Row.Index);
                 switch (e.Column.Key)
                 {
                     case "Number": e.Data = (decimal)*(int*)wp; break;
                     case "Pictograph": e.Data = *(int*)(wp + 1028); break;
                     case "Name": e.Data = Module1.LeerTexto(wp, 4); break;
                     case "Description": e.Data = Module1.LeerTexto(wp, 516); break;
-                    case "Photos count": e.Data = (decimal)Module1.dfg(this.lib, ruta, (_WAYPOINT*)wp); break;
+                    case "Photos count": e.Data = (decimal)Module1.ContarFotos(this.lib, ruta, (_WAYPOINT*)wp); break;
                     case "Photos": e.Data = Miniatura(Module1.LeerTexto(wp, 1032 + *(int*)(wp + 6152) * 512)); break;
                     case "Latitude": e.Data = *(double*)(wp + 6192); break;
                     case "Longitude": e.Data = *(double*)(wp + 6184); break;
@@ -1243,11 +1243,11 @@ namespace Mimefen
             double* minimo = stackalloc double[3];
             double* maximo = stackalloc double[3];
             _TRACKPOINT* primero = ruta->TrackPoints;
-            _TRACKPOINT* ultimo = Module1.den(this.lib, primero);
+            _TRACKPOINT* ultimo = Module1.Ultimo(this.lib, primero);
             double distancia = 0.0, subida = 0.0, bajada = 0.0;
             for (_TRACKPOINT* tp = primero; tp != null && tp->Siguiente != null; tp = tp->Siguiente)
             {
-                distancia += Module1.dss(null, (double*)((byte*)tp + 8), (double*)((byte*)tp->Siguiente + 8));
+                distancia += Module1.Distancia(null, (double*)((byte*)tp + 8), (double*)((byte*)tp->Siguiente + 8));
                 double desnivel = *(double*)((byte*)tp->Siguiente + 48) - *(double*)((byte*)tp + 48);
                 if (desnivel > 0.0)
                     subida += desnivel;
@@ -1256,10 +1256,10 @@ namespace Mimefen
             }
             switch (columna)
             {
-                case "Loop": return primero != null && primero != ultimo && Module1.dss(null, (double*)((byte*)primero + 8), (double*)((byte*)ultimo + 8)) < 100.0;
+                case "Loop": return primero != null && primero != ultimo && Module1.Distancia(null, (double*)((byte*)primero + 8), (double*)((byte*)ultimo + 8)) < 100.0;
                 case "Distance": return distancia;
-                case "Elevation max.": return primero == null || !Module1.dfj(this.lib, ruta, minimo, maximo) ? (object)null : maximo[2];
-                case "Elevation min.": return primero == null || !Module1.dfj(this.lib, ruta, minimo, maximo) ? (object)null : minimo[2];
+                case "Elevation max.": return primero == null || !Module1.LimitesRuta(this.lib, ruta, minimo, maximo) ? (object)null : maximo[2];
+                case "Elevation min.": return primero == null || !Module1.LimitesRuta(this.lib, ruta, minimo, maximo) ? (object)null : minimo[2];
                 case "Elevation gain uphill": return subida;
                 case "Elevation gain downhill": return bajada;
                 case "Time":
@@ -1281,9 +1281,9 @@ namespace Mimefen
             if (valor is DBNull && e.Column.DataType != typeof(DateTime) && e.Column.DataType != typeof(string))
                 return;
             if (e.Row.Band.Key == "tps")
-                bloque = (byte*)Module1.dew(this.lib, ruta, e.Row.Index);
+                bloque = (byte*)Module1.DameTrackPoint(this.lib, ruta, e.Row.Index);
             if (e.Row.Band.Key == "wps")
-                bloque = (byte*)Module1.dey(this.lib, ruta, e.Row.Index);
+                bloque = (byte*)Module1.DameWayPoint(this.lib, ruta, e.Row.Index);
             switch (e.Row.Band.Key + "/" + e.Column.Key)
             {
                 case "Rutas/Number": case "wps/Number": *(int*)bloque = Convert.ToInt32(valor); break;
@@ -1351,7 +1351,7 @@ namespace Mimefen
             {
                 UltraDataRow drow = (UltraDataRow)fila.ListObject;
                 _RUTA* ruta = this.DameRutaSegunFila(drow);
-                Module1.MoverFotos(this, ruta, fila.Band.Key == "wps" ? Module1.dey(this.lib, ruta, drow.Index) : null);
+                Module1.MoverFotos(this, ruta, fila.Band.Key == "wps" ? Module1.DameWayPoint(this.lib, ruta, drow.Index) : null);
             }
             this.dragRuta = null;
             this.dragWayPoint = null;

@@ -320,7 +320,7 @@ namespace Mimefen {
         }
 
         private unsafe void toolStrip1_MouseEnter(object sender, System.EventArgs e) {
-            Module1.ehe(Papa);
+            Module1.SetFocus(Papa);
         }
 
         protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {

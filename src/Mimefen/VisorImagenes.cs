@@ -1,5 +1,5 @@
 namespace Mimefen {
-    // The images viewer (dnw): the active photo of the table's active trail or waypoint, with previous, next,
+    // The images viewer (AbrirCerrarVisor): the active photo of the table's active trail or waypoint, with previous, next,
     // delete and "n of total"; Module1.MostrarVisor fills it.
     public unsafe class VisorImagenes : System.Windows.Forms.Form {
         internal CMimefenDlg* dlg;
@@ -21,7 +21,7 @@ namespace Mimefen {
         private void buttonBorrar_Click(object sender, System.EventArgs e) => Module1.BorrarFoto(dlg);
 
         protected override void OnFormClosed(System.Windows.Forms.FormClosedEventArgs e) {
-            Module1.dri((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = false;
+            Module1.GetControl((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = false;
             base.OnFormClosed(e);
         }
 

@@ -15,27 +15,27 @@ public unsafe class CopiasTests
 	public void CadenasEntreUtf8YUnicode()
 	{
 		ATL.fz* ancha = (ATL.fz*)Module1.@new(260u);
-		Module1.dge(ancha, Ansi(Encoding.UTF8.GetBytes("Año")), 65001);
-		Assert.True((byte*)Module1.dgg(ancha) == (byte*)ancha + 4);
-		Assert.Equal("Año", new string(Module1.dgg(ancha)));
+		Module1.ConstruirCA2WEX(ancha, Ansi(Encoding.UTF8.GetBytes("Año")), 65001);
+		Assert.True((byte*)Module1.TextoCA2WEX(ancha) == (byte*)ancha + 4);
+		Assert.Equal("Año", new string(Module1.TextoCA2WEX(ancha)));
 		string larga = new string('ñ', 200);
-		Module1.dge(ancha, Ansi(Encoding.UTF8.GetBytes(larga)), 65001);
-		Assert.True((byte*)Module1.dgg(ancha) != (byte*)ancha + 4);
-		Assert.Equal(larga, new string(Module1.dgg(ancha)));
-		Module1.dgf(ancha);
-		Module1.dge(ancha, null, 65001);
-		Assert.True(Module1.dgg(ancha) == null);
+		Module1.ConstruirCA2WEX(ancha, Ansi(Encoding.UTF8.GetBytes(larga)), 65001);
+		Assert.True((byte*)Module1.TextoCA2WEX(ancha) != (byte*)ancha + 4);
+		Assert.Equal(larga, new string(Module1.TextoCA2WEX(ancha)));
+		Module1.DestruirCA2WEX(ancha);
+		Module1.ConstruirCA2WEX(ancha, null, 65001);
+		Assert.True(Module1.TextoCA2WEX(ancha) == null);
 
 		ATL.ga* estrecha = (ATL.ga*)Module1.@new(132u);
 		fixed (char* texto = "Año")
-			Module1.dgh(estrecha, texto, 65001);
-		Assert.True((byte*)Module1.dgj(estrecha) == (byte*)estrecha + 4);
-		Assert.Equal("Año", new string(Module1.dgj(estrecha), 0, 4, Encoding.UTF8));
+			Module1.ConstruirCW2AEX(estrecha, texto, 65001);
+		Assert.True((byte*)Module1.TextoCW2AEX(estrecha) == (byte*)estrecha + 4);
+		Assert.Equal("Año", new string(Module1.TextoCW2AEX(estrecha), 0, 4, Encoding.UTF8));
 		fixed (char* texto = larga)
-			Module1.dgh(estrecha, texto, 65001);
-		Assert.True((byte*)Module1.dgj(estrecha) != (byte*)estrecha + 4);
-		Assert.Equal(larga, new string(Module1.dgj(estrecha), 0, 400, Encoding.UTF8));
-		Module1.dgi(estrecha);
+			Module1.ConstruirCW2AEX(estrecha, texto, 65001);
+		Assert.True((byte*)Module1.TextoCW2AEX(estrecha) != (byte*)estrecha + 4);
+		Assert.Equal(larga, new string(Module1.TextoCW2AEX(estrecha), 0, 400, Encoding.UTF8));
+		Module1.DestruirCW2AEX(estrecha);
 	}
 
 	private delegate void Copia(byte* destino, byte* origen);
@@ -63,9 +63,9 @@ public unsafe class CopiasTests
 	[Fact]
 	public void ValoresPorDefectoDeKmlCopiados()
 	{
-		Copiados(1640u, (d, o) => Module1.dxq((_DEFECTOCREARKMLPUNTOS*)d, (_DEFECTOCREARKMLPUNTOS*)o), new[] { 0, 512, 1024 }, 1536, 57, 1600, 33);
-		Copiados(576u, (d, o) => Module1.dxr((_DEFECTOCREARKMLTRIANGULACION*)d, (_DEFECTOCREARKMLTRIANGULACION*)o), new[] { 0 }, 512, 21, 536, 33);
-		Copiados(592u, (d, o) => Module1.dxs((_DEFECTOCREARKMLCURVADO*)d, (_DEFECTOCREARKMLCURVADO*)o), new[] { 0 }, 512, 26, 544, 28, 576, 9);
+		Copiados(1640u, (d, o) => Module1.CopiarDefecto((_DEFECTOCREARKMLPUNTOS*)d, (_DEFECTOCREARKMLPUNTOS*)o), new[] { 0, 512, 1024 }, 1536, 57, 1600, 33);
+		Copiados(576u, (d, o) => Module1.CopiarDefecto((_DEFECTOCREARKMLTRIANGULACION*)d, (_DEFECTOCREARKMLTRIANGULACION*)o), new[] { 0 }, 512, 21, 536, 33);
+		Copiados(592u, (d, o) => Module1.CopiarDefecto((_DEFECTOCREARKMLCURVADO*)d, (_DEFECTOCREARKMLCURVADO*)o), new[] { 0 }, 512, 26, 544, 28, 576, 9);
 	}
 
 	// CArray: +0 data, +4 capacity, +8 size, +12 grow-by
@@ -73,32 +73,32 @@ public unsafe class CopiasTests
 	public void ArraysCrecenConservandoSusElementos()
 	{
 		int* dobles = (int*)Module1.@new(16u);
-		Assert.True(Module1.dyr((jr*)dobles, 4, 0) == (jr*)dobles);
+		Assert.True(Module1.ConstruirArray((jr*)dobles, 4, 0) == (jr*)dobles);
 		Assert.Equal(new[] { 4, 0 }, new[] { dobles[1], dobles[2] });
 		double* datos = (double*)dobles[0];
 		datos[0] = 1.5;
 		datos[1] = 2.5;
-		Module1.dyt((jr*)dobles, 3);
+		Module1.SetSize((jr*)dobles, 3);
 		Assert.True((double*)dobles[0] == datos && dobles[2] == 3);
-		Module1.dyt((jr*)dobles, 6);
+		Module1.SetSize((jr*)dobles, 6);
 		Assert.Equal(new[] { 8, 6 }, new[] { dobles[1], dobles[2] });
 		Assert.Equal(new[] { 1.5, 2.5 }, new[] { ((double*)dobles[0])[0], ((double*)dobles[0])[1] });
-		Module1.dyt((jr*)dobles, -1);
+		Module1.SetSize((jr*)dobles, -1);
 		Assert.Equal(0, dobles[2]);
-		Module1.dys((jr*)dobles);
+		Module1.DestruirArray((jr*)dobles);
 
 		int* puntos = (int*)Module1.@new(16u);
-		Module1.dym((jq*)puntos, 5);
-		Module1.dym((jq*)puntos, 6);
+		Module1.SetSize((jq*)puntos, 5);
+		Module1.SetSize((jq*)puntos, 6);
 		Assert.Equal(new[] { 10, 6 }, new[] { puntos[1], puntos[2] });
-		Module1.dyl((jq*)puntos);
+		Module1.DestruirArray((jq*)puntos);
 
 		int* vertices = (int*)Module1.@new(16u);
 		vertices[3] = 10;
-		Module1.dyq((dj*)vertices, 3);
+		Module1.SetSize((dj*)vertices, 3);
 		Assert.Equal(10, vertices[1]);
-		Module1.dyq((dj*)vertices, 11);
+		Module1.SetSize((dj*)vertices, 11);
 		Assert.Equal(new[] { 20, 11 }, new[] { vertices[1], vertices[2] });
-		Module1.dyp((dj*)vertices);
+		Module1.DestruirArray((dj*)vertices);
 	}
 }

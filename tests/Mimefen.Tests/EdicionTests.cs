@@ -61,7 +61,7 @@ public unsafe class EdicionTests
 		Assert.False(papa.Visible);
 		Assert.Equal(0, v.Mapa.modoEdicion);
 		Assert.True(v.Mapa.gMapControl1.CanDragMap);
-		Assert.True(Module1.dew(v.lib, v.ruta1, 2) != null);
+		Assert.True(Module1.DameTrackPoint(v.lib, v.ruta1, 2) != null);
 		Assert.Equal(3, v.Mapa.routeOverlay.Routes[0].Points.Count);
 		v.Cerrar();
 	}
@@ -214,15 +214,15 @@ public unsafe class EdicionTests
 		_RUTA* nueva = v.ruta2->Siguiente;
 		Assert.Equal(3, *(int*)nueva);
 		Assert.Equal(*(int*)((byte*)v.dlg + 28064), (int)nueva);
-		Assert.Equal(new[] { 600.0, 650, 620 }, new[] { 0, 1, 2 }.Select(i => *(double*)((byte*)Module1.dew(v.lib, v.ruta1, i) + 48)));
-		_TRACKPOINT* tp = Module1.dew(v.lib, nueva, 1);
+		Assert.Equal(new[] { 600.0, 650, 620 }, new[] { 0, 1, 2 }.Select(i => *(double*)((byte*)Module1.DameTrackPoint(v.lib, v.ruta1, i) + 48)));
+		_TRACKPOINT* tp = Module1.DameTrackPoint(v.lib, nueva, 1);
 		Assert.Equal(2, *(int*)((byte*)tp + 180));
 		Assert.Equal(-3.3, *(double*)((byte*)tp + 32), 2);
 		CGeoUTM utm;
 		Module1.IniciarGeoUTM(&utm);
 		double x, y;
 		short huso = 0;
-		Module1.dtw(&utm, *(double*)((byte*)tp + 40), *(double*)((byte*)tp + 32), &x, &y, &huso, false);
+		Module1.GeograficasAUTM(&utm, *(double*)((byte*)tp + 40), *(double*)((byte*)tp + 32), &x, &y, &huso, false);
 		Assert.Equal(x, *(double*)((byte*)tp + 8), 3);
 		Assert.Equal(y, *(double*)((byte*)tp + 16), 3);
 		Assert.InRange(x, 470000, 480000);
@@ -281,7 +281,7 @@ public unsafe class EdicionTests
 		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1029, 5, 0);
 		Assert.Equal(0, v.ruta1->RUTA_Seleccionada);
 		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1025, 3, 0);
-		Assert.Equal(2, Module1.dfb(v.lib));
+		Assert.Equal(2, Module1.MaximoNumeroRuta(v.lib));
 		Assert.False(v.ventana.menuStrip1.Enabled);
 		v.Cerrar();
 	}

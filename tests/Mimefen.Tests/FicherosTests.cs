@@ -59,12 +59,12 @@ public unsafe class FicherosTests
 		Ventana v = new Ventana();
 		Assert.True(Module1.ImportarGpx(v.dlg, new[] { GpxA, GpxB }));
 		Assert.Equal(5, v.Tabla.ultraGrid1.Rows.Count);
-		byte* madrid = (byte*)Module1.dev(v.lib, 2);
-		Assert.Equal(new[] { 3, 4, 5 }, new[] { *(int*)madrid, *(int*)Module1.dev(v.lib, 3), *(int*)Module1.dev(v.lib, 4) });
+		byte* madrid = (byte*)Module1.DameRuta(v.lib, 2);
+		Assert.Equal(new[] { 3, 4, 5 }, new[] { *(int*)madrid, *(int*)Module1.DameRuta(v.lib, 3), *(int*)Module1.DameRuta(v.lib, 4) });
 		Assert.Equal("Madrid", Module1.LeerTexto(madrid, 4));
 		Assert.Equal(2, *(int*)(madrid + 3176));
 		Assert.Equal(30, *(short*)(madrid + 13424));
-		byte* tp = (byte*)Module1.dew(v.lib, (_RUTA*)madrid, 1);
+		byte* tp = (byte*)Module1.DameTrackPoint(v.lib, (_RUTA*)madrid, 1);
 		Assert.Equal(2, *(int*)(tp + 180));
 		tp = (byte*)((_RUTA*)madrid)->TrackPoints;
 		Assert.Equal(440290.458, *(double*)(tp + 8), 2);
@@ -75,9 +75,9 @@ public unsafe class FicherosTests
 		Assert.Equal(new object[] { 1, "Sol", "Kilómetro cero", "http://sol.es", 1, 651.0, "10:05:00" }, new object[] { *(int*)wp, Module1.LeerTexto(wp, 4),
 			Module1.LeerTexto(wp, 516), Module1.LeerTexto(wp, 6208), *(int*)(wp + 1028), *(double*)(wp + 6176), Module1.LeerTexto(wp, 6780) });
 		Assert.Equal(*(double*)(tp + 8), *(double*)(wp + 6160), 6);
-		Assert.Equal(2, *(int*)((byte*)Module1.den(v.lib, Module1.dev(v.lib, 3)->TrackPoints) + 180));
-		Assert.Equal("B2", Module1.LeerTexto(Module1.dev(v.lib, 4), 4));
-		Assert.Equal(29, *(short*)((byte*)Module1.dev(v.lib, 4) + 13424));
+		Assert.Equal(2, *(int*)((byte*)Module1.Ultimo(v.lib, Module1.DameRuta(v.lib, 3)->TrackPoints) + 180));
+		Assert.Equal("B2", Module1.LeerTexto(Module1.DameRuta(v.lib, 4), 4));
+		Assert.Equal(29, *(short*)((byte*)Module1.DameRuta(v.lib, 4) + 13424));
 		Assert.Equal(5, v.Mapa.routeOverlay.Routes.Count);
 		Assert.True(*v.Tabla.modificado);
 		Assert.Contains("Imported 3 trails", v.ventana.labelEstado.Text);
@@ -92,7 +92,7 @@ public unsafe class FicherosTests
 		Module1.ImportarGpx(ventana.dlg, new[] { GpxA, GpxB });
 		// and a trail with no points, as Insert makes it
 		Module1.MensajeTabla(ventana.dlg, 3, 0);
-		TableMimefen tabla = Module1.drd((ib*)((byte*)ventana.dlg + 116));
+		TableMimefen tabla = Module1.GetControl((ib*)((byte*)ventana.dlg + 116));
 		UltraGridRow fila = tabla.ultraGrid1.Rows[0];
 		fila.Cells["Technical difficulty"].Value = 3;
 		fila.Cells["Location"].Value = "Centro <&>";
@@ -114,7 +114,7 @@ public unsafe class FicherosTests
 		ventana = new VentanaMimefen();
 		ventana.Show();
 		Assert.True(Module1.ImportarGpx(ventana.dlg, new[] { fichero }));
-		tabla = Module1.drd((ib*)((byte*)ventana.dlg + 116));
+		tabla = Module1.GetControl((ib*)((byte*)ventana.dlg + 116));
 		Assert.Equal(antes, Volcar(tabla.ultraGrid1.Rows));
 		Assert.Equal("/no/foto2.jpg", Module1.LeerTexto(tabla.lib->Primera, 3692));
 		Assert.Equal("/no/foto3.jpg", Module1.LeerTexto(tabla.lib->Primera->WayPoints, 1032));

@@ -67,7 +67,7 @@ public unsafe class FotosTests : IDisposable
 
 		Wp(1).Activated = true;
 		Assert.True(Anadir(a));
-		Assert.Equal(a, Module1.LeerTexto(Module1.dey(v.lib, v.ruta1, 1), 1032));
+		Assert.Equal(a, Module1.LeerTexto(Module1.DameWayPoint(v.lib, v.ruta1, 1), 1032));
 		Assert.Equal(1m, (decimal)Wp(1).Cells["Photos count"].Value);
 		Assert.Equal(3m, (decimal)Ruta(0).Cells["Photos count"].Value);
 		Assert.True(*((bool*)((byte*)v.dlg + 28640)));
@@ -82,15 +82,15 @@ public unsafe class FotosTests : IDisposable
 		Anadir(Imagen("b.png", Color.Blue));
 		v.Tabla.dragRuta = v.ruta1;
 		Soltar(Ruta(1));
-		Assert.Equal(0, Module1.dfg(v.lib, v.ruta1, null));
-		Assert.Equal(2, Module1.dfg(v.lib, v.ruta2, null));
+		Assert.Equal(0, Module1.ContarFotos(v.lib, v.ruta1, null));
+		Assert.Equal(2, Module1.ContarFotos(v.lib, v.ruta2, null));
 		Assert.Equal(1, *(int*)((byte*)v.ruta2 + 13420));
 		Assert.Equal(2m, (decimal)Ruta(1).Cells["Photos count"].Value);
 		Assert.True(v.Tabla.dragRuta == null);
 
 		v.Tabla.dragRuta = v.ruta2;
 		Soltar(Wp(0));
-		Assert.Equal(2, Module1.dfg(v.lib, v.ruta1, Module1.dey(v.lib, v.ruta1, 0)));
+		Assert.Equal(2, Module1.ContarFotos(v.lib, v.ruta1, Module1.DameWayPoint(v.lib, v.ruta1, 0)));
 		Assert.Equal(2m, (decimal)Wp(0).Cells["Photos count"].Value);
 		Assert.Equal(0m, (decimal)Ruta(1).Cells["Photos count"].Value);
 	}
@@ -105,7 +105,7 @@ public unsafe class FotosTests : IDisposable
 		Wp(0).Activated = true;
 		Anadir(Imagen("c.png", Color.Green));
 		Ruta(0).Activated = true;
-		Module1.dqw(v.dlg, 9u, 0);
+		Module1.MensajeBarra(v.dlg, 9u, 0);
 		VisorImagenes visor = Module1.DameVisor(v.dlg);
 		Assert.True(visor.Visible && v.Barra.buttonViewer.Checked);
 		Assert.StartsWith("2 of 3", visor.labelNumero.Text);
@@ -124,9 +124,9 @@ public unsafe class FotosTests : IDisposable
 		Assert.Null(visor.pictureBoxFoto.Image);
 		// the active trail's row deleted
 		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1025, 2, 0);
-		Assert.True(Module1.dev(v.lib, 1) == null);
+		Assert.True(Module1.DameRuta(v.lib, 1) == null);
 		Assert.DoesNotContain("trail 2", visor.Text);
-		Module1.dqw(v.dlg, 9u, 0);
+		Module1.MensajeBarra(v.dlg, 9u, 0);
 		Assert.True(visor.IsDisposed && !v.Barra.buttonViewer.Checked);
 	}
 
@@ -140,7 +140,7 @@ public unsafe class FotosTests : IDisposable
 			Assert.Equal(v.Mapa.gMapControl1.Size, imagen.Size);
 		Assert.Equal(fichero, Module1.LeerTexto(v.ruta2, 3180));
 		Assert.NotEqual(fichero, Module1.CapturarMapa(v.dlg, carpeta));
-		Assert.Equal(2, Module1.dfg(v.lib, v.ruta2, null));
+		Assert.Equal(2, Module1.ContarFotos(v.lib, v.ruta2, null));
 	}
 
 	[Fact]
@@ -170,6 +170,6 @@ public unsafe class FotosTests : IDisposable
 		v.Tabla.dragRuta = v.ruta1;
 		vistos = Ventana.Mensajes(() => Soltar(Wp(0)));
 		Assert.Contains("do not fit", vistos[0]);
-		Assert.Equal(1, Module1.dfg(v.lib, v.ruta1, null));
+		Assert.Equal(1, Module1.ContarFotos(v.lib, v.ruta1, null));
 	}
 }

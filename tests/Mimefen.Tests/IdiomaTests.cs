@@ -21,7 +21,7 @@ public unsafe class IdiomaTests
 		string[] leidas = new string[4];
 		for (int i = 0; i < 4; i++)
 		{
-			Assert.True(Module1.dwk((CLeerLineaFichero*)lector, linea));
+			Assert.True(Module1.LeerLinea((CLeerLineaFichero*)lector, linea));
 			leidas[i] = new string(linea);
 		}
 		Assert.Equal(new[] { "uno", "dos", "", "tres" }, leidas);
@@ -33,9 +33,9 @@ public unsafe class IdiomaTests
 	{
 		CFicheroIdioma* idioma = Module1.LeerFicheroIdioma(Fichero("ingles.txt", "Aceptar\r\nOK\r\nCancelar\nCancel\nDespués\nAfter\n"));
 		_CADENA* primera = (_CADENA*)*(int*)((byte*)idioma + 8);
-		Assert.Equal("Después", new string(Module1.edq((ATL.bm*)Module1.dwx(idioma, primera))));
-		Assert.Equal("After", new string(Module1.edq((ATL.bm*)((byte*)Module1.dwx(idioma, primera) + 4))));
-		Assert.True(Module1.dwx(idioma, null) == null);
+		Assert.Equal("Después", new string(Module1.GetString((ATL.bm*)Module1.Ultimo(idioma, primera))));
+		Assert.Equal("After", new string(Module1.GetString((ATL.bm*)((byte*)Module1.Ultimo(idioma, primera) + 4))));
+		Assert.True(Module1.Ultimo(idioma, null) == null);
 		Assert.Equal("Cancel", Module1.TraducirTexto(idioma, "Cancelar"));
 		Assert.Null(Module1.TraducirTexto(idioma, "Cancel"));
 		Module1.BorrarFicheroIdioma(idioma);
@@ -52,10 +52,10 @@ public unsafe class IdiomaTests
 		byte* idioma = (byte*)Module1.@new(16u);
 		_CADENA* primera = (_CADENA*)Module1.@new(16u);
 		*(int*)primera = 0x1234;
-		Assert.True(Module1.dwr(primera) == primera && *(int*)primera == 0);
-		*(int*)((byte*)primera + 8) = (int)Module1.dwr((_CADENA*)Module1.@new(16u));
+		Assert.True(Module1.ConstruirCadena(primera) == primera && *(int*)primera == 0);
+		*(int*)((byte*)primera + 8) = (int)Module1.ConstruirCadena((_CADENA*)Module1.@new(16u));
 		*(int*)(idioma + 8) = (int)primera;
-		Assert.True(Module1.dwv((CFicheroIdioma*)idioma));
+		Assert.True(Module1.BorrarCadenas((CFicheroIdioma*)idioma));
 		Assert.Equal(0, *(int*)(idioma + 8));
 	}
 

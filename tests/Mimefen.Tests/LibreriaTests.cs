@@ -8,7 +8,7 @@ public unsafe class LibreriaTests
 	{
 		_RUTA* ruta = (_RUTA*)Module1.@new(13480u);
 		*(int*)ruta = numero;
-		_RUTA* ultima = Module1.den(lib, lib->Primera);
+		_RUTA* ultima = Module1.Ultimo(lib, lib->Primera);
 		if (ultima == null)
 			lib->Primera = ruta;
 		else
@@ -25,7 +25,7 @@ public unsafe class LibreriaTests
 		_TRACKPOINT* tp = (_TRACKPOINT*)Module1.@new(224u);
 		double* d = (double*)((byte*)tp + 8);
 		d[0] = x; d[1] = y; d[2] = z; d[3] = x / 1000; d[4] = y / 1000; d[5] = z;
-		_TRACKPOINT* ultimo = Module1.den(lib, ruta->TrackPoints);
+		_TRACKPOINT* ultimo = Module1.Ultimo(lib, ruta->TrackPoints);
 		if (ultimo == null)
 			ruta->TrackPoints = tp;
 		else
@@ -55,12 +55,12 @@ public unsafe class LibreriaTests
 		_RUTA* c = NuevaRuta(lib, 3);
 		NuevoTrackPoint(lib, b, 10, 20, 30);
 		NuevoTrackPoint(lib, b, 11, 21, 31);
-		Module1.dfv(lib, b, NuevoWayPoint(5, 5));
+		Module1.CopiarWayPoints(lib, b, NuevoWayPoint(5, 5));
 
-		Assert.True(c == Module1.deo(lib, (_RUTA**)((byte*)lib + 552), b));
+		Assert.True(c == Module1.BorrarNodo(lib, (_RUTA**)((byte*)lib + 552), b));
 		Assert.True(a->Siguiente == c);
 		Assert.Equal((int)a, *(int*)((byte*)c + 13476));
-		Assert.Equal(3, Module1.dfb(lib));
+		Assert.Equal(3, Module1.MaximoNumeroRuta(lib));
 	}
 
 	[Fact]
@@ -79,15 +79,15 @@ public unsafe class LibreriaTests
 		segundo->Siguiente = tercero;
 		origen->WP_Seleccionado = 1;
 
-		Assert.True(Module1.dfv(lib, ruta, origen));
-		_WAYPOINT* copia1 = Module1.dey(lib, ruta, 1);
-		_WAYPOINT* copia2 = Module1.dey(lib, ruta, 2);
-		Assert.True(copia1 != segundo && Module1.dey(lib, ruta, 3) == null);
+		Assert.True(Module1.CopiarWayPoints(lib, ruta, origen));
+		_WAYPOINT* copia1 = Module1.DameWayPoint(lib, ruta, 1);
+		_WAYPOINT* copia2 = Module1.DameWayPoint(lib, ruta, 2);
+		Assert.True(copia1 != segundo && Module1.DameWayPoint(lib, ruta, 3) == null);
 		Assert.Equal(200.0, *(double*)((byte*)copia1 + 6160));
 		Assert.Equal(500.0, *(double*)((byte*)copia2 + 6168));
 		Assert.Equal(7, *(int*)copia1);
 		Assert.Equal(8, *(int*)copia2);
-		Assert.True(copia2 == Module1.den(lib, ruta->WayPoints));
+		Assert.True(copia2 == Module1.Ultimo(lib, ruta->WayPoints));
 		Assert.Equal((int)copia1, *(int*)((byte*)copia2 + 6884));
 		Assert.Equal((int)existente, *(int*)((byte*)copia1 + 6884));
 		Assert.True(segundo->Siguiente == tercero);
@@ -98,8 +98,8 @@ public unsafe class LibreriaTests
 	{
 		CLibreriaMimefen* lib = NuevaLibreria();
 		_RUTA* ruta = NuevaRuta(lib, 1);
-		_WAYPOINT* primero = Module1.dep(lib, (_WAYPOINT**)((byte*)ruta + 13468), null, false, false, NuevoWayPoint(1, 1));
-		_WAYPOINT* delante = Module1.dep(lib, (_WAYPOINT**)((byte*)ruta + 13468), primero, true, true, NuevoWayPoint(2, 2));
+		_WAYPOINT* primero = Module1.InsertarWayPoint(lib, (_WAYPOINT**)((byte*)ruta + 13468), null, false, false, NuevoWayPoint(1, 1));
+		_WAYPOINT* delante = Module1.InsertarWayPoint(lib, (_WAYPOINT**)((byte*)ruta + 13468), primero, true, true, NuevoWayPoint(2, 2));
 		Assert.True(ruta->WayPoints == delante && delante->Siguiente == primero);
 		Assert.Equal((int)delante, *(int*)((byte*)primero + 6884));
 		Assert.Equal(1, delante->WP_Seleccionado);
@@ -117,12 +117,12 @@ public unsafe class LibreriaTests
 		_TRACKPOINT* cercaEnB = NuevoTrackPoint(lib, b, 2100, 2100, 0);
 		_TRACKPOINT* lejosEnB = NuevoTrackPoint(lib, b, 9000, 9000, 0);
 
-		Assert.Equal(0, Module1.dfn(lib, 2.1, 2.1, false));
+		Assert.Equal(0, Module1.TrackPointCercano(lib, 2.1, 2.1, false));
 		a->RUTA_Seleccionada = 1;
-		Assert.Equal((int)cercaEnA, Module1.dfn(lib, 2.1, 2.1, false));
+		Assert.Equal((int)cercaEnA, Module1.TrackPointCercano(lib, 2.1, 2.1, false));
 		b->RUTA_Seleccionada = 1;
-		Assert.Equal((int)cercaEnB, Module1.dfn(lib, 2.1, 2.1, false));
-		Assert.Equal((int)lejosEnB, Module1.dfn(lib, 8000, 8000, true));
+		Assert.Equal((int)cercaEnB, Module1.TrackPointCercano(lib, 2.1, 2.1, false));
+		Assert.Equal((int)lejosEnB, Module1.TrackPointCercano(lib, 8000, 8000, true));
 	}
 
 	[Fact]
@@ -138,7 +138,7 @@ public unsafe class LibreriaTests
 		_TRIANGULOS* t3 = Triangulo(mdt, p2, p1, p3);
 		t2->vecino1 = t3;
 
-		Assert.True(Module1.duu(mdt));
+		Assert.True(Module1.BorrarTriangulosRepetidos(mdt));
 		Assert.True(mdt->MDT_Triangles == t1);
 		Assert.True(t1->next == t2 && t2->next == null);
 		Assert.Equal((int)t1, *(int*)((byte*)t2 + 32));

@@ -18,13 +18,13 @@ public unsafe class MapaTests
 		v.Tabla.ultraGrid1.Rows[0].Activated = true;
 		v.Tabla.ultraGrid1.Rows[0].Selected = true;
 		ClicEnMarca(v, new PointLatLng(40.5, -3.6));
-		Assert.True(v.Tabla.tpActivo == Module1.dew(v.lib, v.ruta1, 2));
+		Assert.True(v.Tabla.tpActivo == Module1.DameTrackPoint(v.lib, v.ruta1, 2));
 
 		// with every trail selected, a marker whose nearest point is in another trail than the active one
-		Module1.dnx(v.dlg);
-		Module1.dqc(v.dlg);
+		Module1.SeleccionarRutas(v.dlg);
+		Module1.VerTrackPoints(v.dlg);
 		ClicEnMarca(v, new PointLatLng(41.0, -3.0));
-		Assert.True(v.Tabla.tpActivo == Module1.dew(v.lib, v.ruta1, 2));
+		Assert.True(v.Tabla.tpActivo == Module1.DameTrackPoint(v.lib, v.ruta1, 2));
 		v.Cerrar();
 	}
 

@@ -20,9 +20,9 @@ public unsafe class MensajesTests
 			pDX[1] = (int)ventana.Handle;
 			ventana.textBoxMensaje.Text = "Texto";
 			ventana.labelTitulo.Text = "Título";
-			Module1.dzt((CLibMensajes*)dialogo, (CDataExchange*)pDX);
-			Assert.Equal("Texto", new string(Module1.edq((ATL.bm*)(dialogo + 116))));
-			Assert.Equal("Título", new string(Module1.edq((ATL.bm*)(dialogo + 120))));
+			Module1.DoDataExchange((CLibMensajes*)dialogo, (CDataExchange*)pDX);
+			Assert.Equal("Texto", new string(Module1.GetString((ATL.bm*)(dialogo + 116))));
+			Assert.Equal("Título", new string(Module1.GetString((ATL.bm*)(dialogo + 120))));
 		}
 	}
 }

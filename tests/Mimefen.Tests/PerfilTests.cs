@@ -57,7 +57,7 @@ public unsafe class PerfilTests
 		Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { planta[8], planta[9], *(int*)(planta + 104), *(int*)(planta + 108) });
 
 		Planta* inicio = (Planta*)Lista(112u, 104, -1, 2);
-		Assert.Equal(5100, Module1.dwc(null, &inicio));
+		Assert.Equal(5100, Module1.BorrarLista(null, &inicio));
 		Assert.True(inicio == null);
 	}
 
@@ -97,8 +97,8 @@ public unsafe class PerfilTests
 		byte* puntoProp = (byte*)Module1.@new(8u);
 		byte* props = Lista(300u, 296, -1, 2);
 		*(int*)(puntoProp + 4) = (int)props;
-		Assert.True(Module1.ebi(null, (_PUNTOPROP*)props) == Nodo(props, 296, 1) && Module1.ebi(null, null) == null);
-		Assert.True(Module1.ebh((CPuntoProp*)puntoProp));
+		Assert.True(Module1.Ultimo(null, (_PUNTOPROP*)props) == Nodo(props, 296, 1) && Module1.Ultimo((CPuntoProp*)null, null) == null);
+		Assert.True(Module1.BorrarPuntos((CPuntoProp*)puntoProp));
 		Assert.Equal(0, *(int*)(puntoProp + 4));
 
 		_TEXTO* textos = (_TEXTO*)Lista(592u, 588, -1, 3);

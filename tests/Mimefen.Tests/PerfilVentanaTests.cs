@@ -5,7 +5,7 @@ using Infragistics.Win.UltraWinGrid;
 using Mimefen;
 using Xunit;
 
-// The longitudinal profile (dph) of the fixture's trail 1: track points at pk 0, 100, 200 with
+// The longitudinal profile (AbrirCerrarPerfil) of the fixture's trail 1: track points at pk 0, 100, 200 with
 // elevations 600/650/620, waypoints on the first and the last.
 public unsafe class PerfilVentanaTests
 {
@@ -45,15 +45,15 @@ public unsafe class PerfilVentanaTests
 		Assert.Equal(perfil.Area.Left, perfil.X(0.0));
 		Assert.Equal(perfil.Area.Top, perfil.Y(650.0));
 
-		Module1.dph(v.dlg);
+		Module1.AbrirCerrarPerfil(v.dlg);
 		Assert.True(perfil.IsDisposed && perfil.perfil == null);
 		Assert.Equal(new[] { 0, 0 }, new[] { (int)*((byte*)v.dlg + 28625), *(int*)((byte*)v.dlg + 28628) });
 		Assert.False(v.Barra.buttonProfile.Checked);
-		Module1.dpa(v.dlg, v.ventana.popups[5], 5, 0);
+		Module1.OnInitMenuPopup(v.dlg, v.ventana.popups[5], 5, 0);
 		Assert.False(((ToolStripMenuItem)((ToolStripMenuItem)v.ventana.menuStrip1.Items[5]).DropDownItems[0]).Checked);
 
 		perfil = Abrir(v, 0);
-		Module1.dpa(v.dlg, v.ventana.popups[5], 5, 0);
+		Module1.OnInitMenuPopup(v.dlg, v.ventana.popups[5], 5, 0);
 		Assert.True(((ToolStripMenuItem)((ToolStripMenuItem)v.ventana.menuStrip1.Items[5]).DropDownItems[0]).Checked);
 		perfil.Close();
 		Assert.True(perfil.perfil == null && !v.Barra.buttonProfile.Checked && Module1.DamePerfil(v.dlg) == null);
@@ -89,7 +89,7 @@ public unsafe class PerfilVentanaTests
 		Ventana v = new Ventana();
 		VentanaPerfil perfil = Abrir(v, 0);
 		perfil.VentanaPerfil_MouseClick(perfil, new MouseEventArgs(MouseButtons.Left, 1, (int)perfil.X(140.0), perfil.Area.Top + 10, 0));
-		_TRACKPOINT* tp = Module1.dew(v.lib, v.ruta1, 1);
+		_TRACKPOINT* tp = Module1.DameTrackPoint(v.lib, v.ruta1, 1);
 		Assert.True(v.Tabla.tpActivo == tp);
 		UltraGridRow fila = v.Tabla.ultraGrid1.Rows[0].ChildBands["TrackPoints"].Rows[0].ChildBands["tps"].Rows[1];
 		Assert.True(fila.Activated && fila.Selected);
@@ -119,7 +119,7 @@ public unsafe class PerfilVentanaTests
 		Assert.Contains("trail 2", perfil.Text);
 		// the active trail's row deleted
 		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1025, 2, 0);
-		Assert.True(perfil.Visible && Module1.dev(v.lib, 1) == null);
+		Assert.True(perfil.Visible && Module1.DameRuta(v.lib, 1) == null);
 		Assert.DoesNotContain("trail 2", perfil.Text);
 		perfil.Close();
 		v.Cerrar();
@@ -131,7 +131,7 @@ public unsafe class PerfilVentanaTests
 		Ventana v = new Ventana();
 		_RUTA* ruta3 = LibreriaTests.NuevaRuta(v.lib, 3);
 		LibreriaTests.NuevoTrackPoint(v.lib, ruta3, 0, 0, 0);
-		Module1.dqf(v.dlg, true, (int)ruta3);
+		Module1.LlenarTabla(v.dlg, true, (int)ruta3);
 		Assert.Contains("two track points", Assert.Single(Ventana.Mensajes(() => v.Barra.buttonProfile.PerformClick())));
 		Assert.True(Module1.DamePerfil(v.dlg) == null);
 		Assert.Equal(0, *((byte*)v.dlg + 28625));

@@ -20,11 +20,11 @@ public unsafe class RutasTests
 		_WAYPOINT* wp = b->WayPoints = NuevoWayPoint(0, 0);
 		_WAYPOINT* suelto = NuevoWayPoint(0, 0);
 
-		Assert.True(Module1.dev(lib, 1) == b && Module1.dev(lib, 2) == null);
-		Assert.True(Module1.dew(lib, b, 1) == tp && Module1.dew(lib, b, 2) == null && Module1.dey(lib, b, 0) == wp && Module1.dey(lib, a, 0) == null);
-		Assert.True(Module1.dfr(lib, wp) == b && Module1.dfr(lib, suelto) == null);
-		Assert.Equal(new[] { 1, -1, 1, -1, 0, -1 }, new[] { Module1.deu(lib, b), Module1.deu(lib, (_RUTA*)tp), Module1.dex(lib, b, tp),
-			Module1.dex(lib, a, tp), Module1.dez(lib, b, wp), Module1.dez(lib, b, suelto) });
+		Assert.True(Module1.DameRuta(lib, 1) == b && Module1.DameRuta(lib, 2) == null);
+		Assert.True(Module1.DameTrackPoint(lib, b, 1) == tp && Module1.DameTrackPoint(lib, b, 2) == null && Module1.DameWayPoint(lib, b, 0) == wp && Module1.DameWayPoint(lib, a, 0) == null);
+		Assert.True(Module1.RutaDeWayPoint(lib, wp) == b && Module1.RutaDeWayPoint(lib, suelto) == null);
+		Assert.Equal(new[] { 1, -1, 1, -1, 0, -1 }, new[] { Module1.IndiceRuta(lib, b), Module1.IndiceRuta(lib, (_RUTA*)tp), Module1.IndiceTrackPoint(lib, b, tp),
+			Module1.IndiceTrackPoint(lib, a, tp), Module1.IndiceWayPoint(lib, b, wp), Module1.IndiceWayPoint(lib, b, suelto) });
 	}
 
 	[Fact]
@@ -41,8 +41,8 @@ public unsafe class RutasTests
 		*(int*)wp = 9;
 		*(int*)((byte*)wp + 6844) = 3;
 
-		Assert.Equal(new[] { 12, 4, 3, 9 }, new[] { Module1.dfo(lib), Module1.dfp(lib, tp), Module1.dfq(lib, wp), Module1.dfa(lib, ruta) });
-		Assert.Equal(new[] { 0, 0, 0 }, new[] { Module1.dfa(lib, ruta->Siguiente), Module1.dfp(lib, null), Module1.dfq(lib, null) });
+		Assert.Equal(new[] { 12, 4, 3, 9 }, new[] { Module1.dfo(lib), Module1.MaximoNumeroTrackPoint(lib, tp), Module1.dfq(lib, wp), Module1.MaximoNumeroWayPoint(lib, ruta) });
+		Assert.Equal(new[] { 0, 0, 0 }, new[] { Module1.MaximoNumeroWayPoint(lib, ruta->Siguiente), Module1.MaximoNumeroTrackPoint(lib, null), Module1.dfq(lib, null) });
 	}
 
 	[Fact]
@@ -54,12 +54,12 @@ public unsafe class RutasTests
 		int[] activas = new int[5];
 		for (int i = 0; i < 5; i++)
 		{
-			Assert.True(Module1.dfe(lib, ruta, null, i < 3));
+			Assert.True(Module1.CambiarFotoActiva(lib, ruta, null, i < 3));
 			activas[i] = *(int*)((byte*)ruta + 13420);
 		}
 		Assert.Equal(new[] { 1, 2, 0, 2, 1 }, activas);
-		Assert.False(Module1.dfe(lib, NuevaRuta(lib, 2), null, true));
-		Assert.False(Module1.dfe(lib, null, null, true));
+		Assert.False(Module1.CambiarFotoActiva(lib, NuevaRuta(lib, 2), null, true));
+		Assert.False(Module1.CambiarFotoActiva(lib, null, null, true));
 	}
 
 	[Fact]
@@ -70,19 +70,19 @@ public unsafe class RutasTests
 		_WAYPOINT* wp = ruta->WayPoints = NuevoWayPoint(0, 0);
 		Fotos(ruta, 3180, "a.jpg", "b.jpg", "c.jpg");
 		Fotos(wp, 1032, "x.jpg", "y.jpg");
-		Assert.Equal(new[] { 5, 5, 2 }, new[] { Module1.dff(lib, ruta), Module1.dfh(lib, ruta, wp, 1), Module1.dfh(lib, ruta, null, 1) });
+		Assert.Equal(new[] { 5, 5, 2 }, new[] { Module1.ContarFotosRuta(lib, ruta), Module1.NumeroFoto(lib, ruta, wp, 1), Module1.NumeroFoto(lib, ruta, null, 1) });
 
 		*(int*)((byte*)ruta + 13420) = 1;
-		Assert.True(Module1.dfi(lib, ruta, null));
+		Assert.True(Module1.BorrarFotoActiva(lib, ruta, null));
 		Assert.Equal("c.jpg", Module1.LeerTexto(ruta, 3180 + 512));
 		Assert.Equal(2, ruta->RUTA_FotosCount);
-		Assert.True(Module1.dfi(lib, ruta, null));
+		Assert.True(Module1.BorrarFotoActiva(lib, ruta, null));
 		Assert.Equal(1, ruta->RUTA_FotosCount);
 		Assert.Equal(0, *(int*)((byte*)ruta + 13420));
-		Assert.True(Module1.dfi(lib, null, wp));
+		Assert.True(Module1.BorrarFotoActiva(lib, null, wp));
 		Assert.Equal("y.jpg", Module1.LeerTexto(wp, 1032));
 		Assert.Equal(1, wp->WP_FotosCount);
-		Assert.False(Module1.dfi(lib, null, null));
+		Assert.False(Module1.BorrarFotoActiva(lib, null, null));
 	}
 
 	[Fact]
@@ -96,10 +96,10 @@ public unsafe class RutasTests
 		double* min = stackalloc double[3];
 		double* max = stackalloc double[3];
 
-		Assert.True(Module1.dfj(lib, ruta, min, max));
+		Assert.True(Module1.LimitesRuta(lib, ruta, min, max));
 		Assert.Equal(new[] { -4.0, -5, 5, 30, 20, 100 }, new[] { min[0], min[1], min[2], max[0], max[1], max[2] });
-		Assert.False(Module1.dfj(lib, NuevaRuta(lib, 2), min, max));
-		Assert.False(Module1.dfj(lib, null, min, max));
+		Assert.False(Module1.LimitesRuta(lib, NuevaRuta(lib, 2), min, max));
+		Assert.False(Module1.LimitesRuta(lib, null, min, max));
 	}
 
 	[Fact]
@@ -111,8 +111,8 @@ public unsafe class RutasTests
 		_TRACKPOINT* diez = NuevoTrackPoint(lib, ruta, 10, 0, 0);
 		_TRACKPOINT* treinta = NuevoTrackPoint(lib, ruta, 30, 0, 0);
 
-		Assert.True(Module1.dfk(lib, ruta, 12) == diez && Module1.dfk(lib, ruta, 10) == diez);
-		Assert.True(Module1.dfk(lib, ruta, 25) == treinta && Module1.dfk(lib, ruta, 100) == treinta);
+		Assert.True(Module1.TrackPointEnPk(lib, ruta, 12) == diez && Module1.TrackPointEnPk(lib, ruta, 10) == diez);
+		Assert.True(Module1.TrackPointEnPk(lib, ruta, 25) == treinta && Module1.TrackPointEnPk(lib, ruta, 100) == treinta);
 	}
 
 	[Fact]
@@ -129,15 +129,15 @@ public unsafe class RutasTests
 		_WAYPOINT* wp = NuevoWayPoint(11, 3);
 		double cota;
 
-		Assert.Equal(10.0, Module1.dfm(lib, ruta, wp, &cota, true));
+		Assert.Equal(10.0, Module1.PkWayPoint(lib, ruta, wp, &cota, true));
 		Assert.Equal(2.0, cota);
-		Module1.dfm(lib, ruta, wp, &cota, false);
+		Module1.PkWayPoint(lib, ruta, wp, &cota, false);
 		Assert.Equal(2.5, cota);
-		Assert.Equal(2.5, Module1.dfw(lib, ruta, wp));
-		Assert.True(Module1.des(lib, ruta, wp));
+		Assert.Equal(2.5, Module1.ElevacionWayPoint(lib, ruta, wp));
+		Assert.True(Module1.CopiarFechaCercana(lib, ruta, wp));
 		Assert.Equal("01/05/2024 10:30:00", Module1.LeerTexto(wp, 6720) + " " + Module1.LeerTexto(wp, 6780));
-		Assert.False(Module1.des(lib, NuevaRuta(lib, 2), wp));
-		Assert.Equal(0.0, Module1.dfw(lib, ruta->Siguiente, wp));
+		Assert.False(Module1.CopiarFechaCercana(lib, NuevaRuta(lib, 2), wp));
+		Assert.Equal(0.0, Module1.ElevacionWayPoint(lib, ruta->Siguiente, wp));
 	}
 
 	[Fact]
@@ -154,9 +154,9 @@ public unsafe class RutasTests
 		double* punto = stackalloc double[] { 60, 60 };
 		double* cerca = stackalloc double[] { 0.09, 0.09 };
 
-		Assert.True(Module1.dga(lib, a, punto, true) == b);
-		Assert.True(Module1.dga(lib, a, cerca, true) == a);
-		Assert.True(Module1.dga(lib, a, cerca, false) == b);
-		Assert.True(Module1.dga(lib, c, punto, true) == null);
+		Assert.True(Module1.RutaMasCercana(lib, a, punto, true) == b);
+		Assert.True(Module1.RutaMasCercana(lib, a, cerca, true) == a);
+		Assert.True(Module1.RutaMasCercana(lib, a, cerca, false) == b);
+		Assert.True(Module1.RutaMasCercana(lib, c, punto, true) == null);
 	}
 }

@@ -32,7 +32,7 @@ public unsafe class TablaTests
 	{
 		Ventana v = new Ventana();
 		_TRACKPOINT* primero = v.ruta1->TrackPoints;
-		_TRACKPOINT* tercero = Module1.dew(v.lib, v.ruta1, 2);
+		_TRACKPOINT* tercero = Module1.DameTrackPoint(v.lib, v.ruta1, 2);
 		Hijas(v, 0, "tps")[1].Activated = true;
 		Hijas(v, 0, "tps")[1].Selected = true;
 		Assert.Equal(1, primero->Siguiente->TP_Seleccionado);
@@ -55,7 +55,7 @@ public unsafe class TablaTests
 	{
 		Ventana v = new Ventana();
 		Mensaje(v, 3);
-		_RUTA* nueva = Module1.dev(v.lib, 2);
+		_RUTA* nueva = Module1.DameRuta(v.lib, 2);
 		Assert.Equal(3, *(int*)nueva);
 		Assert.Equal(2, v.Tabla.ultraGrid1.ActiveRow.Index);
 		Assert.Equal((int)nueva, *(int*)((byte*)v.dlg + 28064));
@@ -122,18 +122,18 @@ public unsafe class TablaTests
 	public void SeleccionarTodoMarcaFilasYLibreria()
 	{
 		Ventana v = new Ventana();
-		Module1.dnz(v.dlg);
+		Module1.SeleccionarTrackPoints(v.dlg);
 		Assert.Equal(0, v.Tabla.ultraGrid1.Selected.Rows.Count);
 		Assert.Equal("No active trail", v.ventana.labelEstado.Text);
 
-		Module1.dnx(v.dlg);
+		Module1.SeleccionarRutas(v.dlg);
 		Assert.Equal(2, v.Tabla.ultraGrid1.Selected.Rows.Count);
 		Assert.Equal(1, v.ruta2->RUTA_Seleccionada);
 
 		v.Tabla.ultraGrid1.Rows[0].Activated = true;
-		Module1.dnz(v.dlg);
+		Module1.SeleccionarTrackPoints(v.dlg);
 		Assert.Equal(3, v.Tabla.ultraGrid1.Selected.Rows.Count);
-		Assert.Equal(1, Module1.dew(v.lib, v.ruta1, 2)->TP_Seleccionado);
+		Assert.Equal(1, Module1.DameTrackPoint(v.lib, v.ruta1, 2)->TP_Seleccionado);
 		Assert.Equal(0, v.ruta2->RUTA_Seleccionada);
 		Assert.Equal(3, v.Mapa.markOverlay.Markers.Count(m => m is GMap.NET.WindowsForms.Markers.GMapMarkerGoogleRed));
 		v.Cerrar();
@@ -144,7 +144,7 @@ public unsafe class TablaTests
 	{
 		Ventana v = new Ventana();
 		v.Tabla.ultraGrid1.Rows[0].Activated = true;
-		Module1.dny(v.dlg);
+		Module1.SeleccionarWayPoints(v.dlg);
 		bool ofreceSoloLectura = true;
 		AlAbrirse("Change data", f =>
 		{
@@ -154,16 +154,16 @@ public unsafe class TablaTests
 			combos[1].Text = "Summit";
 			f.Controls.OfType<Button>().Single().PerformClick();
 		});
-		Module1.dof(v.dlg);
+		Module1.CambiarDatos(v.dlg);
 		Assert.False(ofreceSoloLectura);
-		Assert.Equal(1, *(int*)((byte*)Module1.dey(v.lib, v.ruta1, 0) + 1028));
-		Assert.Equal(1, *(int*)((byte*)Module1.dey(v.lib, v.ruta1, 1) + 1028));
+		Assert.Equal(1, *(int*)((byte*)Module1.DameWayPoint(v.lib, v.ruta1, 0) + 1028));
+		Assert.Equal(1, *(int*)((byte*)Module1.DameWayPoint(v.lib, v.ruta1, 1) + 1028));
 
 		Module1.CambiarDato(v.Tabla, "Latitude", "7");
-		Assert.Equal(40.4, *(double*)((byte*)Module1.dey(v.lib, v.ruta1, 0) + 6192), 9);
+		Assert.Equal(40.4, *(double*)((byte*)Module1.DameWayPoint(v.lib, v.ruta1, 0) + 6192), 9);
 
 		// a value the column cannot take: refused with a message, no row changes
-		Module1.dnx(v.dlg);
+		Module1.SeleccionarRutas(v.dlg);
 		Assert.Contains("\"abc\" is not a value of Number", Assert.Single(Ventana.Mensajes(() => Module1.CambiarDato(v.Tabla, "Number", "abc"))));
 		Assert.Single(Ventana.Mensajes(() => Module1.CambiarDato(v.Tabla, "Technical difficulty", "Hard")));
 		Assert.Equal(new[] { 1, 2, 0, 0 }, new[] { *(int*)v.ruta1, *(int*)v.ruta2, *(int*)((byte*)v.ruta1 + 3172), *(int*)((byte*)v.ruta2 + 3172) });

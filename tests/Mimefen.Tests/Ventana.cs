@@ -28,18 +28,18 @@ public unsafe class Ventana
 		LibreriaTests.NuevoTrackPoint(lib, ruta1, -3600, 40500, 620);
 		_WAYPOINT* wp = LibreriaTests.NuevoWayPoint(-3700, 40400);
 		wp->Siguiente = LibreriaTests.NuevoWayPoint(-3600, 40500);
-		Module1.dfv(lib, ruta1, wp);
+		Module1.CopiarWayPoints(lib, ruta1, wp);
 		ruta2 = LibreriaTests.NuevaRuta(lib, 2);
 		LibreriaTests.NuevoTrackPoint(lib, ruta2, -3000, 41000, 700);
 		LibreriaTests.NuevoTrackPoint(lib, ruta2, -2900, 41000, 710);
-		Module1.dqf(dlg, false, 0);
+		Module1.LlenarTabla(dlg, false, 0);
 		Mapa.DibujarGMapRutas(true);
 		Application.DoEvents();
 	}
 
-	public TableMimefen Tabla => Module1.drd((ib*)((byte*)dlg + 116));
-	public GMapMimefen Mapa => Module1.drg((ie*)((byte*)dlg + 976));
-	public ToolBarMimefen Barra => Module1.dri((ig*)((byte*)dlg + 1380));
+	public TableMimefen Tabla => Module1.GetControl((ib*)((byte*)dlg + 116));
+	public GMapMimefen Mapa => Module1.GetControl((ie*)((byte*)dlg + 976));
+	public ToolBarMimefen Barra => Module1.GetControl((ig*)((byte*)dlg + 1380));
 
 	public void Cerrar() => ventana.Dispose();
 

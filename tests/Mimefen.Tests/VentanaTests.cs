@@ -56,18 +56,18 @@ public unsafe class VentanaTests
 	{
 		Ventana v = new Ventana();
 		*(int*)((byte*)v.dlg + 28064) = (int)v.ruta1;
-		_TRACKPOINT* tp = Module1.dew(v.lib, v.ruta1, 2);
-		Module1.dqu(v.dlg, 1u, (int)tp);
+		_TRACKPOINT* tp = Module1.DameTrackPoint(v.lib, v.ruta1, 2);
+		Module1.MensajeMapa(v.dlg, 1u, (int)tp);
 		Assert.True(FilaTps(v, 0, 2).Activated && FilaTps(v, 0, 2).Selected);
 		Assert.True(v.Tabla.tpActivo == tp);
 		Assert.Contains("track point", v.ventana.labelEstado.Text);
 
-		_WAYPOINT* wp = Module1.dey(v.lib, v.ruta1, 1);
-		Module1.dqu(v.dlg, 0u, (int)wp);
+		_WAYPOINT* wp = Module1.DameWayPoint(v.lib, v.ruta1, 1);
+		Module1.MensajeMapa(v.dlg, 0u, (int)wp);
 		Assert.True(v.Tabla.wpActivo == wp && v.Tabla.ultraGrid1.Selected.Rows.Count == 1);
 
 		v.Mapa.modoEdicion = 1;
-		Module1.dqu(v.dlg, 1u, (int)tp);
+		Module1.MensajeMapa(v.dlg, 1u, (int)tp);
 		Assert.True(v.Tabla.wpActivo == wp);
 		v.Cerrar();
 	}
@@ -80,13 +80,13 @@ public unsafe class VentanaTests
 		ver.DropDownItems[0].PerformClick();
 		Assert.Equal(0, *((byte*)v.dlg + 7716));
 		Assert.Empty(v.Mapa.routeOverlay.Routes);
-		Module1.dpa(v.dlg, v.ventana.popups[4], 4, 0);
+		Module1.OnInitMenuPopup(v.dlg, v.ventana.popups[4], 4, 0);
 		Assert.False(((ToolStripMenuItem)ver.DropDownItems[0]).Checked);
 		Assert.False(ver.DropDownItems[1].Enabled);
 
 		ToolStripMenuItem cota = (ToolStripMenuItem)v.ventana.menuStrip1.Items[3];
 		cota.DropDownItems[1].PerformClick();
-		Module1.dpa(v.dlg, v.ventana.popups[3], 3, 0);
+		Module1.OnInitMenuPopup(v.dlg, v.ventana.popups[3], 3, 0);
 		Assert.Equal(0, *((byte*)v.dlg + 22200));
 		Assert.True(((ToolStripMenuItem)cota.DropDownItems[1]).Checked && !((ToolStripMenuItem)cota.DropDownItems[0]).Checked);
 
@@ -105,7 +105,7 @@ public unsafe class VentanaTests
 	public void LaBarraDeDivisionReparteElAlto()
 	{
 		Ventana v = new Ventana();
-		DivisionBar division = (DivisionBar)Module1.dcm((CWinFormsControlSite*)*(int*)((byte*)v.dlg + 640));
+		DivisionBar division = (DivisionBar)Module1.GetControl((CWinFormsControlSite*)*(int*)((byte*)v.dlg + 640));
 		int alto = v.Tabla.Height;
 		division.ultraTrackBar1.Value = 100;
 		Module1.SendMessageW(*(int*)((byte*)v.dlg + 32), 1124, 0, 0);
