@@ -82,14 +82,14 @@ internal partial class Module1
   {
     if (borrar)
     {
-      Module1.Empty((ATL.bm*) ((byte*) dlg + 28596));
+      Module1.Empty((ATL.CSimpleStringT*) ((byte*) dlg + 28596));
     }
     else
     {
       CMimefenDlg* texto = (CMimefenDlg*) ((byte*) dlg + 28596);
-      Module1.LeeString((ATL.bj*) texto, uint.MaxValue);
+      Module1.LeeString((ATL.CStringT*) texto, uint.MaxValue);
       CWnd* control = Module1.GetDlgItem((CWnd*) dlg, 18300);
-      Module1.SetWindowText(control, Module1.GetString((ATL.bm*) texto));
+      Module1.SetWindowText(control, Module1.GetString((ATL.CSimpleStringT*) texto));
     }
   }
 
@@ -173,7 +173,7 @@ internal partial class Module1
           map = Module1.GetControl(mapSite);
         if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0)
         {
-          ib* tableSite = (ib*) ((byte*) dlg + 116);
+          CWinFormsControl_TableMimefen* tableSite = (CWinFormsControl_TableMimefen*) ((byte*) dlg + 116);
           Module1.GetControl(tableSite).ActualizarGMapMimefen = false;
           Module1.GetControl(tableSite).ultraGrid1.Selected.Rows.Clear();
           CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
@@ -193,7 +193,7 @@ internal partial class Module1
         if (((GMapMimefen) map).modoEdicion == 0 && lParam != 0 && *(int*) ((byte*) dlg + 28064) != 0
           && Module1.IndiceTrackPoint((CLibreriaMimefen*) ((byte*) dlg + 26744), (_RUTA*) *(int*) ((byte*) dlg + 28064), (_TRACKPOINT*) lParam) >= 0)
         {
-          ib* tableSite = (ib*) ((byte*) dlg + 116);
+          CWinFormsControl_TableMimefen* tableSite = (CWinFormsControl_TableMimefen*) ((byte*) dlg + 116);
           Module1.GetControl(tableSite).ActualizarGMapMimefen = false;
           Module1.GetControl(tableSite).ultraGrid1.Selected.Rows.Clear();
           CLibreriaMimefen* libreria = (CLibreriaMimefen*) ((byte*) dlg + 26744);
@@ -272,7 +272,7 @@ internal partial class Module1
 
   internal static unsafe void ExportarWayPoints(CMimefenDlg* dlg) => Module1.ExportarComo(dlg, 2U);
 
-  internal static unsafe TableMimefen GetControl(ib* site)
+  internal static unsafe TableMimefen GetControl(CWinFormsControl_TableMimefen* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
@@ -281,7 +281,7 @@ internal partial class Module1
     return (TableMimefen) control;
   }
 
-  internal static unsafe GMapMimefen GetControl(ie* site)
+  internal static unsafe GMapMimefen GetControl(CWinFormsControl_GMapMimefen* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
@@ -290,7 +290,7 @@ internal partial class Module1
     return (GMapMimefen) control;
   }
 
-  internal static unsafe ToolBarMimefen GetControl(ig* site)
+  internal static unsafe ToolBarMimefen GetControl(CWinFormsControl_ToolBarMimefen* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
@@ -302,7 +302,7 @@ internal partial class Module1
   internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
-    ib* control)
+    CWinFormsControl_TableMimefen* control)
   {
     if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
@@ -311,7 +311,7 @@ internal partial class Module1
   internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
-    ic* control)
+    CWinFormsControl_DivisionBar* control)
   {
     if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
@@ -320,7 +320,7 @@ internal partial class Module1
   internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
-    ie* control)
+    CWinFormsControl_GMapMimefen* control)
   {
     if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
@@ -329,13 +329,13 @@ internal partial class Module1
   internal static unsafe void DDX_ManagedControl(
     CDataExchange* pDX,
     int nIDC,
-    ig* control)
+    CWinFormsControl_ToolBarMimefen* control)
   {
     if (*(int*) ((byte*) control + 32) == 0 && Module1.GetControlUnknown((CWnd*) control) == null && Module1.CreateManagedControl(control, 0U, nIDC, *(int*) ((byte*) pDX + 4)) == 0)
       Module1.AfxThrowNotSupportedException();
   }
 
-  internal static unsafe HWND__* GetControlHandle(ib* site)
+  internal static unsafe HWND__* GetControlHandle(CWinFormsControl_TableMimefen* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
@@ -344,7 +344,7 @@ internal partial class Module1
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe HWND__* GetControlHandle(ic* site)
+  internal static unsafe HWND__* GetControlHandle(CWinFormsControl_DivisionBar* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
@@ -353,7 +353,7 @@ internal partial class Module1
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe HWND__* GetControlHandle(ie* site)
+  internal static unsafe HWND__* GetControlHandle(CWinFormsControl_GMapMimefen* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;
@@ -362,7 +362,7 @@ internal partial class Module1
     return (HWND__*) control.Handle.ToPointer();
   }
 
-  internal static unsafe HWND__* GetControlHandle(ig* site)
+  internal static unsafe HWND__* GetControlHandle(CWinFormsControl_ToolBarMimefen* site)
   {
     CWinFormsControlSite* formsControlSitePtr = (CWinFormsControlSite*) *(int*) ((byte*) site + 80);
     Control control = null;

@@ -68,7 +68,7 @@ internal partial class Module1
 	// El mapa pasa a edición con todas las rutas y waypoints de la librería; la ruta activa es la editada
 	internal static unsafe void IniciarEdicion(CMimefenDlg* dlg)
 	{
-		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		GMapControl control = mapa.gMapControl1;
 		CLibreriaMimefen* lib = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		control.Overlays.Clear();
@@ -193,7 +193,7 @@ internal partial class Module1
 	// 1028: los botones de ToolBarEditTrails
 	internal static unsafe int MensajeEdicion(CMimefenDlg* dlg, uint wParam, int lParam)
 	{
-		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		if (mapa.modoEdicion == 0)
 			return 0;
 		GMapRoute ruta = mapa.crearRuta;
@@ -272,12 +272,12 @@ internal partial class Module1
 	// Acaba la edición: guardando (las rutas del mapa vuelven a la librería, la tabla se rellena) o no
 	internal static unsafe void TerminarEdicion(CMimefenDlg* dlg, bool guardar)
 	{
-		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		VentanaMimefen ventana = (VentanaMimefen)Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
 		if (guardar)
 		{
 			*(int*)((byte*)dlg + 28064) = (int)GuardarEdicion(dlg, mapa);
-			TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+			TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 			tabla.rutaActiva = null;
 			tabla.tpActivo = null;
 			tabla.wpActivo = null;

@@ -49,10 +49,10 @@ internal partial class Module1
 		if (primera == 0)
 			return false;
 		Enlazar((int*)((byte*)lib + 552), null, (byte*)primera, 13472);
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		*tabla.modificado = true;
 		LlenarTabla(dlg, true, primera);
-		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		mapa.gMapControl1.SetZoomToFitRect(RectanguloRutas((_RUTA*)primera, null));
 		mapa.DibujarGMapRutas(false);
 		Estado(dlg, "Imported " + (MaximoNumeroRuta(lib) - *(int*)primera + 1) + " trails");
@@ -261,7 +261,7 @@ internal partial class Module1
 			MostrarMensaje(e.Message, "Save trail file");
 			return false;
 		}
-		*GetControl((ib*)((byte*)dlg + 116)).modificado = false;
+		*GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116)).modificado = false;
 		Estado(dlg, "Saved " + numero + " trails to " + fichero);
 		return true;
 	}
@@ -318,7 +318,7 @@ internal partial class Module1
 	{
 		if (!HayRutasSeleccionadas(dlg))
 			return false;
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		string extension = Path.GetExtension(fichero).ToLowerInvariant();
 		// LimpiaExportacion leaves out the band tipoExportacion names (1 track points, 2 waypoints), so exporting
 		// the track points leaves out the waypoints and the other way round

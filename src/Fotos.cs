@@ -76,7 +76,7 @@ internal partial class Module1
 	// La tabla y el visor vuelven a leer las fotos de la ruta y sus waypoints; el diálogo queda modificado si se dice
 	internal static unsafe void RefrescarFotos(CMimefenDlg* dlg, _RUTA* ruta, bool modificado = true)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		tabla.ultraGrid1.Rows.Refresh(RefreshRow.ReloadData);
 		UltraGridRow fila = tabla.ultraGrid1.Rows.GetRowWithListIndex(IndiceRuta((CLibreriaMimefen*)((byte*)dlg + 26744), ruta));
 		if (fila != null)
@@ -152,7 +152,7 @@ internal partial class Module1
 		{
 			try
 			{
-				using (Bitmap imagen = GetControl((ie*)((byte*)dlg + 976)).gMapControl1.ToImage())
+				using (Bitmap imagen = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976)).gMapControl1.ToImage())
 					imagen.Save(fichero, ImageFormat.Png);
 			}
 			catch (Exception e)
@@ -185,7 +185,7 @@ internal partial class Module1
 		CWnd ventanaVisor = default(CWnd);
 		ventanaVisor.m_hWnd = (HWND__*)visor.Handle;
 		LibTraducirVentana((CDialog*)&ventanaVisor);
-		GetControl((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = true;
+		GetControl((CWinFormsControl_ToolBarMimefen*)((byte*)dlg + 1380)).buttonViewer.Checked = true;
 		MostrarVisor(dlg);
 	}
 
@@ -205,7 +205,7 @@ internal partial class Module1
 		VisorImagenes visor = DameVisor(dlg);
 		if (visor == null)
 			return;
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		_RUTA* ruta = tabla.rutaActiva;
 		_WAYPOINT* wp = tabla.wpActivo;
 		int cuantas = ruta == null ? 0 : ContarFotos(null, ruta, wp);
@@ -238,14 +238,14 @@ internal partial class Module1
 	// Botones del visor: siguiente o anterior (CambiarFotoActiva) y borrar la foto activa de la lista (BorrarFotoActiva, el fichero queda)
 	internal static unsafe void PasarFoto(CMimefenDlg* dlg, bool siguiente)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		if (tabla.rutaActiva != null && CambiarFotoActiva(null, tabla.wpActivo == null ? tabla.rutaActiva : null, tabla.wpActivo, siguiente))
 			RefrescarFotos(dlg, tabla.rutaActiva, false);
 	}
 
 	internal static unsafe void BorrarFoto(CMimefenDlg* dlg)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		if (tabla.rutaActiva != null && ContarFotos(null, tabla.rutaActiva, tabla.wpActivo) != 0 && BorrarFotoActiva(null, tabla.wpActivo == null ? tabla.rutaActiva : null, tabla.wpActivo))
 			RefrescarFotos(dlg, tabla.rutaActiva);
 	}

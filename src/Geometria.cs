@@ -516,16 +516,16 @@ internal partial class Module1 {
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool PuntoEnPoligono(CGeometria* geo, double* p, sbyte* g, int size, int size2) {
-		d.fm* aux;
-		d.fm* aux2;
+		VerticePoligono* aux;
+		VerticePoligono* aux2;
 		double aux3;
 		short below = 0, aboveVertices = 0, above = 0, belowVertices = 0;
 		for (int index = 1; index <= size; index++) {
-			aux = (d.fm*) (g + size2 * (index - 1));
+			aux = (VerticePoligono*) (g + size2 * (index - 1));
 			if (index == size) {
-				aux2 = (d.fm*) g;
+				aux2 = (VerticePoligono*) g;
 			} else {
-				aux2 = (d.fm*) (g + size2 * index);
+				aux2 = (VerticePoligono*) (g + size2 * index);
 			}
 			double* start = (double*) aux;
 			double* end = (double*) aux2;

@@ -1031,14 +1031,14 @@ internal partial class Module1
 		return nearest;
 	}
 
-	internal static unsafe ATL.fz* ConstruirCA2WEX(ATL.fz* converter, sbyte* psz, uint nCodePage)
+	internal static unsafe ATL.CA2WEX* ConstruirCA2WEX(ATL.CA2WEX* converter, sbyte* psz, uint nCodePage)
 	{
 		*(int*)converter = (int)((byte*)converter + 4);
 		IniciarCA2WEX(converter, psz, nCodePage);
 		return converter;
 	}
 
-	internal static unsafe void DestruirCA2WEX(ATL.fz* converter)
+	internal static unsafe void DestruirCA2WEX(ATL.CA2WEX* converter)
 	{
 		char* buffer = (char*)*(int*)converter;
 		if ((byte*)buffer != (byte*)converter + 4)
@@ -1047,19 +1047,19 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe char* TextoCA2WEX(ATL.fz* converter)
+	internal static unsafe char* TextoCA2WEX(ATL.CA2WEX* converter)
 	{
 		return (char*)*(int*)converter;
 	}
 
-	internal static unsafe ATL.ga* ConstruirCW2AEX(ATL.ga* converter, char* psz, uint nCodePage)
+	internal static unsafe ATL.CW2AEX* ConstruirCW2AEX(ATL.CW2AEX* converter, char* psz, uint nCodePage)
 	{
 		*(int*)converter = (int)((byte*)converter + 4);
 		IniciarCW2AEX(converter, psz, nCodePage);
 		return converter;
 	}
 
-	internal static unsafe void DestruirCW2AEX(ATL.ga* converter)
+	internal static unsafe void DestruirCW2AEX(ATL.CW2AEX* converter)
 	{
 		sbyte* buffer = (sbyte*)*(int*)converter;
 		if ((byte*)buffer != (byte*)converter + 4)
@@ -1068,12 +1068,12 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe sbyte* TextoCW2AEX(ATL.ga* converter)
+	internal static unsafe sbyte* TextoCW2AEX(ATL.CW2AEX* converter)
 	{
 		return (sbyte*)*(int*)converter;
 	}
 
-	internal static unsafe void IniciarCA2WEX(ATL.fz* converter, sbyte* psz, uint nCodePage)
+	internal static unsafe void IniciarCA2WEX(ATL.CA2WEX* converter, sbyte* psz, uint nCodePage)
 	{
 		if (psz == null)
 		{
@@ -1097,7 +1097,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void IniciarCW2AEX(ATL.ga* converter, char* psz, uint nConvertCodePage)
+	internal static unsafe void IniciarCW2AEX(ATL.CW2AEX* converter, char* psz, uint nConvertCodePage)
 	{
 		if (psz == null)
 		{

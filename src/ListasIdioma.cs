@@ -694,10 +694,10 @@ internal partial class Module1 {
     }
     internal static unsafe void DoDataExchange(CLibMensajes* dialog, CDataExchange* pDX) {
         DoDataExchange((CWnd*)dialog, pDX);
-        DDX_Text(pDX, 51300, (ATL.bj*)((IntPtr)dialog + 116));
-        DDV_MaxChars(pDX, (ATL.bj*)((IntPtr)dialog + 116), 500);
-        DDX_Text(pDX, 51301, (ATL.bj*)((IntPtr)dialog + 120));
-        DDV_MaxChars(pDX, (ATL.bj*)((IntPtr)dialog + 120), 100);
+        DDX_Text(pDX, 51300, (ATL.CStringT*)((IntPtr)dialog + 116));
+        DDV_MaxChars(pDX, (ATL.CStringT*)((IntPtr)dialog + 116), 500);
+        DDX_Text(pDX, 51301, (ATL.CStringT*)((IntPtr)dialog + 120));
+        DDV_MaxChars(pDX, (ATL.CStringT*)((IntPtr)dialog + 120), 100);
     }
     internal static unsafe AFX_MSGMAP* GetMessageMap(CLibMensajes* dialog) {
         return MapaMensajesDialogo();
@@ -723,8 +723,8 @@ internal partial class Module1 {
         char* p = buffer;
         while ((p = LeerLinea(idioma, p, texto)) != null && (p = LeerLinea(idioma, p, traduccion)) != null) {
             _CADENA* cadena = ConstruirCadena((_CADENA*)@new(16u));
-            AsignarString((ATL.bm*)cadena, new string(texto));
-            AsignarString((ATL.bm*)((IntPtr)cadena + 4), new string(traduccion));
+            AsignarString((ATL.CSimpleStringT*)cadena, new string(texto));
+            AsignarString((ATL.CSimpleStringT*)((IntPtr)cadena + 4), new string(traduccion));
             _CADENA* ultima = Ultimo(idioma, (_CADENA*)*(int*)((IntPtr)idioma + 8));
             if (ultima == null) {
                 *(int*)((IntPtr)idioma + 8) = (int)cadena;
@@ -736,8 +736,8 @@ internal partial class Module1 {
     }
     internal static unsafe void BorrarFicheroIdioma(CFicheroIdioma* idioma) {
         for (_CADENA* cadena = (_CADENA*)*(int*)((IntPtr)idioma + 8); cadena != null; cadena = (_CADENA*)*(int*)((IntPtr)cadena + 8)) {
-            Empty((ATL.bm*)cadena);
-            Empty((ATL.bm*)((IntPtr)cadena + 4));
+            Empty((ATL.CSimpleStringT*)cadena);
+            Empty((ATL.CSimpleStringT*)((IntPtr)cadena + 4));
         }
         BorrarCadenas(idioma);
         free((void*)*(int*)((IntPtr)idioma + 4));
@@ -746,8 +746,8 @@ internal partial class Module1 {
     // the translation of a text, null when the language file does not hold it
     internal static unsafe string TraducirTexto(CFicheroIdioma* idioma, string texto) {
         for (_CADENA* cadena = (_CADENA*)*(int*)((IntPtr)idioma + 8); cadena != null; cadena = (_CADENA*)*(int*)((IntPtr)cadena + 8)) {
-            if (new string(GetString((ATL.bm*)cadena)) == texto) {
-                return new string(GetString((ATL.bm*)((IntPtr)cadena + 4)));
+            if (new string(GetString((ATL.CSimpleStringT*)cadena)) == texto) {
+                return new string(GetString((ATL.CSimpleStringT*)((IntPtr)cadena + 4)));
             }
         }
         return null;
@@ -808,8 +808,8 @@ internal partial class Module1 {
     // under its title (control 51301)
     internal static unsafe void MostrarMensaje(string texto, string titulo) {
         CLibMensajes* dialogo = (CLibMensajes*)@new(124u);
-        AsignarString((ATL.bm*)((IntPtr)dialogo + 116), texto);
-        AsignarString((ATL.bm*)((IntPtr)dialogo + 120), titulo);
+        AsignarString((ATL.CSimpleStringT*)((IntPtr)dialogo + 116), texto);
+        AsignarString((ATL.CSimpleStringT*)((IntPtr)dialogo + 120), titulo);
         using (Mimefen.VentanaMensajes ventana = new Mimefen.VentanaMensajes()) {
             ((CWnd*)dialogo)->m_hWnd = (HWND__*)ventana.Handle;
             // +0 0: from the CStrings to the window; +4 the window
@@ -820,8 +820,8 @@ internal partial class Module1 {
             ventana.ShowDialog();
             free((void*)pDX);
         }
-        Empty((ATL.bm*)((IntPtr)dialogo + 116));
-        Empty((ATL.bm*)((IntPtr)dialogo + 120));
+        Empty((ATL.CSimpleStringT*)((IntPtr)dialogo + 116));
+        Empty((ATL.CSimpleStringT*)((IntPtr)dialogo + 120));
         free((void*)dialogo);
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -892,16 +892,16 @@ internal partial class Module1 {
         return dAzimuth * 90;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool PuntoEnPoligono(CPMath* math, d.iq* pgon, int numverts, double vX, double vY) {
-        d.iq* p;
-        d.iq* q;
+    internal static unsafe bool PuntoEnPoligono(CPMath* math, Punto2D* pgon, int numverts, double vX, double vY) {
+        Punto2D* p;
+        Punto2D* q;
         double v;
         int n;
         bool oddNodes;
         int x;
         int ov;
         v = vY;
-        q = (d.iq*)((IntPtr)pgon + (numverts - 1) * 16); // last vertex; each vertex holds x and y as doubles
+        q = (Punto2D*)((IntPtr)pgon + (numverts - 1) * 16); // last vertex; each vertex holds x and y as doubles
         int l_identificadorOn;
         if (*(double*)((IntPtr)q + 8) >= v) {
             l_identificadorOn = 1;
@@ -933,7 +933,7 @@ internal partial class Module1 {
             }
             l_identificadorOn = ov;
             q = p;
-            p = (d.iq*)((IntPtr)p + 16);
+            p = (Punto2D*)((IntPtr)p + 16);
         }
         return oddNodes;
     }

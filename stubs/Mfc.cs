@@ -20,7 +20,7 @@ internal partial class Module1
 	private static int mapaMensajes;
 
 	// CString::operator LPCWSTR
-	internal static unsafe char* GetString(ATL.bm* cadena)
+	internal static unsafe char* GetString(ATL.CSimpleStringT* cadena)
 	{
 		if (*(int*)cadena == 0)
 			return (char*)cadenaVaciaFija.AddrOfPinnedObject();
@@ -28,7 +28,7 @@ internal partial class Module1
 	}
 
 	// CString::Empty
-	internal static unsafe void Empty(ATL.bm* cadena)
+	internal static unsafe void Empty(ATL.CSimpleStringT* cadena)
 	{
 		if (*(int*)cadena != 0)
 			free((byte*)*(int*)cadena - 8);
@@ -36,7 +36,7 @@ internal partial class Module1
 	}
 
 	// CString::ReleaseBuffer(-1): the length is that of the characters up to the first nul
-	internal static unsafe void LeeString(ATL.bj* cadena, uint longitud)
+	internal static unsafe void LeeString(ATL.CStringT* cadena, uint longitud)
 	{
 		char* texto = (char*)*(int*)cadena;
 		if (texto != null)
@@ -44,7 +44,7 @@ internal partial class Module1
 	}
 
 	// CString::GetBuffer(n)
-	internal static unsafe char* GetBuffer(ATL.bm* cadena, int minimo)
+	internal static unsafe char* GetBuffer(ATL.CSimpleStringT* cadena, int minimo)
 	{
 		char* texto = (char*)*(int*)cadena;
 		if (texto != null && *(int*)((byte*)texto - 4) >= minimo)
@@ -63,26 +63,26 @@ internal partial class Module1
 	}
 
 	// CString::operator=(LPCWSTR)
-	internal static unsafe void AsignarString(ATL.bm* cadena, string valor)
+	internal static unsafe void AsignarString(ATL.CSimpleStringT* cadena, string valor)
 	{
 		char* texto = GetBuffer(cadena, valor.Length);
 		for (int i = 0; i < valor.Length; i++)
 			texto[i] = valor[i];
 		texto[valor.Length] = '\0';
-		LeeString((ATL.bj*)cadena, uint.MaxValue);
+		LeeString((ATL.CStringT*)cadena, uint.MaxValue);
 	}
 
 	// CString copy constructor
 	internal static unsafe void CopiarString(ATL.CStringT* destino, ATL.CStringT* origen)
 	{
 		*(int*)destino = 0;
-		AsignarString((ATL.bm*)destino, new string(GetString((ATL.bm*)origen)));
+		AsignarString((ATL.CSimpleStringT*)destino, new string(GetString((ATL.CSimpleStringT*)origen)));
 	}
 
 	// CString destructor
 	internal static unsafe void DestruirString(ATL.CStringT* cadena)
 	{
-		Empty((ATL.bm*)cadena);
+		Empty((ATL.CSimpleStringT*)cadena);
 	}
 
 	private static Control BuscarHijo(Control padre, int id)
@@ -157,13 +157,13 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int CreateManagedControl(ib* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new TableMimefen(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(CWinFormsControl_TableMimefen* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new TableMimefen(), nID, parentHwnd);
 
-	internal static unsafe int CreateManagedControl(ic* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new DivisionBar(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(CWinFormsControl_DivisionBar* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new DivisionBar(), nID, parentHwnd);
 
-	internal static unsafe int CreateManagedControl(ie* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new GMapMimefen(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(CWinFormsControl_GMapMimefen* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new GMapMimefen(), nID, parentHwnd);
 
-	internal static unsafe int CreateManagedControl(ig* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new ToolBarMimefen(), nID, parentHwnd);
+	internal static unsafe int CreateManagedControl(CWinFormsControl_ToolBarMimefen* control, uint dwStyle, int nID, int parentHwnd) => CrearControl((byte*)control, new ToolBarMimefen(), nID, parentHwnd);
 
 	// CWinFormsControlSite -> the hosted control
 	internal static unsafe Control GetControl(CWinFormsControlSite* sitio) => (Control)GCHandle.FromIntPtr((IntPtr)(*(long*)sitio)).Target;
@@ -177,18 +177,18 @@ internal partial class Module1
 	}
 
 	// DDX_Text: +0 m_bSaveAndValidate, +4 the dialog's window
-	internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.bj* valor)
+	internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, ATL.CStringT* valor)
 	{
 		Control control = BuscarHijo(Control.FromHandle((IntPtr)(*(int*)((byte*)pDX + 4))), nIDC);
 		if (*(int*)pDX != 0)
-			AsignarString((ATL.bm*)valor, control.Text);
+			AsignarString((ATL.CSimpleStringT*)valor, control.Text);
 		else
-			control.Text = new string(GetString((ATL.bm*)valor));
+			control.Text = new string(GetString((ATL.CSimpleStringT*)valor));
 	}
 
-	internal static unsafe void DDV_MaxChars(CDataExchange* pDX, ATL.bj* valor, int nChars)
+	internal static unsafe void DDV_MaxChars(CDataExchange* pDX, ATL.CStringT* valor, int nChars)
 	{
-		if (*(int*)pDX != 0 && lstrlenW(GetString((ATL.bm*)valor)) > nChars)
+		if (*(int*)pDX != 0 && lstrlenW(GetString((ATL.CSimpleStringT*)valor)) > nChars)
 			throw new WarningException("Enter no more than " + nChars + " characters.");
 	}
 

@@ -58,10 +58,10 @@ public unsafe struct CWnd
 [StructLayout(LayoutKind.Sequential, Size = 84)] public struct CDialog { }
 [StructLayout(LayoutKind.Sequential, Size = 28648)] public struct CMimefenDlg { }
 [StructLayout(LayoutKind.Sequential, Size = 124)] public struct CLibMensajes { }
-[StructLayout(LayoutKind.Sequential, Size = 84)] public struct ib { }
-[StructLayout(LayoutKind.Sequential, Size = 84)] public struct ic { }
-[StructLayout(LayoutKind.Sequential, Size = 84)] public struct ie { }
-[StructLayout(LayoutKind.Sequential, Size = 84)] public struct ig { }
+[StructLayout(LayoutKind.Sequential, Size = 84)] public struct CWinFormsControl_TableMimefen { }
+[StructLayout(LayoutKind.Sequential, Size = 84)] public struct CWinFormsControl_DivisionBar { }
+[StructLayout(LayoutKind.Sequential, Size = 84)] public struct CWinFormsControl_GMapMimefen { }
+[StructLayout(LayoutKind.Sequential, Size = 84)] public struct CWinFormsControl_ToolBarMimefen { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct CWinFormsControlSite { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct CDataExchange { }
 [StructLayout(LayoutKind.Sequential, Size = 8)] public struct CMenu { }
@@ -110,18 +110,14 @@ public unsafe struct CWnd
 [StructLayout(LayoutKind.Sequential, Size = 16)] public struct jt { }
 [StructLayout(LayoutKind.Sequential, Size = 16)] public struct dj { }
 
-namespace d
-{
-	[StructLayout(LayoutKind.Sequential, Size = 16)] public struct iq { }
-	[StructLayout(LayoutKind.Sequential, Size = 16)] public struct fm { }
-}
+[StructLayout(LayoutKind.Sequential, Size = 16)] public struct Punto2D { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] public struct VerticePoligono { }
 
 namespace ATL
 {
-	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct bj { }
-	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct bm { }
-	[StructLayout(LayoutKind.Sequential, Size = 260)] public struct fz { }
-	[StructLayout(LayoutKind.Sequential, Size = 132)] public struct ga { }
+	[StructLayout(LayoutKind.Sequential, Size = 4)] public struct CSimpleStringT { }
+	[StructLayout(LayoutKind.Sequential, Size = 260)] public struct CA2WEX { }
+	[StructLayout(LayoutKind.Sequential, Size = 132)] public struct CW2AEX { }
 }
 
 [StructLayout(LayoutKind.Sequential)]

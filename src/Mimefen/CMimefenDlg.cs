@@ -151,13 +151,13 @@ internal partial class Module1
 		DoDataExchangeMimefen(dlg, pDX);
 		free(pDX);
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		tabla.Papa = (CWnd*)dlg;
 		tabla.lib = libreria;
 		tabla.dft = dft;
-		tabla.stringEstado = (ATL.bj*)((byte*)dlg + 28596);
+		tabla.stringEstado = (ATL.CStringT*)((byte*)dlg + 28596);
 		tabla.modificado = (bool*)((byte*)dlg + 28640);
-		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
+		GMapMimefen mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		mapa.Papa = (CWnd*)dlg;
 		mapa.lib = libreria;
 		mapa.dft = dft;
@@ -180,21 +180,21 @@ internal partial class Module1
 		DivisionBar division = (DivisionBar)GetControl((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
 		division.Papa = (CWnd*)dlg;
 		division.ultraTrackBar1.Value = 400;
-		GetControl((ig*)((byte*)dlg + 1380)).Papa = (CWnd*)dlg;
+		GetControl((CWinFormsControl_ToolBarMimefen*)((byte*)dlg + 1380)).Papa = (CWnd*)dlg;
 		ColocarControles(dlg);
 		LibTraducirVentana((CDialog*)dlg);
 		LlenarTabla(dlg, false, 0);
 		mapa.DibujarGMapRutas(true);
 	}
 
-	// CMimefenDlg::DoDataExchange: la tabla (ib +116), la barra de división (ic +560), el mapa (ie +976), la barra de herramientas (ig +1380)
+	// CMimefenDlg::DoDataExchange: la tabla (CWinFormsControl_TableMimefen +116), la barra de división (CWinFormsControl_DivisionBar +560), el mapa (CWinFormsControl_GMapMimefen +976), la barra de herramientas (CWinFormsControl_ToolBarMimefen +1380)
 	internal static unsafe void DoDataExchangeMimefen(CMimefenDlg* dlg, CDataExchange* pDX)
 	{
 		DoDataExchange((CWnd*)dlg, pDX);
-		DDX_ManagedControl(pDX, 1001, (ib*)((byte*)dlg + 116));
-		DDX_ManagedControl(pDX, 1002, (ic*)((byte*)dlg + 560));
-		DDX_ManagedControl(pDX, 1003, (ie*)((byte*)dlg + 976));
-		DDX_ManagedControl(pDX, 1004, (ig*)((byte*)dlg + 1380));
+		DDX_ManagedControl(pDX, 1001, (CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
+		DDX_ManagedControl(pDX, 1002, (CWinFormsControl_DivisionBar*)((byte*)dlg + 560));
+		DDX_ManagedControl(pDX, 1003, (CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
+		DDX_ManagedControl(pDX, 1004, (CWinFormsControl_ToolBarMimefen*)((byte*)dlg + 1380));
 	}
 
 	// La barra de herramientas arriba, la línea de estado abajo; entre ellas la barra de división a la
@@ -202,10 +202,10 @@ internal partial class Module1
 	internal static unsafe void ColocarControles(CMimefenDlg* dlg)
 	{
 		Control ventana = Control.FromHandle((IntPtr)(*(int*)((byte*)dlg + 32)));
-		Control barra = GetControl((ig*)((byte*)dlg + 1380));
+		Control barra = GetControl((CWinFormsControl_ToolBarMimefen*)((byte*)dlg + 1380));
 		DivisionBar division = (DivisionBar)GetControl((CWinFormsControlSite*)*(int*)((byte*)dlg + 560 + 80));
-		Control tabla = GetControl((ib*)((byte*)dlg + 116));
-		Control mapa = GetControl((ie*)((byte*)dlg + 976));
+		Control tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
+		Control mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		Control estado = ((VentanaMimefen)ventana).labelEstado;
 		int arriba = ((VentanaMimefen)ventana).menuStrip1.Bottom;
 		barra.SetBounds(0, arriba, ventana.ClientSize.Width, 50);
@@ -229,7 +229,7 @@ internal partial class Module1
 	// La línea de estado (control 18300) dice texto
 	internal static unsafe void Estado(CMimefenDlg* dlg, string texto)
 	{
-		AsignarString((ATL.bm*)((byte*)dlg + 28596), texto);
+		AsignarString((ATL.CSimpleStringT*)((byte*)dlg + 28596), texto);
 		ActualizarEstado(dlg, false);
 	}
 
@@ -237,8 +237,8 @@ internal partial class Module1
 	// VWI_ACTUALIZATR 44, VWI_SELECCIONARUTA 45, VWI_ACTUALIZAMAP 46, VWI_CHOOSECOLUMNS 50
 	internal static unsafe int MensajeTabla(CMimefenDlg* dlg, uint wParam, int lParam)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
-		GMapMimefen mapa = GetControl((ie*)((byte*)dlg + 976));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
+		GMapMimefen mapa = GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		if (mapa.modoEdicion != 0)
 			return 0;
@@ -326,7 +326,7 @@ internal partial class Module1
 		tabla.wpActivo = null;
 		*tabla.modificado = true;
 		LlenarTabla(dlg, true, *(int*)((byte*)dlg + 28064));
-		GetControl((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
+		GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976)).DibujarGMapRutas(false);
 	}
 
 	internal static unsafe _RUTA* RutaDeTrackPoint(CLibreriaMimefen* libreria, _TRACKPOINT* punto)
@@ -411,7 +411,7 @@ internal partial class Module1
 	// waypoints ("wps") de la ruta activa, con sus marcas de selección en la librería y el mapa
 	internal static unsafe void SeleccionarTodas(CMimefenDlg* dlg, string banda)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		_RUTA* activa = (_RUTA*)*(int*)((byte*)dlg + 28064);
 		RowsCollection filas = tabla.ultraGrid1.Rows;
@@ -440,7 +440,7 @@ internal partial class Module1
 			for (_WAYPOINT* wp = ruta->WayPoints; wp != null; wp = wp->Siguiente)
 				wp->WP_Seleccionado = banda == "wps" && ruta == activa ? 1 : 0;
 		}
-		GetControl((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
+		GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976)).DibujarGMapRutas(false);
 	}
 
 	internal static unsafe void SeleccionarRutas(CMimefenDlg* dlg) => SeleccionarTodas(dlg, "Rutas");
@@ -452,7 +452,7 @@ internal partial class Module1
 	// Cambia un dato en todas las filas seleccionadas: el usuario elige una columna (no de solo lectura) y un valor
 	internal static unsafe void CambiarDatos(CMimefenDlg* dlg)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		if (tabla.ultraGrid1.Selected.Rows.Count == 0)
 		{
 			Estado(dlg, "No rows selected");
@@ -540,7 +540,7 @@ internal partial class Module1
 	// activar: la fila de la ruta dada queda activa. El perfil y el visor siguen a la librería.
 	internal static unsafe void LlenarTabla(CMimefenDlg* dlg, [MarshalAs(UnmanagedType.U1)] bool activar, int ruta)
 	{
-		TableMimefen tabla = GetControl((ib*)((byte*)dlg + 116));
+		TableMimefen tabla = GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
 		CLibreriaMimefen* libreria = (CLibreriaMimefen*)((byte*)dlg + 26744);
 		tabla.inicializando = true;
 		UltraDataRowsCollection filas = tabla.ultraDataSource1.Rows;

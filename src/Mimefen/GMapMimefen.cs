@@ -485,7 +485,7 @@ namespace Mimefen
 			{
 				if (Papa != null && stringEstado != null)
 				{
-					Module1.AsignarString((ATL.bm*)stringEstado, string.Format(System.Globalization.CultureInfo.InvariantCulture, "Lat {0:F6}  Lng {1:F6}", ry, rx));
+					Module1.AsignarString((ATL.CSimpleStringT*)stringEstado, string.Format(System.Globalization.CultureInfo.InvariantCulture, "Lat {0:F6}  Lng {1:F6}", ry, rx));
 					Module1.ActualizarEstado((CMimefenDlg*)Papa, false);
 				}
 				return;

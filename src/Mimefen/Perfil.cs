@@ -250,7 +250,7 @@ internal partial class Module1
 			return null;
 		_TRACKPOINT* tp = TrackPointEnPk((CLibreriaMimefen*)((byte*)dlg + 26744), ventana.ruta, pk);
 		SendMessageW(*(int*)((byte*)dlg + 32), 1026, 1, (int)tp);
-		GetControl((ie*)((byte*)dlg + 976)).DibujarGMapRutas(false);
+		GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976)).DibujarGMapRutas(false);
 		ventana.pkMarcado = -1.0;
 		for (_PERFILL* p = ventana.perfil; p != null; p = (_PERFILL*)*(int*)((byte*)p + 36))
 			if (*(double*)p == *(double*)((byte*)tp + 8) && *(double*)((byte*)p + 8) == *(double*)((byte*)tp + 16)

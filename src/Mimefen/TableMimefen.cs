@@ -37,7 +37,7 @@ namespace Mimefen
         public CLibreriaMimefen *lib;
         public CDefectoMimefen *dft;
         public bool *modificado;
-        public ATL.bj *stringEstado;
+        public ATL.CStringT *stringEstado;
         public bool inicializando;
         public bool ActualizarGMapMimefen;
         public UltraDataSource ultraDataSource1;
@@ -773,7 +773,7 @@ namespace Mimefen
 
         public void ultraGrid1_DoubleClickCell(object sender, DoubleClickCellEventArgs e)
         {
-            Module1.Empty((ATL.bm*)this.stringEstado);
+            Module1.Empty((ATL.CSimpleStringT*)this.stringEstado);
 
             if (!botonSiguiente)
                 if (e.Cell.Row != null && e.Cell.Row.IsDataRow && (!e.Cell.IsInEditMode && !e.Cell.Column.IsReadOnly))

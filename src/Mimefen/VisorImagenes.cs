@@ -21,7 +21,7 @@ namespace Mimefen {
         private void buttonBorrar_Click(object sender, System.EventArgs e) => Module1.BorrarFoto(dlg);
 
         protected override void OnFormClosed(System.Windows.Forms.FormClosedEventArgs e) {
-            Module1.GetControl((ig*)((byte*)dlg + 1380)).buttonViewer.Checked = false;
+            Module1.GetControl((CWinFormsControl_ToolBarMimefen*)((byte*)dlg + 1380)).buttonViewer.Checked = false;
             base.OnFormClosed(e);
         }
 

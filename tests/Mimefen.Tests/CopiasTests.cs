@@ -14,7 +14,7 @@ public unsafe class CopiasTests
 	[Fact]
 	public void CadenasEntreUtf8YUnicode()
 	{
-		ATL.fz* ancha = (ATL.fz*)Module1.@new(260u);
+		ATL.CA2WEX* ancha = (ATL.CA2WEX*)Module1.@new(260u);
 		Module1.ConstruirCA2WEX(ancha, Ansi(Encoding.UTF8.GetBytes("Año")), 65001);
 		Assert.True((byte*)Module1.TextoCA2WEX(ancha) == (byte*)ancha + 4);
 		Assert.Equal("Año", new string(Module1.TextoCA2WEX(ancha)));
@@ -26,7 +26,7 @@ public unsafe class CopiasTests
 		Module1.ConstruirCA2WEX(ancha, null, 65001);
 		Assert.True(Module1.TextoCA2WEX(ancha) == null);
 
-		ATL.ga* estrecha = (ATL.ga*)Module1.@new(132u);
+		ATL.CW2AEX* estrecha = (ATL.CW2AEX*)Module1.@new(132u);
 		fixed (char* texto = "Año")
 			Module1.ConstruirCW2AEX(estrecha, texto, 65001);
 		Assert.True((byte*)Module1.TextoCW2AEX(estrecha) == (byte*)estrecha + 4);

@@ -92,7 +92,7 @@ public unsafe class FicherosTests
 		Module1.ImportarGpx(ventana.dlg, new[] { GpxA, GpxB });
 		// and a trail with no points, as Insert makes it
 		Module1.MensajeTabla(ventana.dlg, 3, 0);
-		TableMimefen tabla = Module1.GetControl((ib*)((byte*)ventana.dlg + 116));
+		TableMimefen tabla = Module1.GetControl((CWinFormsControl_TableMimefen*)((byte*)ventana.dlg + 116));
 		UltraGridRow fila = tabla.ultraGrid1.Rows[0];
 		fila.Cells["Technical difficulty"].Value = 3;
 		fila.Cells["Location"].Value = "Centro <&>";
@@ -114,7 +114,7 @@ public unsafe class FicherosTests
 		ventana = new VentanaMimefen();
 		ventana.Show();
 		Assert.True(Module1.ImportarGpx(ventana.dlg, new[] { fichero }));
-		tabla = Module1.GetControl((ib*)((byte*)ventana.dlg + 116));
+		tabla = Module1.GetControl((CWinFormsControl_TableMimefen*)((byte*)ventana.dlg + 116));
 		Assert.Equal(antes, Volcar(tabla.ultraGrid1.Rows));
 		Assert.Equal("/no/foto2.jpg", Module1.LeerTexto(tabla.lib->Primera, 3692));
 		Assert.Equal("/no/foto3.jpg", Module1.LeerTexto(tabla.lib->Primera->WayPoints, 1032));

@@ -117,7 +117,7 @@ public unsafe class GeometriaTests
 			g[i] = v[i];
 		Assert.Equal(new[] { true, false, false, true, false, false }, new[] { Module1.PuntoEnPoligono(geo, P(2, 8), (sbyte*)g, 6, 16),
 			Module1.PuntoEnPoligono(geo, P(8, 8), (sbyte*)g, 6, 16), Module1.PuntoEnPoligono(geo, P(15, 5), (sbyte*)g, 6, 16),
-			Module1.PuntoEnPoligono(null, (d.iq*)g, 6, 2, 8), Module1.PuntoEnPoligono(null, (d.iq*)g, 6, 8, 8), Module1.PuntoEnPoligono(null, (d.iq*)g, 6, 15, 5) });
+			Module1.PuntoEnPoligono(null, (Punto2D*)g, 6, 2, 8), Module1.PuntoEnPoligono(null, (Punto2D*)g, 6, 8, 8), Module1.PuntoEnPoligono(null, (Punto2D*)g, 6, 15, 5) });
 	}
 
 	[Fact]

@@ -33,8 +33,8 @@ public unsafe class IdiomaTests
 	{
 		CFicheroIdioma* idioma = Module1.LeerFicheroIdioma(Fichero("ingles.txt", "Aceptar\r\nOK\r\nCancelar\nCancel\nDespués\nAfter\n"));
 		_CADENA* primera = (_CADENA*)*(int*)((byte*)idioma + 8);
-		Assert.Equal("Después", new string(Module1.GetString((ATL.bm*)Module1.Ultimo(idioma, primera))));
-		Assert.Equal("After", new string(Module1.GetString((ATL.bm*)((byte*)Module1.Ultimo(idioma, primera) + 4))));
+		Assert.Equal("Después", new string(Module1.GetString((ATL.CSimpleStringT*)Module1.Ultimo(idioma, primera))));
+		Assert.Equal("After", new string(Module1.GetString((ATL.CSimpleStringT*)((byte*)Module1.Ultimo(idioma, primera) + 4))));
 		Assert.True(Module1.Ultimo(idioma, null) == null);
 		Assert.Equal("Cancel", Module1.TraducirTexto(idioma, "Cancelar"));
 		Assert.Null(Module1.TraducirTexto(idioma, "Cancel"));

@@ -21,8 +21,8 @@ public unsafe class MensajesTests
 			ventana.textBoxMensaje.Text = "Texto";
 			ventana.labelTitulo.Text = "Título";
 			Module1.DoDataExchange((CLibMensajes*)dialogo, (CDataExchange*)pDX);
-			Assert.Equal("Texto", new string(Module1.GetString((ATL.bm*)(dialogo + 116))));
-			Assert.Equal("Título", new string(Module1.GetString((ATL.bm*)(dialogo + 120))));
+			Assert.Equal("Texto", new string(Module1.GetString((ATL.CSimpleStringT*)(dialogo + 116))));
+			Assert.Equal("Título", new string(Module1.GetString((ATL.CSimpleStringT*)(dialogo + 120))));
 		}
 	}
 }

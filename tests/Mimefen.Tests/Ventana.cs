@@ -37,9 +37,9 @@ public unsafe class Ventana
 		Application.DoEvents();
 	}
 
-	public TableMimefen Tabla => Module1.GetControl((ib*)((byte*)dlg + 116));
-	public GMapMimefen Mapa => Module1.GetControl((ie*)((byte*)dlg + 976));
-	public ToolBarMimefen Barra => Module1.GetControl((ig*)((byte*)dlg + 1380));
+	public TableMimefen Tabla => Module1.GetControl((CWinFormsControl_TableMimefen*)((byte*)dlg + 116));
+	public GMapMimefen Mapa => Module1.GetControl((CWinFormsControl_GMapMimefen*)((byte*)dlg + 976));
+	public ToolBarMimefen Barra => Module1.GetControl((CWinFormsControl_ToolBarMimefen*)((byte*)dlg + 1380));
 
 	public void Cerrar() => ventana.Dispose();
 
