@@ -16,46 +16,30 @@ internal partial class Module1
       int check1 = *((byte*) dlg + 22200) != 0 ? 8 : 0;
       Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32811U, (uint) check1);
       int check2 = *((byte*) dlg + 22200) != 0 ? 0 : 8;
-      uint nIDCheck = 32812;
-      uint flags = (uint) check2;
-      Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDCheck, flags);
+      Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32812U, (uint) check2);
     }
     else
     {
       if ((int) nIndex == 4)
       {
         int check1 = *((byte*) dlg + 7716) != 0 ? 8 : 0;
-        uint flags1 = (uint) check1;
-        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32833U, flags1);
+        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32833U, (uint) check1);
         int check2 = *((byte*) dlg + 7717) != 0 ? 8 : 0;
-        uint nIDCheck = 32834;
-        uint flags2 = (uint) check2;
-        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDCheck, flags2);
+        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32834U, (uint) check2);
         int check3 = *((byte*) dlg + 7718) != 0 ? 8 : 0;
-        uint flags3 = (uint) check3;
-        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32836U, flags3);
+        Module1.CheckMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32836U, (uint) check3);
         int enable1 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
         Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32834U, (uint) enable1);
         int enable2 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
-        uint nIDEnable1 = 32836;
-        uint enableFlags2 = (uint) enable2;
-        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable1, enableFlags2);
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32836U, (uint) enable2);
         int enable3 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
-        uint nIDEnable2 = 32835;
-        uint enableFlags3 = (uint) enable3;
-        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable2, enableFlags3);
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32835U, (uint) enable3);
         int enable4 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
-        uint nIDEnable3 = 32838;
-        uint enableFlags4 = (uint) enable4;
-        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable3, enableFlags4);
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32838U, (uint) enable4);
         int enable5 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
-        uint nIDEnable4 = 32839;
-        uint enableFlags5 = (uint) enable5;
-        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable4, enableFlags5);
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32839U, (uint) enable5);
         int enable6 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
-        uint nIDEnable5 = 32840;
-        uint enableFlags6 = (uint) enable6;
-        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), nIDEnable5, enableFlags6);
+        Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32840U, (uint) enable6);
         int enable7 = *((byte*) dlg + 7716) == 0 ? 1 : 0;
         Module1.EnableMenuItem((HMENU__*) *(int*) ((byte*) pPopupMenu + 4), 32856U, (uint) enable7);
       }
@@ -64,12 +48,9 @@ internal partial class Module1
         if ((int) nIndex != 5)
           return;
         int check1 = *((byte*) dlg + 28625) != 0 ? 8 : 0;
-        uint flags1 = (uint) check1;
-        Module1.CheckMenuItem(pPopupMenu, 32819U, flags1);
+        Module1.CheckMenuItem(pPopupMenu, 32819U, (uint) check1);
         int check2 = *((byte*) dlg + 28632) != 0 ? 8 : 0;
-        uint nIDCheck = 32827;
-        uint flags2 = (uint) check2;
-        Module1.CheckMenuItem(pPopupMenu, nIDCheck, flags2);
+        Module1.CheckMenuItem(pPopupMenu, 32827U, (uint) check2);
       }
     }
   }
@@ -86,8 +67,8 @@ internal partial class Module1
     }
     else
     {
-      CMimefenDlg* texto = (CMimefenDlg*) ((byte*) dlg + 28596);
-      Module1.LeeString((ATL.CStringT*) texto, uint.MaxValue);
+      ATL.CStringT* texto = (ATL.CStringT*) ((byte*) dlg + 28596);
+      Module1.ReleaseBuffer(texto, uint.MaxValue);
       CWnd* control = Module1.GetDlgItem((CWnd*) dlg, 18300);
       Module1.SetWindowText(control, Module1.GetString((ATL.CSimpleStringT*) texto));
     }

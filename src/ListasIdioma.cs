@@ -4,46 +4,39 @@ internal partial class Module1 {
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _LINEAS** line) {
         _LINEAS* actual = (_LINEAS*)*(int*)line;
-        bool result;
         while (actual != null) {
             _LINEAS* siguiente = (_LINEAS*)*(int*)((IntPtr)actual + 24);
             free((void*)actual);
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _TRIANGULOS** line) {
         _TRIANGULOS* actual = (_TRIANGULOS*)*(int*)line;
-        bool result;
         while (actual != null) {
             _TRIANGULOS* siguiente = (_TRIANGULOS*)*(int*)((IntPtr)actual + 28);
             free((void*)actual);
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _HAZ** line) {
         _HAZ* actual = (_HAZ*)*(int*)line;
-        bool result;
         while (actual != null) {
             _HAZ* siguiente = (_HAZ*)*(int*)((IntPtr)actual + 16);
             free((void*)actual);
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _HAZPUNTOS** line) {
         _HAZPUNTOS* actual = (_HAZPUNTOS*)*(int*)line;
-        bool result;
         while (actual != null) {
             _HAZPUNTOS* siguiente = (_HAZPUNTOS*)*(int*)((IntPtr)actual + 4);
             BorrarLista(mdt, (_HAZ**)actual);
@@ -51,13 +44,11 @@ internal partial class Module1 {
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _LINEASROTURA** line) {
         _LINEASROTURA* actual = (_LINEASROTURA*)*(int*)line;
-        bool result;
         while (actual != null) {
             _LINEASROTURA* siguiente = (_LINEASROTURA*)*(int*)((IntPtr)actual + 264);
             BorrarLista(mdt, (_LINEAS**)((IntPtr)actual + 260));
@@ -65,13 +56,11 @@ internal partial class Module1 {
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _CONTORNOS** line) {
         _CONTORNOS* actual = (_CONTORNOS*)*(int*)line;
-        bool result;
         while (actual != null) {
             _CONTORNOS* siguiente = (_CONTORNOS*)*(int*)((IntPtr)actual + 264);
             BorrarLista(mdt, (_PUNTOS**)((IntPtr)actual + 260), true);
@@ -79,13 +68,11 @@ internal partial class Module1 {
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _CURVASNIVEL** line) {
         _CURVASNIVEL* actual = (_CURVASNIVEL*)*(int*)line;
-        bool result;
         while (actual != null) {
             _CURVASNIVEL* siguiente = (_CURVASNIVEL*)*(int*)((IntPtr)actual + 16);
             BorrarLista(mdt, (_PUNTOS**)((IntPtr)actual + 12), true);
@@ -93,57 +80,48 @@ internal partial class Module1 {
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BorrarLista(CMDTVar* mdt, _TRIANGULOSROTURA** line) {
         _TRIANGULOSROTURA* actual = (_TRIANGULOSROTURA*)*(int*)line;
-        bool result;
         while (actual != null) {
             _TRIANGULOSROTURA* siguiente = (_TRIANGULOSROTURA*)*(int*)((IntPtr)actual + 16);
             free((void*)actual);
             actual = siguiente;
         }
         *(int*)line = 0;
-        result = true;
-        return result;
+        return true;
     }
     internal static unsafe int Contar(CMDTVar* mdt, _PUNTOS* head) {
         int count = 0;
         for (; head != null; head = (_PUNTOS*)*(int*)((IntPtr)head + 32), count++) ;
-        int result = count;
-        return result;
+        return count;
     }
     internal static unsafe int Contar(CMDTVar* mdt, _LINEAS* head) {
         int count = 0;
         for (; head != null; head = (_LINEAS*)*(int*)((IntPtr)head + 24), count++) ;
-        int result = count;
-        return result;
+        return count;
     }
     internal static unsafe int Contar(CMDTVar* mdt, _TRIANGULOS* head) {
         int count = 0;
         for (; head != null; head = (_TRIANGULOS*)*(int*)((IntPtr)head + 28), count++) ;
-        int result = count;
-        return result;
+        return count;
     }
     internal static unsafe int Contar(CMDTVar* mdt, _LINEASROTURA* head) {
         int count = 0;
         for (; head != null; head = (_LINEASROTURA*)*(int*)((IntPtr)head + 264), count++) ;
-        int result = count;
-        return result;
+        return count;
     }
     internal static unsafe int Contar(CMDTVar* mdt, _CONTORNOS* head) {
         int count = 0;
         for (; head != null; head = (_CONTORNOS*)*(int*)((IntPtr)head + 264), count++) ;
-        int result = count;
-        return result;
+        return count;
     }
     internal static unsafe int Contar(CMDTVar* mdt, _CURVASNIVEL* head) {
         int count = 0;
         for (; head != null; head = (_CURVASNIVEL*)*(int*)((IntPtr)head + 16), count++) ;
-        int result = count;
-        return result;
+        return count;
     }
     internal static unsafe _HAZ* OrdenarHaz(CMDTVar* mdt, _HAZ* grid) {
         _HAZ* hazActual;
@@ -404,7 +382,6 @@ internal partial class Module1 {
     internal static unsafe bool LeerLinea(CLeerLineaFichero* reader, sbyte* line) {
         sbyte c = 0;
         sbyte* p = line;
-        bool result;
         while (c != 10 && c != -1) {
             c = (sbyte)fgetc(*(int*)((IntPtr)reader + 4));
             if (feof(*(int*)((IntPtr)reader + 4)) != 0) {   // EOF 
@@ -421,13 +398,11 @@ internal partial class Module1 {
                     break;
             }
             if (ferror(*(int*)((IntPtr)reader + 4)) != 0) {
-                result = false;
-                return result;
+                return false;
             }
         }
         *p = 0;
-        result = true;
-        return result;
+        return true;
     }
     internal static unsafe void Liberar(void* p) {
         if (p != null) {
@@ -445,7 +420,6 @@ internal partial class Module1 {
     internal static unsafe bool BorrarCadenas(CFicheroIdioma* idioma) {
         // Remove everything
         _CADENA* p = (_CADENA*)*(int*)((IntPtr)idioma + 8);
-        bool result;
         while (p != null) {
             _CADENA* q = (_CADENA*)*(int*)((IntPtr)p + 8);
             delete((void*)p);
@@ -453,8 +427,7 @@ internal partial class Module1 {
         }
 
         *(int*)((IntPtr)idioma + 8) = 0;
-        result = true;
-        return result;
+        return true;
     }
     internal static unsafe _CADENA* Ultimo(CFicheroIdioma* idioma, _CADENA* inicio) {
         _CADENA* cadenaActual, result;
@@ -941,7 +914,6 @@ internal partial class Module1 {
     internal static unsafe bool BorrarPuntos(CPuntoProp* puntoProp) {
         _PUNTOPROP* siguente;
         _PUNTOPROP* l_pPuntoProp = (_PUNTOPROP*)*(int*)((IntPtr)puntoProp + 4); // m_pPuntos
-        bool result;
         while (l_pPuntoProp != null) {
             siguente = (_PUNTOPROP*)*(int*)((IntPtr)l_pPuntoProp + 296); // siguiente
             DestruirPunto((CPunto*)((IntPtr)l_pPuntoProp + 24));
@@ -951,8 +923,7 @@ internal partial class Module1 {
         }
 
         *(int*)((IntPtr)puntoProp + 4) = 0;
-        result = true;
-        return result;
+        return true;
     }
     internal static unsafe _PUNTOPROP* Ultimo(CPuntoProp* puntoProp, _PUNTOPROP* p) {
         _PUNTOPROP* l_pPunto = p;

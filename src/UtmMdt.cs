@@ -38,8 +38,7 @@ using System.Security;
                 }
             }
             Radiar(a, n, l, p, o);
-            short t = 5100;
-            return t;
+            return 5100;
         }
 
         internal static unsafe bool Extremos(CGeometria* a, double* p1, double* p2, double* p3, double* p4, double* min, double* max, int cuantos)
@@ -206,8 +205,7 @@ using System.Security;
                     }
                     break;
             }
-            bool o = true;
-            return o;
+            return true;
         }
 
         internal static double Potencia(double _X, int _Y)
@@ -230,7 +228,6 @@ using System.Security;
                 }
                 a = a >> 1;
                 double c;
-                double e;
                 if (a == 0)
                 {
                     if (_Y < 0)
@@ -241,16 +238,15 @@ using System.Security;
                     {
                         c = b;
                     }
-                    e = c;
-                    return e;
+                    return c;
                 }
                 _X = _X * _X;
             }
         }
 
-        internal static unsafe void Elipsoide(CGeoUTM* a, bool b)
+        internal static unsafe void Elipsoide(CGeoUTM* a, bool hayford)
         {
-            if (b)
+            if (hayford)
             {
                 a->rho = 6378388;
                 a->d400k = 6356911.946;
@@ -263,14 +259,7 @@ using System.Security;
                 a->eps2 = 0.0033528106647474805;
             }
             a->e = Math.Sqrt(a->eps2 * (2 - a->eps2));
-            double c;
-            double e;
-            double l;
-            double n = a->e;
-            l = Potencia(n, 2);
-            e = a->e;
-            c = Potencia(e, 2);
-            a->OBC = Math.Sqrt(l / (1 - c));
+            a->OBC = Math.Sqrt(Potencia(a->e, 2) / (1 - Potencia(a->e, 2)));
         }
 
         internal static unsafe double ArcoMeridiano(CGeoUTM* a, double b, double c)
@@ -353,8 +342,7 @@ using System.Security;
             {
                 c = (short)(int)(M / 6) + 30;
             }
-            short b = unchecked((short)(c));
-            return b;
+            return unchecked((short)c);
         }
 
 
@@ -562,8 +550,7 @@ using System.Security;
                 c = true;
                 a->Dato_max_Z = b->z;
             }
-            bool e = c;
-            return e;
+            return c;
         }
 
         internal static unsafe bool CalcularLimites(CMDT* a, _PUNTOS* inicio, _CONTORNOS* cinicio, _CURVASNIVEL* ninicio)
@@ -652,8 +639,7 @@ using System.Security;
                     b = b->next;
                 }
             }
-            bool d = true;
-            return d;
+            return true;
         }
 
         internal static unsafe int Orientacion(CMDT* a, double* b, double* c, double* e)
@@ -1009,7 +995,6 @@ using System.Security;
                 o = n;
             }
             *(int*)line = (int)o;
-            bool p = true;
-            return p;
+            return true;
         }
     }

@@ -36,7 +36,7 @@ internal partial class Module1
 	}
 
 	// CString::ReleaseBuffer(-1): the length is that of the characters up to the first nul
-	internal static unsafe void LeeString(ATL.CStringT* cadena, uint longitud)
+	internal static unsafe void ReleaseBuffer(ATL.CStringT* cadena, uint longitud)
 	{
 		char* texto = (char*)*(int*)cadena;
 		if (texto != null)
@@ -69,7 +69,7 @@ internal partial class Module1
 		for (int i = 0; i < valor.Length; i++)
 			texto[i] = valor[i];
 		texto[valor.Length] = '\0';
-		LeeString((ATL.CStringT*)cadena, uint.MaxValue);
+		ReleaseBuffer((ATL.CStringT*)cadena, uint.MaxValue);
 	}
 
 	// CString copy constructor
